@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no logic; other code can find lamps by this component.
+/// </summary>
+public class ColorLampTag : MonoBehaviour
+{
+}
