@@ -82,7 +82,7 @@ public class AnimatedBodyScript : MonoBehaviour
 
 	public void WeaponRacked()
 	{
-		body.weapon.EarlyReloadFinish(cock: true);
+		body.weapon.EarlyReloadFinish(isRack: true);
 	}
 
 	public void AddOneBullet()

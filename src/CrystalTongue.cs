@@ -32,8 +32,8 @@ public class CrystalTongue : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Grabs are restored only when the body is grounded and its controlState is None.
-        if(body.grounded && body.controlState == BodyScript.ControlState.None)
+        // Grabs are restored only when the body is grounded and its controlState is NoControl.
+        if(body.grounded && body.controlState == BodyScript.RagdollState.NoControl)
         {
             grabsLeft = 4;
         }
@@ -84,10 +84,10 @@ public class CrystalTongue : MonoBehaviour
     {
         if(tongueProgress < 1f && pullTrans)
         {
-            // Fixed 650 force toward the anchor, scaled by 0.65 when controlState is not None and
+            // Fixed 650 force toward the anchor, scaled by 0.65 when controlState is not NoControl and
             // by 0.7 for AI; a pulled rigidbody gets the equal opposite force.
             Vector2 pullVec = ((pullTrans.TransformPoint(pullPos) - transform.position).normalized * 650f);
-            if(body.controlState != BodyScript.ControlState.None)
+            if(body.controlState != BodyScript.RagdollState.NoControl)
             {
                 pullVec *= 0.65f;
             }

@@ -31,12 +31,12 @@ public class DismemberManager : MonoBehaviour
       return;
     if ((bool) (UnityEngine.Object) this.body.headTransform.GetComponent<Chatter>())
       this.body.headTransform.GetComponent<Chatter>().Dismembered();
-    if (this.GetComponent<LimbScript>().limbType == BodyScript.LimbType.Leg)
+    if (this.GetComponent<LimbScript>().limbType == (int)LimbScript.LimbType.Leg)
     {
       this.body.dyingStateTreshold = this.body.maxHealth + 1f;
       this.body.noLegs = true;
     }
-    else if (this.GetComponent<LimbScript>().limbType == BodyScript.LimbType.Arm)
+    else if (this.GetComponent<LimbScript>().limbType == (int)LimbScript.LimbType.Arm)
     {
       // Losing an arm drops the weapon and leaves the body unarmed. The severed limbs are moved to
       // the body's parent so they stop following the body's transform.

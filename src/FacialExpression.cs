@@ -86,7 +86,7 @@ public class FacialExpression : MonoBehaviour
                     {
                         head.sprite = sadFace;
                     }
-                    else if ((body.controlState != BodyScript.ControlState.Normal && body.rb.velocity.magnitude > 5f) || body.isInWater || body.temporarySlowdown > 0.1f || body.oxygen < 22f)
+                    else if ((body.controlState != BodyScript.RagdollState.FullControl && body.rb.velocity.magnitude > 5f) || body.isInWater || body.temporarySlowdown > 0.1f || body.oxygen < 22f)
                     {
                         head.sprite = halfClosedFace;
                     }
@@ -124,7 +124,7 @@ public class FacialExpression : MonoBehaviour
                     {
                         head.sprite = sadFace;
                     }
-                    else if ((body.controlState != BodyScript.ControlState.Normal && body.rb.velocity.magnitude > 5f) || body.isInWater || body.temporarySlowdown > 0.1f || body.oxygen < 22f)
+                    else if ((body.controlState != BodyScript.RagdollState.FullControl && body.rb.velocity.magnitude > 5f) || body.isInWater || body.temporarySlowdown > 0.1f || body.oxygen < 22f)
                     {
                         head.sprite = halfClosedFace;
                     }

@@ -61,7 +61,7 @@ public class FireScript : MonoBehaviour
                     body.stamina -= origUpdateTime * (body.healthRegen + 5f) * damageMult;
                     body.burnIntensity += 0.004f;
                     body.Damaged(false);
-                    if (body.controlState == BodyScript.ControlState.Normal && body.stamina < body.maxHealth * 0.5f)
+                    if (body.controlState == BodyScript.RagdollState.FullControl && body.stamina < body.maxHealth * 0.5f)
                     {
                         body.shockTime = 1;
                         body.EnterHalfControl();

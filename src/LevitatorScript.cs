@@ -76,7 +76,7 @@ public class LevitatorScript : MonoBehaviour {
         currentlyLevitating.angularVelocity *= 0.96f;
         // The equal opposite force pulls the holder toward the object.
         rb.AddForce(-distance * dragForce);
-        if (refBody && distance.magnitude > 2 && refBody.controlState == BodyScript.ControlState.Player){
+        if (refBody && distance.magnitude > 2 && refBody.controlState == BodyScript.RagdollState.FullControl){
           refBody.EnterHalfControl();
         }
         obstructTime--;

@@ -76,7 +76,7 @@ public class LimbScript : MonoBehaviour
         // Skips posing while time is nearly stopped or the window is out of focus, because the
         // lerp factors depend on deltaTime or are fixed per frame.
         if (dismembered == false && Time.timeScale > 0.05f && animated == true && Application.isFocused == true) {
-            if (body.controlState == BodyScript.RagdollState.Active || (body.controlState == BodyScript.RagdollState.HalfControl && stopOnHalfControl == false)) {
+            if (body.controlState == BodyScript.RagdollState.FullControl || (body.controlState == BodyScript.RagdollState.HalfControl && stopOnHalfControl == false)) {
                 if (limbType != 1) {
                     if (this == body.limbs[0] || this == body.limbs[9] || this == body.limbs[12]) {
                         float bonusAroundExtraDegree = body.legAirRot;
@@ -155,6 +155,32 @@ public class LimbScript : MonoBehaviour
     //call this every x ammount of time
     public void BloodDrop() {
         if (body.isInWater == true) return;
+        // A drop is a small blood decal on the ground below the limb, made like BleedParticle's.
+        // It follows the blood setting: none at a cooldown of 1 or more, and a lower setting lets
+        // fewer through (a cooldown of 0.75 skips three drops in four). Robots do not bleed.
+        if (ResourceManager.main.bloodCooldown >= 1 || body.isRobot == true) return;
+        if (Random.Range(0f, 1f) < ResourceManager.main.bloodCooldown) return;
+        Sprite[] bloodSprites = ResourceManager.main.bloodGroundprites;
+        if (bloodSprites == null || bloodSprites.Length == 0) return;
+        RaycastHit2D hit = Physics2D.Raycast(transform.position, Vector2.down, 5f, LayerMask.GetMask("Ground"));
+        if (!hit) return;
+        GameObject drop = new GameObject("BloodDrop", typeof(SpriteRenderer));
+        drop.transform.position = hit.point;
+        // Lies flat along the surface and moves with whatever it landed on.
+        drop.transform.rotation = Quaternion.LookRotation(Vector3.forward, hit.normal);
+        drop.transform.SetParent(hit.transform);
+        drop.transform.eulerAngles = new Vector3(0, 0, drop.transform.eulerAngles.z);
+        drop.transform.localScale = new Vector2(Random.Range(0.4f, 0.6f), Random.Range(0.4f, 0.6f));
+        SpriteRenderer spr = drop.GetComponent<SpriteRenderer>();
+        spr.sprite = bloodSprites[Random.Range(0, bloodSprites.Length)];
+        spr.sortingLayerName = "Foreground";
+        if (hit.collider.TryGetComponent<SpriteRenderer>(out SpriteRenderer ground)) {
+            spr.sortingOrder = ground.sortingOrder + 1;
+        } else {
+            spr.sortingOrder = 500;
+        }
+        spr.color = new Color(body.bloodColor.r, body.bloodColor.g, body.bloodColor.b, 0.7f);
+        spr.material = ResourceManager.main.baseSpriteMaterial;
     }
     //Assign this to hitscan bullets and to all bodies, by default the game assigns only to the arms.
     public void DoWallDrop(Vector2 dir) {
@@ -187,5 +213,14 @@ public class LimbScript : MonoBehaviour
             blood.GetComponent<SpriteRenderer>().color = new Color(body.bloodColor.r, body.bloodColor.g, body.bloodColor.b, 0.7f);
         }
         
+    }
+
+    // Names for the values of limbType.
+    public enum LimbType {
+        Normal,
+        Arm,
+        Leg,
+        Head,
+        Neck
     }
 }

@@ -198,7 +198,12 @@ public class PlayerScript : MonoBehaviour
     }
 
     public void ChangeStamina(float stam, float reg) {
-
+        // Spends (or adds) stam on the player's body; a cost that drives it below 0 knocks the
+        // body out as exhaustion does. reg sets back the regeneration ramp, which builds up after
+        // 2.3 s without damage, by that many seconds: a frontflip (2.2) holds the bonus regen back
+        // longer than a wall jump (1).
+        bodyScript.stamina += stam;
+        bodyScript.timeSinceLastDamaged = Mathf.Max(0, bodyScript.timeSinceLastDamaged - reg);
     }
     /// <summary>
     /// The observed flag makes this one-shot: a second call does nothing. It dims every 2D light,

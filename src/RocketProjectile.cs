@@ -38,7 +38,7 @@ public class RocketProjectile : MonoBehaviour
 			bool hitOwnLimb = false;
 			if ((Object)(object)origBody != (Object)null)
 			{
-				LimbScript[] limbs = origBody.limbs;
+				LimbScript[] limbs = origBody.limbs.ToArray();
 				foreach (LimbScript limb in limbs)
 				{
 					if ((Object)(object)((Component)limb).GetComponent<Collider2D>() == (Object)(object)hit)

@@ -159,7 +159,7 @@ public class SawScript : MonoBehaviour
 			limb.DoWallDrop((Vector2)(((Component)limb).transform.position - ((Component)this).transform.position).normalized);
 			limb.BloodDrop();
 		}
-		limb.body.Damaged(isGunShot: false);
+		limb.body.Damaged(isCrit: false);
 		limb.body.DropFur();
 		Sound.Play(hitSound, (Vector2)((Component)this).transform.position);
 		if (!dontDealLimbDamage && (Object)(object)limb.passer != (Object)null)

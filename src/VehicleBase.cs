@@ -365,7 +365,7 @@ public class VehicleBase : MonoBehaviour
                 engineDisabled = true;
             }
 
-            if (occupant.controlState != BodyScript.ControlState.Normal || health <= 0)
+            if (occupant.controlState != BodyScript.RagdollState.FullControl || health <= 0)
             {
                 occupant.ExitVehicle();
             }

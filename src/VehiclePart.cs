@@ -108,7 +108,7 @@ public class VehiclePart : MonoBehaviour
                                 {
                                     body.shockTime += 3;
 
-                                    if(body.controlState == BodyScript.ControlState.Normal)
+                                    if(body.controlState == BodyScript.RagdollState.FullControl)
                                     {
                                         body.EnterHalfControl();
                                     }

@@ -47,7 +47,7 @@ public class WeaponScript : MonoBehaviour
 			body.ArmsAnimator.SetBool("climbing", body.isClimbing);
 			body.ArmsAnimator.SetBool("inVehicle", body.inVehicle);
 			body.ArmsAnimator.SetBool("crouching", body.crouchAmount > 0.5f);
-			body.ArmsAnimator.SetBool("ragdoll", body.controlState != ControlState.Normal);
+			body.ArmsAnimator.SetBool("ragdoll", body.controlState != BodyScript.RagdollState.FullControl);
 		}
 	}
 	public bool CanShoot()
@@ -261,7 +261,7 @@ public class WeaponScript : MonoBehaviour
 				{
 					Destroy(Instantiate(stats.muzzleFlash, transform.TransformPoint(stats.barrelPosition), Quaternion.identity), 0.4f); //muzzle flash
 				}
-				if (body.controlState == ControlState.Normal) //knockback
+				if (body.controlState == BodyScript.RagdollState.FullControl) //knockback
 				{
 					// Self-knockback scales with pellet count; when not in normal control the
 					// force goes to the arms' parent body instead.
@@ -481,7 +481,7 @@ public class WeaponScript : MonoBehaviour
 											limb.body.temporarySlowdown += damage * 0.065f;
 										}
 
-										if (b.controlState != ControlState.Normal) //if target is dead/knocked down
+										if (b.controlState != BodyScript.RagdollState.FullControl) //if target is dead/knocked down
 										{
 											limb.rb.AddForceAtPosition(transform.right * stats.knockback * 1.65f, rc.point, ForceMode2D.Impulse);
 										}
@@ -702,7 +702,7 @@ public class WeaponScript : MonoBehaviour
 				// firing.
 				if(stats.knockDownShot)
                 {
-					if (body.controlState == ControlState.Normal)
+					if (body.controlState == BodyScript.RagdollState.FullControl)
 					{
 						body.EnterHalfControl();
 						body.shockTime = 1f;

@@ -1,0 +1,132 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: plays the engine's part. It loads the first scene, then reads one command a line
+/// from standard input and steps the frames that the commands ask for.
+/// </summary>
+public static class Program
+{
+    public static void Main()
+    {
+        Scenes.Register();
+        Host.Load(Scenes.First);
+        Console.WriteLine("Loaded " + Host.ActiveScene + ". Type help for the commands.");
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line == "quit" || line == "exit") break;
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine(Run(line));
+        }
+    }
+
+    const string Help = "load SCENE | step N | hold KEY | release KEY | press KEY | mouse X Y | click [0|1] | scroll N | button NAME | set NAME VALUE | show [NAME] | prefs | clipboard [TEXT] | quit";
+
+    static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+    /// <summary>Runs one typed command and returns what it shows.</summary>
+    public static string Run(string line)
+    {
+        string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string rest = w.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : "";
+        try
+        {
+            switch (w[0])
+            {
+                case "help": return Help;
+                case "load":
+                    if (!Scenes.Names.Contains(rest)) return "no scene named " + rest + " (" + string.Join(", ", Scenes.Names) + ")";
+                    Host.Load(rest);
+                    return "scene " + Host.ActiveScene;
+                case "step":
+                    Host.Step(w.Length > 1 ? int.Parse(w[1]) : 1);
+                    return "scene " + Host.ActiveScene + ", time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
+                case "hold":
+                case "release":
+                case "press":
+                    if (w.Length < 2 || !Enum.TryParse(w[1], true, out KeyCode key)) return "no key named " + rest;
+                    if (w[0] == "hold") Host.Hold(key);
+                    else if (w[0] == "release") Host.Release(key);
+                    else { Host.Press(key); Host.Step(); }
+                    return w[0] + " " + key;
+                case "mouse":
+                    Host.MouseWorld(new Vector2(F(w[1]), F(w[2])));
+                    return "mouse at " + w[1] + " " + w[2];
+                case "click":
+                    Host.Press(w.Length > 1 && w[1] == "1" ? KeyCode.Mouse1 : KeyCode.Mouse0);
+                    Host.Step();
+                    return "clicked";
+                case "scroll":
+                    Host.Scroll(F(w[1]));
+                    Host.Step();
+                    return "scrolled";
+                case "button":
+                {
+                    Button b = FindComponent<Button>(rest);
+                    if (b == null) return "no button named " + rest;
+                    Host.Run(() => b.onClick.Invoke());
+                    return "pressed " + rest;
+                }
+                case "set":
+                {
+                    string name = w[1], value = line.Substring(line.IndexOf(name, StringComparison.Ordinal) + name.Length).Trim();
+                    Slider slider = FindComponent<Slider>(name);
+                    Toggle toggle = FindComponent<Toggle>(name);
+                    TMP_InputField field = FindComponent<TMP_InputField>(name);
+                    if (slider != null) Host.Run(() => slider.value = F(value));
+                    else if (toggle != null) Host.Run(() => toggle.isOn = value == "1" || value.ToLowerInvariant() == "true" || value.ToLowerInvariant() == "on");
+                    else if (field != null) Host.Run(() => { field.text = value; field.onEndEdit.Invoke(value); });
+                    else return "no slider, toggle or input field named " + name;
+                    return "set " + name + " " + value;
+                }
+                case "show": return Show(rest);
+                case "prefs":
+                    return string.Join("\n", Host.Prefs.OrderBy(p => p.Key, StringComparer.Ordinal)
+                        .Select(p => p.Key + " = " + Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
+                case "clipboard":
+                    if (rest.Length > 0) GUIUtility.systemCopyBuffer = rest;
+                    return "clipboard: " + GUIUtility.systemCopyBuffer;
+                default: return "unknown command " + w[0] + "; " + Help;
+            }
+        }
+        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException)
+        {
+            return "bad arguments for " + w[0] + "; " + Help;
+        }
+    }
+
+    static T FindComponent<T>(string name) where T : Component
+    {
+        GameObject go = Host.Find(name);
+        return go != null ? go.GetComponent<T>() : null;
+    }
+
+    /// <summary>Active objects with position, texts and values; one object when named.</summary>
+    static string Show(string name)
+    {
+        var objects = Host.Objects.Where(g => g.activeInHierarchy && (name.Length == 0 || g.name == name)).ToList();
+        if (objects.Count == 0) return "nothing active named " + name;
+        return string.Join("\n", objects.Select(Describe));
+    }
+
+    static string Describe(GameObject g)
+    {
+        Vector3 p = g.transform.position;
+        string s = g.name + " (" + p.x.ToString("0.##", CultureInfo.InvariantCulture) + ", " + p.y.ToString("0.##", CultureInfo.InvariantCulture) + ")";
+        TMP_Text text = g.GetComponent<TMP_Text>();
+        if (text != null && !string.IsNullOrEmpty(text.text)) s += " text=\"" + text.text.Replace("\n", "\\n") + "\"";
+        TMP_InputField field = g.GetComponent<TMP_InputField>();
+        if (field != null) s += " input=\"" + field.text + "\"";
+        Slider slider = g.GetComponent<Slider>();
+        if (slider != null) s += " value=" + slider.value.ToString(CultureInfo.InvariantCulture);
+        Toggle toggle = g.GetComponent<Toggle>();
+        if (toggle != null) s += " on=" + toggle.isOn;
+        return s;
+    }
+}
