@@ -6,7 +6,8 @@ using TMPro;
 public class AchievementManager : MonoBehaviour
 { 
     /// <summary>
-    /// The last instance to wake becomes main; DontDestroyOnLoad keeps it across scene loads.
+    /// The last instance to wake becomes main and replaces the one kept from an earlier load;
+    /// DontDestroyOnLoad keeps it across scene loads.
     /// </summary>
     public static AchievementManager main;
 
@@ -14,6 +15,7 @@ public class AchievementManager : MonoBehaviour
     public GameObject menu;
     void Awake()
     {
+        if (main && main != this) Destroy(main.gameObject);
         main = this;
         DontDestroyOnLoad(gameObject);
         buttons = new List<TextMeshProUGUI>();

@@ -9,7 +9,7 @@ public class MissionSelect : MonoBehaviour
 
     public static MissionSelect main;
 
-    private void Start()
+    private void Awake()
     {
         main = this;
     }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Rendering.Universal;
+[DefaultExecutionOrder(-100)]
 public class ResourceManager : MonoBehaviour
 {
 	public Dictionary<SType, AudioClip[]> footStepSounds = new Dictionary<SType, AudioClip[]>();
@@ -40,6 +41,8 @@ public class ResourceManager : MonoBehaviour
 
 	private void Awake()
 	{
+		// Assigned in Awake, so other scripts can read main in their Start whatever the order.
+		main = this;
 		// The unloader keeps a second radius 300 units inside the load distance; a setting of 1000
 		// gives 1000 and 700.
 		maxDistance = PlayerPrefs.GetFloat("loadDistance");
@@ -49,9 +52,6 @@ public class ResourceManager : MonoBehaviour
 
 	private void Start()
 	{
-		// Assigned in Start, so other scripts reading main during Awake see the previous instance
-		// or null.
-		main = this;
 		interpolation = PlayerPrefs.GetInt("interp") > 0;
 		// Creates the persistent scene loader the first time only; later scenes reuse the one that
 		// survived loading.

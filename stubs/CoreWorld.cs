@@ -50,9 +50,16 @@ namespace UnityEngine
                 if (mb.enabled && !mb.destroyed && mb.go.activeInHierarchy && mb.started) Messages.Send(mb, message);
         }
 
+        /// <summary>A script's place in the execution order (DefaultExecutionOrder, 0 without it).</summary>
+        static int ExecutionOrder(MonoBehaviour mb)
+        {
+            DefaultExecutionOrder a = (DefaultExecutionOrder)Attribute.GetCustomAttribute(mb.GetType(), typeof(DefaultExecutionOrder), true);
+            return a == null ? 0 : a.order;
+        }
+
         static void RunStarts()
         {
-            foreach (MonoBehaviour mb in Live<MonoBehaviour>())
+            foreach (MonoBehaviour mb in Live<MonoBehaviour>().OrderBy(ExecutionOrder))
             {
                 if (mb.started || !mb.awoken || !mb.enabled || mb.destroyed || !mb.go.activeInHierarchy) continue;
                 mb.started = true;

@@ -237,15 +237,31 @@ namespace UnityEngine
     {
         Vector2 m_Size = new Vector2(1f, 1f);
         float m_EdgeRadius;
+        bool m_AutoTiling;
 
-        public Vector2 size { get { return m_Size; } set { m_Size = value; } }
+        /// <summary>With autoTiling, the size of a tiled SpriteRenderer on the same object.</summary>
+        public Vector2 size
+        {
+            get
+            {
+                if (m_AutoTiling)
+                {
+                    SpriteRenderer sr = GetComponent<SpriteRenderer>();
+                    if (sr != null && sr.drawMode == SpriteDrawMode.Tiled) return sr.size;
+                }
+                return m_Size;
+            }
+            set { m_Size = value; }
+        }
+        public bool autoTiling { get { return m_AutoTiling; } set { m_AutoTiling = value; } }
         public float edgeRadius { get { return m_EdgeRadius; } set { m_EdgeRadius = value; } }
 
         /// <summary>The box's corners through the transform (position, rotation, scale), rounded by edgeRadius.</summary>
         internal override PhysicsShape2D WorldShape()
         {
             Transform t = transform;
-            float hx = m_Size.x * 0.5f, hy = m_Size.y * 0.5f;
+            Vector2 sz = size;
+            float hx = sz.x * 0.5f, hy = sz.y * 0.5f;
             Vector2 o = offset;
             List<Vector2> corners = new List<Vector2>(4)
             {
@@ -539,13 +555,14 @@ namespace UnityEngine
         // ---- the step ----
 
         /// <summary>
-        /// One fixed step: simulated, non-kinematic bodies move by their velocity (no gravity, no
-        /// collision response), then trigger messages go out for the pairs whose bounds overlap.
+        /// One fixed step: simulated bodies, kinematic ones included, move by their velocity (no
+        /// gravity, no collision response), then trigger messages go out for the pairs whose bounds
+        /// overlap.
         /// </summary>
         internal static void Simulate(float dt)
         {
             foreach (Rigidbody2D rb in Object.FindObjectsOfType<Rigidbody2D>())
-                if (rb != null && rb.simulated && !rb.isKinematic)
+                if (rb != null && rb.simulated)
                     rb.Step(dt);
 
             s_Ignored.RemoveWhere(p => p.a == null || p.b == null);

@@ -27,7 +27,6 @@ public abstract class GameTest : System.IDisposable
 
     public void Dispose()
     {
-        if (!Scenes.Names.Contains("LevelSelect")) Host.Errors.Clear();
         Assert.True(Host.Errors.Count == 0, "logged: " + string.Join("\n", Host.Errors.Take(3)));
     }
 }

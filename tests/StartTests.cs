@@ -13,7 +13,6 @@ public class StartTests : GameTest
         Assert.Equal(new Vector2(0, -25), Physics2D.gravity);
         Run("press Space");
         Step(60);
-        if (!Scenes.Names.Contains("LevelSelect")) return;
         Assert.Equal("LevelSelect", Host.ActiveScene);
         Assert.Single(Object.FindObjectsOfType<SceneLoader>());
         Assert.Single(Object.FindObjectsOfType<ErrorDetector>());
