@@ -68,7 +68,8 @@ public static class Program
                     return "scrolled";
                 case "button":
                 {
-                    Button b = FindComponent<Button>(rest);
+                    Button b = FindComponent<Button>(rest) ?? Host.Objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Button>())
+                        .FirstOrDefault(x => x != null && x.GetComponentsInChildren<TMP_Text>().Any(t => t.text == rest));
                     if (b == null) return "no button named " + rest;
                     Host.Run(() => b.onClick.Invoke());
                     return "pressed " + rest;
