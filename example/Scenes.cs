@@ -28,12 +28,20 @@ public static partial class Scenes
         RegisterGame();
         RegisterEditor();
         RegisterLoader();
+        RegisterSpecies();
+        RegisterOverlays();
+        RegisterVehicles();
+        RegisterCombat();
     }
 
     static partial void RegisterMenu();
     static partial void RegisterGame();
     static partial void RegisterEditor();
     static partial void RegisterLoader();
+    static partial void RegisterSpecies();
+    static partial void RegisterOverlays();
+    static partial void RegisterVehicles();
+    static partial void RegisterCombat();
 
     static void Scene(string name, Action builder)
     {

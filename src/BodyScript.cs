@@ -8,6 +8,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 
 
+[DefaultExecutionOrder(-10)]
 public class BodyScript : MonoBehaviour
 {
     [Header("Physics & Movement")]

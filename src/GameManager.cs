@@ -15,6 +15,7 @@ using System.Reflection;
 /// numbers, post-processing and light settings, distance-based AI activation, and taking over or
 /// regrowing a body after the player dies.
 /// </summary>
+[DefaultExecutionOrder(-50)]
 public class GameManager : MonoBehaviour
 {
     public Gradient dmgGradient;

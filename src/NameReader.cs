@@ -27,7 +27,8 @@ public class NameReader : MonoBehaviour
             species = species.ToUpper();
             string source = NameList();
             source = source.Substring(source.LastIndexOf("[" + species + "]"));
-            source = source.Substring(0, source.IndexOf("[", 1));
+            // The last section runs to the end of the file.
+            source = source.Substring(0, source.IndexOf("[", 1) > 0 ? source.IndexOf("[", 1) : source.Length);
             string[] array = source.Split('\n');
             // Index 0 is the header and the last element is what precedes the next "[". For
             // example, "[ELF]\nAra\nBen\n" splits to 4 parts, so only Ara or Ben is picked.

@@ -542,6 +542,8 @@ public class PlayerScript : MonoBehaviour
                 wepAmmoTypeImg[i].sprite = emptyAmmo;
                 wepAmmoTypeImg[i].SetNativeSize();
                 wepAmmoTypeImg[i].color = Color.white;
+                // An empty slot holds its place, so an index in ammoTypes is a slot index.
+                ammoTypes.Add(-1);
             }
         }
     }

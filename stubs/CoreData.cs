@@ -48,6 +48,7 @@ namespace UnityEngine
                 if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract) return null;
                 ScriptableObject so = ScriptableObject.CreateInstance(soType);
                 JsonUtility.FromJsonOverwrite(json, so);
+                LinkAssets((JsonObject)JsonNode.Parse(json), so);
                 result = so;
             }
             if (result != null)
@@ -56,6 +57,30 @@ namespace UnityEngine
                 loaded[key] = result;
             }
             return result;
+        }
+
+        /// <summary>An asset file names the assets it refers to (sprites, clips, prefabs) by their
+        /// Resources path, where the engine's files hold a reference: a string, or a list of them.</summary>
+        static void LinkAssets(JsonObject o, object asset)
+        {
+            foreach (FieldInfo fi in Serialization.Fields(asset.GetType()))
+            {
+                if (!o.TryGetPropertyValue(fi.Name, out JsonNode n) || n == null) continue;
+                Type t = fi.FieldType;
+                Type et = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+                if (typeof(Object).IsAssignableFrom(t) && n.GetValueKind() == JsonValueKind.String)
+                    fi.SetValue(asset, Load(n.GetValue<string>(), t));
+                else if (et != null && typeof(Object).IsAssignableFrom(et) && n is JsonArray arr)
+                {
+                    IList list = t.IsArray ? Array.CreateInstance(et, arr.Count) : (IList)Activator.CreateInstance(t);
+                    for (int i = 0; i < arr.Count; i++)
+                    {
+                        Object e = arr[i] != null && arr[i].GetValueKind() == JsonValueKind.String ? Load(arr[i].GetValue<string>(), et) : null;
+                        if (t.IsArray) list[i] = e; else list.Add(e);
+                    }
+                    fi.SetValue(asset, list);
+                }
+            }
         }
 
         static bool IsArt(Type t)

@@ -101,13 +101,13 @@ namespace UnityEngine
                 mb.coroutines.RemoveAll(c => c.done);
             }
             Call("LateUpdate");
+            DestroyDue();
             foreach (Renderer r in Live<Renderer>())
             {
                 if (!r.enabled || r.destroyed) continue;
                 foreach (Component c in r.go.components.ToArray())
                     if (c is MonoBehaviour mb && mb.enabled && mb.started && !mb.destroyed) Messages.Send(mb, "OnWillRenderObject");
             }
-            DestroyDue();
             foreach (SceneManagement.AsyncOperationScene op in pendingAsync.ToArray())
             {
                 if (op.allowSceneActivation) { pendingAsync.Remove(op); pendingScene = op.scene; op.Finish(); }

@@ -1,0 +1,48 @@
+using UnityEngine;
+
+/// <summary>
+/// Weapons, damage and gore (jobs 10 and 11): the blood splash the weapon presets spray from a
+/// wound, and what the mission holds for the weapons near the player's start: weapons lying on the
+/// street and a hay bale that burns.
+/// </summary>
+public static partial class Scenes
+{
+    static partial void RegisterCombat()
+    {
+        // The presets' bloodSplash: its particles leave blood drops where they land.
+        Host.Prefab("Spawnables/BloodSplash", BloodSplashPrefab);
+    }
+
+    static GameObject BloodSplashPrefab()
+    {
+        GameObject g = Particles("BloodSplash");
+        g.AddComponent<BleedParticle>().color = new Color(0.6f, 0, 0);
+        return g;
+    }
+
+    /// <summary>
+    /// Behind the player's start: a hay bale (x -2) that a shot sets on fire and that the
+    /// levitation can carry, then a rifle (x -3.3) and a rocket launcher (x -4.7) lying on the
+    /// street with their ammo.
+    /// </summary>
+    static void CombatYard()
+    {
+        Weapon("Weapons/Rifle", 30, new Vector2(-3.3f, 0.15f));
+        Weapon("Weapons/RocketLauncher", 2, new Vector2(-4.7f, 0.15f));
+
+        GameObject hay = Obj("HayBale", null, typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(Flammable));
+        hay.transform.position = new Vector2(-2f, 0.3f);
+        hay.GetComponent<SpriteRenderer>().sprite = Art("Obstacles/HayBale");
+        hay.GetComponent<BoxCollider2D>().size = new Vector2(0.8f, 0.6f);
+        hay.GetComponent<Rigidbody2D>().mass = 25;
+    }
+
+    /// <summary>A weapon lying in the level with some ammo, as a crate or a weapon spawn drops it.</summary>
+    public static DroppedWeapon Weapon(string preset, int ammo, Vector2 at)
+    {
+        GameObject g = Place("Spawnables/PickupWeapon", at);
+        DroppedWeapon drop = g.GetComponent<DroppedWeapon>();
+        drop.ChangeWeapon(Resources.Load<WeaponPreset>(preset), ammo);
+        return drop;
+    }
+}

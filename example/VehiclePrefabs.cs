@@ -1,0 +1,69 @@
+using UnityEngine;
+
+/// <summary>
+/// Explosives, crates, vehicles and drones (job 14): the prefabs that explosions, breaking barrels,
+/// wrecked vehicles and dying drones spawn, the explosive barrel, and the explosives yard that the
+/// mission "Mission1" holds.
+/// </summary>
+public static partial class Scenes
+{
+    static partial void RegisterVehicles()
+    {
+        Host.Prefab("Obstacles/ExplosiveBarrel", ExplosiveBarrelPrefab);
+        Host.Prefab("Spawnables/FireParticle", FireParticlePrefab);
+        Host.Prefab("Spawnables/BackgroundCrack", () => Obj("BackgroundCrack", null, typeof(SpriteRenderer)));
+        Host.Prefab("Spawnables/FloorCrack", () => Obj("FloorCrack", null, typeof(SpriteRenderer)));
+        Host.Prefab("Spawnables/SmokeBodyExplosion", () => Particles("SmokeBodyExplosion"));
+        Host.Prefab("Spawnables/Shock", () => Particles("Shock"));
+        Host.Prefab("Spawnables/VehicleExplosion", () => Particles("VehicleExplosion"));
+    }
+
+    /// <summary>A barrel that explodes when broken; its sprite shows the damage in five stages.</summary>
+    static GameObject ExplosiveBarrelPrefab()
+    {
+        GameObject g = Obj("ExplosiveBarrel", null, typeof(SpriteRenderer));
+        g.layer = 6;
+        g.GetComponent<SpriteRenderer>().sprite = Art("Sprites/Obstacles/ExplosiveBarrel0");
+        g.AddComponent<BoxCollider2D>().size = new Vector2(0.8f, 1.2f);
+        g.AddComponent<Rigidbody2D>().mass = 2;
+        g.AddComponent<SurfaceType>().type = SType.Metal;
+        CrateScript barrel = g.AddComponent<CrateScript>();
+        barrel.breakType = CrateScript.BreakType.Explode;
+        barrel.health = 20;
+        barrel.crateHit = Clip("Sounds/BarrelHit");
+        barrel.crateDestroy = Clip("Sounds/ExplosionBad");
+        barrel.scrapeSound = Clip("Sounds/ScrapeSound");
+        barrel.objOnDestroy = Particles("BarrelPieces");
+        BarrelDamageShow show = g.AddComponent<BarrelDamageShow>();
+        for (int i = 0; i < show.dmgSprites.Length; i++) show.dmgSprites[i] = Art("Sprites/Obstacles/ExplosiveBarrel" + i);
+        g.AddComponent<ObjectUnloader>();
+        return g;
+    }
+
+    /// <summary>A fire: its particles, and the script that burns what is near.</summary>
+    static GameObject FireParticlePrefab()
+    {
+        GameObject g = Particles("FireParticle");
+        g.AddComponent<FireScript>();
+        return g;
+    }
+
+    /// <summary>
+    /// The mission's explosives: a drone hovering above the start; an explosive barrel and a crate
+    /// on a shelf beside the first enemy; past the second enemy a crate under snow and a mini-crate
+    /// spawner.
+    /// </summary>
+    static void ExplosivesYard()
+    {
+        Place("Enemies/Drone", new Vector2(5, 6));
+        Ground("Shelf", new Vector2(20.6f, 3), new Vector2(2, 0.4f));
+        Place("Obstacles/ExplosiveBarrel", new Vector2(19.9f, 3.8f));
+        Place("Obstacles/Crate", new Vector2(21.1f, 3.7f)).name = "ShelfCrate";
+        GameObject snowy = Place("Obstacles/Crate", new Vector2(39, 0.5f));
+        snowy.name = "SnowyCrate";
+        GameObject snow = Obj("Snow", snowy.transform, typeof(SpriteRenderer), typeof(SnowyObject));
+        snow.transform.localPosition = new Vector3(0, 0.5f);
+        snow.GetComponent<SpriteRenderer>().sprite = Art("Sprites/Obstacles/CrateSnow");
+        Place("Obstacles/MiniCrateSpawner", new Vector2(40, 3.5f)).GetComponent<MiniCrateSpawner>().spawnCool = 2;
+    }
+}
