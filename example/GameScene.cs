@@ -409,6 +409,7 @@ public static partial class Scenes
         v.enginePos = Obj("Engine", v.mainPart.transform).transform;
         v.enginePos.localPosition = new Vector3(-0.8f, 0.2f);
         v.wheels = new[] { KartPart("BackWheel", g.transform, new Vector2(-0.7f, 0.3f), new Vector2(0.6f, 0.6f), true), KartPart("FrontWheel", g.transform, new Vector2(0.7f, 0.3f), new Vector2(0.6f, 0.6f), true) };
+        KartPennant(v);
         return g;
     }
 

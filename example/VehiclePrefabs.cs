@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Explosives, crates, vehicles and drones (job 14): the prefabs that explosions, breaking barrels,
-/// wrecked vehicles and dying drones spawn, the explosive barrel, and the explosives yard that the
-/// mission "Mission1" holds.
+/// wrecked vehicles and dying drones spawn, the explosive barrel, the kart's pennant, and the
+/// explosives yard that the mission "Mission1" holds.
 /// </summary>
 public static partial class Scenes
 {
@@ -38,6 +38,19 @@ public static partial class Scenes
         for (int i = 0; i < show.dmgSprites.Length; i++) show.dmgSprites[i] = Art("Sprites/Obstacles/ExplosiveBarrel" + i);
         g.AddComponent<ObjectUnloader>();
         return g;
+    }
+
+    /// <summary>A kart's pennant: a light body that trails its mount on the chassis.</summary>
+    static void KartPennant(VehicleBase kart)
+    {
+        Transform mount = Obj("PennantMount", kart.mainPart.transform).transform;
+        mount.localPosition = new Vector3(-0.9f, 1.2f);
+        GameObject pennant = Obj("Pennant", kart.transform, typeof(SpriteRenderer), typeof(Rigidbody2D));
+        pennant.transform.position = mount.position;
+        pennant.GetComponent<SpriteRenderer>().sprite = Art("Vehicles/GoKartPennant");
+        RbMoveToObj follow = pennant.AddComponent<RbMoveToObj>();
+        follow.TransformToMoveTo = mount;
+        follow.movetoSpeed = 8;
     }
 
     /// <summary>A fire: its particles, and the script that burns what is near.</summary>

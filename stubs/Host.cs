@@ -63,6 +63,16 @@ namespace UnityEngine
             Input.mousePosition = cam != null ? cam.WorldToScreenPoint(world) : (Vector3)world;
         }
         public static void Scroll(float amount) { Input.mouseScrollDelta = new Vector2(0, amount); }
+
+        /// <summary>A particle of the system hit other at a point, as the collision module reports
+        /// it: the event is there for GetCollisionEvents while OnParticleCollision(other) is sent.</summary>
+        public static void ParticleCollision(ParticleSystem system, GameObject other, Vector3 point, Vector3 normal)
+        {
+            system.ClearCollisionEvents();
+            system.AddCollisionEvent(other, new ParticleCollisionEvent(point, normal));
+            system.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+            system.ClearCollisionEvents();
+        }
         public static void Axis(string name, float value) { Input.axes[name] = value; }
 
         /// <summary>Runs a UI callback as the engine does: what it throws is logged.</summary>

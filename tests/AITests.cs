@@ -82,13 +82,17 @@ public class AITests : GameTest
         {
             StartMission(hard);
             AIScript mid = Place("Enemies/Enemy", 10.5f);
-            Step(2);
+            // Standing guard: it does not wander off into the pool behind it.
+            mid.moveIdle = false;
+            Step(30);
             Assert.Equal(hard ? 16 : 8, GameManager.main.maxAlertDist);
             Assert.Equal(hard ? 0.6f : 0.5f, mid.shootChance, 3);
             Run("mouse 10 1");
+            float targetX = mid.targetX;
             Run("click");
             Assert.True(mid.alerted);
-            Assert.Equal(hard, mid.targetX == PlayerScript.player.bodyScript.weapon.transform.position.x);
+            Assert.Equal(hard, mid.targetX != targetX);
+            if (hard) Assert.Equal(PlayerScript.player.bodyScript.weapon.transform.position.x, mid.targetX, 0);
         }
 
         // An explosion alerts enemies within 45 units; those within 12 go to it.

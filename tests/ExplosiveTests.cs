@@ -89,10 +89,16 @@ public class ExplosiveTests : GameTest
         Assert.True(kart.wheels.All(w => w.rb.angularVelocity < -500));
         Assert.True(kart.engineSound.volume > kart.engineVolIdle);
 
-        // Running a body over at speed hurts it; the driver stays in.
+        // Rolling at 10 (pushed: no friction here) the pennant trails its mount on the chassis;
+        // running a body over hurts it, and the driver stays in.
+        Transform pennant = kart.transform.Find("Pennant");
+        float pennantX = pennant.position.x;
+        chassis.rb.velocity = new Vector2(10, 0);
+        Step(10);
+        Assert.True(pennant.GetComponent<Rigidbody2D>().velocity.x > 1);
+        Assert.True(pennant.position.x > pennantX + 0.5f);
         BodyScript enemy = EnemyNear(18);
         float enemyHealth = enemy.health;
-        chassis.rb.velocity = new Vector2(10, 0);
         Hit(chassis, enemy.coll, new Vector2(10, 0), Vector2.left);
         Assert.Equal(enemyHealth - 25, enemy.health, 1);
         Assert.NotEqual(BodyScript.RagdollState.FullControl, enemy.controlState);
@@ -125,6 +131,7 @@ public class ExplosiveTests : GameTest
         Assert.Equal(1, Count("VehicleExplosion(Clone)"));
         Assert.True(kart.parts.All(p => p.health <= 0));
         Assert.Equal(new Color(.25f, .25f, .25f, 1), kart.wheels[0].GetComponent<SpriteRenderer>().color);
+        Assert.True(kart.fireSmoke.isPlaying);
         Assert.True(Object.FindObjectsOfType<FireScript>().Length > 0);
     }
 

@@ -181,7 +181,7 @@ public class LevelTests : GameTest
     {
         Play(Code(Floor(
             P("Misc/PlayerSpawn", 0, 0.8f, id: 1),
-            P("Obstacles/Button", 0.5f, 0.8f, id: 1),
+            P("Obstacles/Button", 0.5f, 0.8f, id: 1, activId: 1),
             P("Obstacles/Door", 5, 1.5f, id: 1, activId: 10, size: new Vector2(0.5f, 3), force: new Vector2(5, 4.5f)),
             P("Triggers/ActivateZone", -8, 0.8f, id: 2, team: "goodguys", size: new Vector2(2, 3)),
             P("Obstacles/Door", -12, 1.5f, id: 2, activId: 10, size: new Vector2(0.5f, 3), force: new Vector2(-12, 4.5f)),
@@ -190,11 +190,14 @@ public class LevelTests : GameTest
         Step(10);
         Assert.Equal(new Vector3(5, 1.5f, 0), Door(1).transform.position);
 
-        // Use by the button opens door 1 only.
+        // Use by the one-shot button opens door 1 only, and the button goes red for good.
+        Transform button = One<ButtonScript>().transform;
         Run("press E");
         Step(20);
         Assert.Equal(new Vector3(5, 4.5f, 0), Door(1).transform.position);
         Assert.Equal(new Vector3(-12, 1.5f, 0), Door(2).transform.position);
+        Assert.Null(button.GetComponent<ButtonScript>());
+        Assert.Equal(new Color(1, 0, 0), button.GetChild(0).GetComponent<Light2D>().color);
 
         // The zone, entered by the player's team, opens door 2; the position changer with the same
         // id sends door 1's open point elsewhere, and the resting door follows it.

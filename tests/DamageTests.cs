@@ -1,0 +1,293 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Damage, gore and death in the mission scene (job 11): severed limbs, blood, death and
+/// swapping into another body.</summary>
+public class DamageTests : GameTest
+{
+    static int Count(string name) { return Host.Objects.Count(g => g.name == name); }
+
+    /// <summary>A hard landing as the engine reports it: the body was coming down at speed and the
+    /// limb meets the street.</summary>
+    static void Land(LimbScript limb, float speed)
+    {
+        BodyScript body = limb.body;
+        Vector3 at = body.transform.position;
+        body.rb.velocity = new Vector2(0, -speed);
+        Step();
+        body.rb.velocity = Vector2.zero;
+        body.transform.position = at;
+        Collider2D street = Host.Find("Street").GetComponent<Collider2D>();
+        limb.SendMessage("OnCollisionEnter2D", new Collision2D(street, limb.GetComponent<Collider2D>(), new Vector2(0, speed), new ContactPoint2D(limb.transform.position, Vector2.up)));
+    }
+
+    /// <summary>Clicks a world point, with the mouse kept on it.</summary>
+    static void Click(Vector2 at)
+    {
+        Host.MouseWorld(at);
+        Host.Press(KeyCode.Mouse0);
+        Step();
+    }
+
+    [Fact]
+    public void ALimbSeveredAndASwapIntoAnotherBody()
+    {
+        BodyScript player = WeaponTests.Mission();
+        WeaponTests.StillEnemies();
+        BodyScript enemy = WeaponTests.EnemyInFront(player);
+        LimbScript head = enemy.limbs[0];
+        DismemberManager neck = head.GetComponent<DismemberManager>();
+
+        // Shots to the head fill its dismember damage until it comes off, once.
+        WeaponTests.Aim(WeaponTests.At(head));
+        for (int i = 0; i < 8 && neck; i++)
+        {
+            WeaponTests.Fire(WeaponTests.At(head));
+            WeaponTests.Aim(WeaponTests.At(head), 12);
+        }
+        Assert.True(neck == null);
+        Assert.True(head.dismembered && enemy.deHeaded);
+        Assert.Null(head.GetComponent<HingeJoint2D>());
+        Assert.Equal("HeadCut", head.GetComponent<SpriteRenderer>().sprite.name);
+        Assert.InRange(Count("EyeGib(Clone)"), 1, 2);
+        Assert.Equal(1, Count("BrainGib(Clone)") + Count("BrainDestroyGib(Clone)"));
+        Assert.Equal(1, Count("GoreChunk(Clone)"));
+        Assert.False(enemy.isAlive);
+        Assert.Equal(1, PlayerPrefs.GetInt("kills"));
+
+        // The player lands hard on a leg and dies: time stops on a white copy of the body.
+        Land(player.limbs[14], 40);
+        Assert.False(player.isAlive);
+        Assert.Equal(1, PlayerPrefs.GetInt("deaths"));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(Count("LimbDeathSprite") >= 10);
+        Assert.Equal("SWAP ALPHA", Find<TextMeshProUGUI>("SwapText").text);
+        Step(10);
+        Assert.Equal(0f, Time.timeScale);
+
+        // Clicking the other enemy swaps into it; the species unlock is written.
+        PlayerPrefs.SetInt("charUnlocked0", 0);
+        BodyScript other = WeaponTests.EnemyInFront(player, 3f);
+        Click(other.transform.position);
+        Assert.Same(other, PlayerScript.player.bodyScript);
+        Assert.True(other.isPlayer);
+        Assert.Equal("goodguys", other.team);
+        Assert.Null(other.GetComponentInParent<AIScript>());
+        Assert.Equal(1, GameManager.main.swapAmount);
+        Assert.Equal(1, PlayerPrefs.GetInt("charUnlocked0"));
+        Assert.Equal(1, PlayerPrefs.GetInt("newChar"));
+        Assert.Equal("Enemies: 0/2", Find<TextMeshProUGUI>("EnemiesText").text);
+        // Its stats double, and time comes back.
+        Assert.Equal(100, other.maxHealth);
+        Step(40);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(Find<TextMeshProUGUI>("SwapText").gameObject.activeInHierarchy);
+    }
+    [Fact]
+    public void ALimbComesOffOnceWithWhatItTakes()
+    {
+        BodyScript player = WeaponTests.Mission();
+        WeaponTests.StillEnemies();
+        BodyScript enemy = WeaponTests.EnemyInFront(player);
+        WeaponPreset gun = enemy.weapon.stats;
+        WeaponTests.Aim(enemy.transform.position);
+        // Its shot that hits the player hard cracks the screen.
+        float health = player.health;
+        if (enemy.isRight) enemy.SwitchDir(true);
+        enemy.armRotation = 0;
+        Step(20);
+        for (int i = 0; i < 3 && Count("ScreenCrack(Clone)") == 0; i++)
+        {
+            enemy.weapon.Shoot();
+            Step(12);
+        }
+        Assert.Contains(Camera.main.GetComponentsInChildren<SpriteRenderer>(), s => s.name == "ScreenCrack(Clone)");
+        Assert.True(player.health < health - 20);
+
+        // Past its limit (shots, a saw, a blast or a fall add to it), an arm comes off with its gun.
+        DismemberManager arm = enemy.limbs[4].GetComponent<DismemberManager>();
+        arm.currentDamage = arm.damageReq + 1;
+        Step();
+        Assert.True(arm == null);
+        Assert.True(enemy.limbs[4].dismembered && enemy.limbs[5].dismembered && enemy.limbs[7].dismembered);
+        Assert.False(enemy.limbs[2].dismembered);
+        Assert.Null(enemy.limbs[4].GetComponent<HingeJoint2D>());
+        Assert.Same(enemy.transform.parent, enemy.limbs[4].transform.parent);
+        Assert.True(enemy.unarmed && enemy.weapon.dismembered);
+        Assert.Contains(Object.FindObjectsOfType<DroppedWeapon>(), d => d.stats == gun);
+        // The body lives on, knocked down, and says so; gore flies and blood splashes the screen.
+        Assert.True(enemy.isAlive);
+        Assert.Equal(BodyScript.RagdollState.HalfControl, enemy.controlState);
+        Assert.Contains(Object.FindObjectsOfType<TextMeshProUGUI>(), t => t.name == "ChatterText(Clone)" && (t.text == "My arm!" || t.text == "Ouch!"));
+        Assert.Equal(1, Count("GoreChunk(Clone)"));
+        Assert.Equal(1, Count("BloodSplashGoreBleed(Clone)"));
+        Assert.Contains(Camera.main.GetComponentsInChildren<ScreenBlood>(), s => s.name == "ScreenBlood(Clone)");
+
+        // A leg leaves the body without legs: it can't stand again.
+        DismemberManager leg = enemy.limbs[9].GetComponent<DismemberManager>();
+        leg.currentDamage = leg.damageReq + 1;
+        Step();
+        Assert.True(enemy.noLegs);
+        Assert.Equal(enemy.maxHealth + 1, enemy.dyingStateTreshold);
+        Assert.True(enemy.isAlive);
+
+        // Under the limit the damage drains, 4 a second, and nothing comes off.
+        DismemberManager other = enemy.limbs[2].GetComponent<DismemberManager>();
+        other.currentDamage = 10;
+        Step(50);
+        Assert.InRange(other.currentDamage, 5.5f, 6.5f);
+        Assert.False(enemy.limbs[2].dismembered);
+    }
+
+    [Fact]
+    public void DeathDropsTheGunAndCountsAKillOrADeath()
+    {
+        BodyScript player = WeaponTests.Mission();
+        WeaponTests.StillEnemies();
+        BodyScript enemy = WeaponTests.EnemyInFront(player);
+        WeaponPreset gun = enemy.weapon.stats;
+        int deaths = 0;
+        enemy.OnDeath.AddListener(() => deaths++);
+
+        // A death (health gone, as a hit leaves it) drops the gun, tells OnDeath, counts a kill.
+        enemy.health = -1;
+        enemy.Damaged();
+        Assert.False(enemy.isAlive);
+        Assert.Equal(1, deaths);
+        Assert.Equal(1, PlayerPrefs.GetInt("kills"));
+        Assert.Equal(1, MissionManager.main.killAmount);
+        Assert.Contains(Object.FindObjectsOfType<DroppedWeapon>(), d => d.stats == gun);
+        // Only once.
+        enemy.Damaged();
+        Assert.Equal(1, deaths);
+        Assert.Equal(1, PlayerPrefs.GetInt("kills"));
+        // The corpse bleeds a pool on the street below it.
+        Step(20);
+        GameObject pool = Host.Find("BloodPool(Clone)");
+        Assert.Equal("Street", pool.transform.parent.name);
+        Assert.Equal(0f, pool.transform.position.y, 2);
+        Assert.Equal(enemy.bloodColor.r, pool.GetComponent<SpriteRenderer>().color.r, 3);
+
+        // A follower's death is no kill.
+        BodyScript ally = WeaponTests.EnemyInFront(player, 3);
+        ally.wasAlly = true;
+        ally.health = -1;
+        ally.Damaged();
+        Assert.False(ally.isAlive);
+        Assert.Equal(1, PlayerPrefs.GetInt("kills"));
+
+        // The player's death is a death, not a kill.
+        player.health = -1;
+        player.Damaged();
+        Assert.Equal(1, PlayerPrefs.GetInt("deaths"));
+        Assert.Equal(1, PlayerPrefs.GetInt("kills"));
+    }
+
+    [Fact]
+    public void SwapsRegrowAndAreRefusedWhenNoneAreLeft()
+    {
+        BodyScript player = WeaponTests.Mission();
+        WeaponTests.StillEnemies();
+        player.health = -1;
+        player.Damaged();
+        // No body to take in view: R regrows one where the player fell, and takes it over.
+        Step();
+        Assert.True(Find<TextMeshProUGUI>("ReformText").gameObject.activeSelf);
+        Run("press R");
+        BodyScript grown = PlayerScript.player.bodyScript;
+        Assert.Equal("Abomination", grown.speciesName);
+        Assert.True(grown.isPlayer && grown.isAlive);
+        Assert.Equal(player.mainTorso.transform.position.x, grown.transform.position.x, 1);
+        Assert.Equal(1, GameManager.main.swapAmount);
+
+        // The second death has the last swap; taking an enemy uses it.
+        Step(30);
+        grown.health = -1;
+        grown.Damaged();
+        Assert.Equal("SWAP LAST", Find<TextMeshProUGUI>("SwapText").text);
+        BodyScript enemy = WeaponTests.EnemyInFront(grown, 2.5f);
+        Click(enemy.transform.position);
+        Assert.Same(enemy, PlayerScript.player.bodyScript);
+        Assert.Equal(0, GameManager.main.swapAmount);
+
+        // With none left, death is final: time runs on, clicks and R are refused.
+        Step(30);
+        enemy.health = -1;
+        enemy.Damaged();
+        Assert.Equal("SWAP OUT", Find<TextMeshProUGUI>("SwapText").text);
+        Assert.True(Find<TextMeshProUGUI>("DeathText").gameObject.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+        BodyScript last = WeaponTests.EnemyInFront(enemy, 2.5f);
+        Click(last.transform.position);
+        Run("press R");
+        Assert.Same(enemy, PlayerScript.player.bodyScript);
+        Assert.True(last.GetComponentInParent<AIScript>() != null);
+        Assert.Equal(1, Object.FindObjectsOfType<BodyScript>().Count(b => b.speciesName == "Abomination"));
+    }
+
+    [Fact]
+    public void TimeStopsForAKillAndForADeathThenComesBack()
+    {
+        BodyScript player = WeaponTests.Mission();
+        WeaponTests.StillEnemies();
+        // A kill on screen stops time for a moment.
+        BodyScript enemy = WeaponTests.EnemyInFront(player);
+        enemy.health = -1;
+        enemy.Damaged();
+        Assert.Equal(0f, Time.timeScale);
+        Step(5);
+        Assert.Equal(1f, Time.timeScale);
+
+        // The player's death stops it until a swap; then it eases back within half a second.
+        player.health = -1;
+        player.Damaged();
+        Step(50);
+        Assert.Equal(0f, Time.timeScale);
+        BodyScript other = WeaponTests.EnemyInFront(player, 3);
+        Click(other.transform.position);
+        Step(5);
+        Assert.InRange(Time.timeScale, 0.05f, 0.95f);
+        Step(25);
+        Assert.Equal(1f, Time.timeScale);
+        // The white copies of the dead body fade once time runs.
+        Step(30);
+        Assert.Equal(0, Count("LimbDeathSprite"));
+    }
+
+    [Fact]
+    public void FallsHurtNumbersAddUpAndBloodIsLeftBehind()
+    {
+        BodyScript player = WeaponTests.Mission();
+        WeaponTests.StillEnemies();
+
+        // A landing at 20 (6 over the body's limit of 14, 4 a unit, times 1.5) costs 36.
+        LimbScript shin = player.limbs[13];
+        DismemberManager leg = player.limbs[12].GetComponent<DismemberManager>();
+        Land(shin, 20);
+        Assert.Equal(100 - 36, player.health, 1);
+        Assert.Equal(36 * 0.46f, leg.currentDamage, 1);
+        Assert.NotNull(shin.GetComponentsInChildren<ParticleSystem>().FirstOrDefault(p => p.name == "BloodSplashBleed(Clone)"));
+        Assert.Equal(BodyScript.RagdollState.HalfControl, player.controlState);
+        DamageNumber number = Object.FindObjectsOfType<DamageNumber>().Single();
+        Assert.Equal("36", number.GetComponent<TextMeshPro>().text);
+        // The screen's blood bars show the loss.
+        Step();
+        Assert.True(Find<UnityEngine.UI.Image>("BloodLeft").color.a > 1);
+        // Another landing adds to the same number; after 1.1 s without damage it is gone.
+        Step(20);
+        Land(shin, 20);
+        Assert.Same(number, Object.FindObjectsOfType<DamageNumber>().Single());
+        Assert.Equal("72", number.GetComponent<TextMeshPro>().text);
+        Step(60);
+        Assert.True(number == null);
+
+        // A blood particle landing on the street leaves a drop there.
+        ParticleSystem splash = ((GameObject)Object.Instantiate(Resources.Load("Spawnables/BloodSplash"), new Vector3(1, 1), Quaternion.identity)).GetComponent<ParticleSystem>();
+        Step();
+        Host.ParticleCollision(splash, Host.Find("Street"), new Vector3(1.5f, 0), Vector3.up);
+        Assert.Contains(Host.Objects, g => g.name == "BloodDrop" && g.transform.parent.name == "Street" && Mathf.Abs(g.transform.position.x - 1.5f) < 0.01f);
+
+    }
+}
