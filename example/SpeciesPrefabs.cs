@@ -24,9 +24,14 @@ public static partial class Scenes
         for (int i = 0; i < AbilitySpecies.Length; i++)
         {
             var sp = AbilitySpecies[i];
-            int unlockIndex = Species.Length + i;
+            // Their index in the menu's species table when it lists them, else after it.
+            int listed = System.Array.FindIndex(Species, x => x.name == sp.name);
+            int unlockIndex = listed >= 0 ? listed : Species.Length + i;
             Host.Prefab(sp.path, () => SpeciesBody(sp.name, sp.health, sp.maxSpeed, sp.runForce, sp.jumpForce, sp.swim, sp.oxygen, unlockIndex));
         }
+        // The level editor offers them as enemies, like "Enemies/Enemy" (with the shark).
+        foreach (var sp in AbilitySpecies) EditorSpecies(sp.path, sp.name);
+        EditorSpecies("Enemies/SharkEnemy", "Shark");
         Host.Prefab("Spawnables/Web", WebPrefab);
         Host.Prefab("Spawnables/WebSplashSpit", () => Particles("WebSplashSpit"));
         // A marker placed on an enemy in the same frame: that enemy follows the player.
@@ -39,6 +44,8 @@ public static partial class Scenes
         BodyScript body = root.GetComponentInChildren<BodyScript>();
         GameObject b = body.gameObject;
         body.swapUnlockIndex = unlockIndex;
+        // The face the species makes when it spits or eats.
+        b.GetComponent<FacialExpression>().specialSprite = Art("Characters/" + species + "/FaceSpecial");
         SantaHat(body.headTransform);
         switch (species)
         {
@@ -98,6 +105,12 @@ public static partial class Scenes
         SantaHatScript s = hat.AddComponent<SantaHatScript>();
         s.scaleReference = head;
         s.fallOff = true;
+    }
+
+    static void EditorSpecies(string path, string name)
+    {
+        Part(path, LevelEditType.Category.Enemy, name, "A " + name.ToLowerInvariant() + " enemy of the given team.", false, new Vector2(1, 2),
+            p => { p.showTeam = true; p.part.team = "badguys"; p.showId = true; p.idNameOverride = "Crate Damage"; p.showActiveId = true; p.targetIdNameOverride = "Move Idle"; });
     }
 
     /// <summary>Velvet's spit: WebScript flies it and sticks it.</summary>

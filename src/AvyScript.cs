@@ -36,11 +36,10 @@ public class AvyScript : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		if (body.controlState == BodyScript.RagdollState.FullControl && body.rb.velocity.y < (float)(-body.minFallSpeedDamage + 5))
+		if (body.controlState == BodyScript.RagdollState.NoControl && body.rb.velocity.y < (float)(-body.minFallSpeedDamage + 5))
 		{
-			// While in control (ControlState.None, as in CrystalTongue: a living body never enters
-			// NoControl), fall speed is eased toward 5 below the fall-damage speed, so long drops
-			// level off short of that threshold.
+			// While fully ragdolled, fall speed is eased toward 5 below the fall-damage speed, so
+			// long drops level off short of that threshold.
 			body.rb.velocity = new Vector2(body.rb.velocity.x, Mathf.Lerp(body.rb.velocity.y, -body.minFallSpeedDamage + 5, 0.3f));
 		}
 	}

@@ -32,9 +32,8 @@ public class CrystalTongue : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Grabs are restored when the body is on the ground and in full control. (ControlState.None
-        // is FullControl here: a living body never enters NoControl, so grabs never came back.)
-        if(body.grounded && body.controlState == BodyScript.RagdollState.FullControl)
+        // Grabs are restored only when the body is grounded and its controlState is NoControl.
+        if(body.grounded && body.controlState == BodyScript.RagdollState.NoControl)
         {
             grabsLeft = 4;
         }
@@ -85,10 +84,10 @@ public class CrystalTongue : MonoBehaviour
     {
         if(tongueProgress < 1f && pullTrans)
         {
-            // Fixed 650 force toward the anchor, scaled by 0.65 when not in full control and by 0.7
-            // for AI; a pulled rigidbody gets the equal opposite force.
+            // Fixed 650 force toward the anchor, scaled by 0.65 when controlState is not NoControl and
+            // by 0.7 for AI; a pulled rigidbody gets the equal opposite force.
             Vector2 pullVec = ((pullTrans.TransformPoint(pullPos) - transform.position).normalized * 650f);
-            if(body.controlState != BodyScript.RagdollState.FullControl)
+            if(body.controlState != BodyScript.RagdollState.NoControl)
             {
                 pullVec *= 0.65f;
             }

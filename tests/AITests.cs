@@ -16,10 +16,13 @@ public class AITests : GameTest
         Step(2);
     }
 
-    /// <summary>An enemy placed in the street, as a level places one.</summary>
+    /// <summary>An enemy placed in the street, as a level places one, standing guard (it does
+    /// not wander off into the door or the pool).</summary>
     static AIScript Place(string prefab, float x)
     {
-        return Scenes.Enemy(prefab, new Vector2(x, 0.8f)).GetComponent<AIScript>();
+        AIScript ai = Scenes.Enemy(prefab, new Vector2(x, 0.8f)).GetComponent<AIScript>();
+        ai.moveIdle = false;
+        return ai;
     }
 
     static AIScript Street(float x)
@@ -36,7 +39,7 @@ public class AITests : GameTest
     }
 
     [Fact]
-    public void AnEnemyThatSeesThePlayerGetsAlertedAndShootsAndTheFightAlertsTheStreet()
+    public void AnEnemyThatSeesThePlayerIsAlertedAndShootsAndTheShotAlertsTheStreet()
     {
         StartMission();
         BodyScript player = PlayerScript.player.bodyScript;
@@ -57,20 +60,35 @@ public class AITests : GameTest
         Assert.Contains(Label(near.body).text, near.body.headTransform.GetComponent<Chatter>().spotLines);
         Assert.True(Vector2.Distance(player.limbs[0].transform.position, near.body.targetLookPos) < 0.05f);
 
-        // It shoots once the first shot time has run out.
+        // It jumps while it sees its target (no gravity here brings it back), and shoots once the
+        // first shot time has run out.
         int mag = near.weapon.stats.magSize;
         for (int i = 0; i < 100 && near.weapon.ammo == mag; i++) Step(2);
         Assert.True(near.weapon.ammo < mag);
+        Assert.True(near.body.transform.position.y > 1.5f);
+        Chatter chatter = near.body.headTransform.GetComponent<Chatter>();
+        // A reload is called out, and so is its death.
+        near.weapon.ReloadWeapon();
+        Step(2);
+        Assert.True(near.weapon.isReloading);
+        Assert.Contains(Label(near.body).text, chatter.reloadLines);
+        near.body.health = -10;
+        near.body.Damaged();
+        Step(2);
+        Assert.Contains(Label(near.body).text, chatter.deathLines);
 
-        // The player's answer is heard down the street: both enemies there are alerted and look
-        // at the shot; they are beyond maxAlertDist (8), so neither is sent to it.
+        // The player's shot is heard down the street: both enemies there are alerted and turn to
+        // look at it; they are beyond maxAlertDist (8), so neither is sent to it.
         AIScript a = Street(18), b = Street(34);
         Assert.False(a.alerted || b.alerted);
+        Assert.True(a.body.isRight && b.body.isRight);
         Run("mouse -3 1");
         Run("click");
         Assert.True(a.alerted && b.alerted);
         Assert.True(a.customLookTime > 4 && b.customLookTime > 4);
         Assert.NotEqual(player.weapon.transform.position.x, a.targetX);
+        Step(2);
+        Assert.False(a.body.isRight || b.body.isRight);
     }
 
     [Fact]
@@ -82,8 +100,6 @@ public class AITests : GameTest
         {
             StartMission(hard);
             AIScript mid = Place("Enemies/Enemy", 10.5f);
-            // Standing guard: it does not wander off into the pool behind it.
-            mid.moveIdle = false;
             Step(30);
             Assert.Equal(hard ? 16 : 8, GameManager.main.maxAlertDist);
             Assert.Equal(hard ? 0.6f : 0.5f, mid.shootChance, 3);
@@ -105,7 +121,7 @@ public class AITests : GameTest
     }
 
     [Fact]
-    public void WeaponsNamesAndFollowers()
+    public void WeaponsOuchNamesAndFollowers()
     {
         StartMission();
         // A level enemy draws its weapon from GameManager.allWeapons within its power range; a
@@ -128,6 +144,11 @@ public class AITests : GameTest
         Assert.All(bare.body.weapons, w => Assert.Null(w));
         Assert.Empty(Object.FindObjectsOfType<EnemyWeaponChanger>());
 
+        // Losing an arm is called out over the speaker.
+        armed.body.GetComponentsInChildren<DismemberManager>().First(d => d.name == "FrontUpperArm").currentDamage = 1000;
+        Step(2);
+        Assert.Contains(Label(armed.body).text, armed.body.headTransform.GetComponent<Chatter>().ouchLines);
+
         // Names: a body's name comes from its species' section of NameList, or [BASE]; the last
         // section of the file is read to its end; a species with no section gets the fallback.
         string[] Section(string s)
@@ -144,18 +165,24 @@ public class AITests : GameTest
         Assert.Equal("GLITCH GOD 3000 HAS ACTIVATED HIS HOLY SPELL", NameReader.RandomName("Nobody"));
 
         // A follower marker on an enemy makes it join the player's team with doubled health and
-        // endless ammo, and copy the player's crouch and aim.
+        // endless ammo; it walks up to the player and copies its crouch, aim and fire.
         Assert.True(follower.followPlayer);
         Assert.Empty(Object.FindObjectsOfType<MakeFollower>());
         Assert.Equal("goodguys", follower.body.team);
         Assert.Equal(health * 2, follower.body.health, 1);
         Assert.Equal(9999, follower.body.ammoAmount[0]);
-        Run("mouse 2 3");
+        Run("mouse -4 3");
         Run("hold S");
-        Step(20);
+        Step(50);
         Assert.True(follower.body.isCrouching);
         Assert.Equal(PlayerScript.player.bodyScript.targetLookPos, follower.body.targetLookPos);
         Assert.False(follower.body.isRight);
+        Assert.True(follower.body.transform.position.x < 4.3f);
         Run("release S");
+        int ammo = follower.weapon.ammo;
+        Run("hold Mouse0");
+        Step(3);
+        Run("release Mouse0");
+        Assert.True(follower.weapon.ammo < ammo);
     }
 }
