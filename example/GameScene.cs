@@ -64,6 +64,7 @@ public static partial class Scenes
         Host.Prefab("UI/ChatterText", () => UI("ChatterText", null).AddComponent<TextMeshProUGUI>().gameObject);
 
         Scene("Mission1", BuildMission1);
+        Scene("Mission2", BuildMission2);
     }
 
     // ---- the character body ----
@@ -827,11 +828,26 @@ public static partial class Scenes
         Enemy("Enemies/Enemy", new Vector2(18, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(34, 0.8f));
 
-        // The end of the level: a one-shot zone, entered by the player's team, sends id 1 to every
-        // Activateable object, and the SpecialTrigger with id 1 (action 0) finishes the mission.
+        EndZone(60, parts);
+    }
+
+    /// <summary>The second mission: the street again, one enemy and the end zone.</summary>
+    static void BuildMission2()
+    {
+        GameParts parts = GameBase(new Vector2(0, 0.8f), 2, 1);
+        Add<UnityEngine.Experimental.Rendering.Universal.Light2D>("Global Light 2D");
+        Ground("Street", new Vector2(15, -0.5f), new Vector2(40, 1));
+        Enemy("Enemies/Enemy", new Vector2(12, 0.8f));
+        EndZone(25, parts);
+    }
+
+    /// <summary>The end of a level: a one-shot zone, entered by the player's team, sends id 1 to
+    /// every Activateable object, and the SpecialTrigger with id 1 (action 0) finishes the mission.</summary>
+    static void EndZone(float x, GameParts parts)
+    {
         GameObject zone = Obj("EndZone", null, typeof(BoxCollider2D));
         zone.tag = "Zone";
-        zone.transform.position = new Vector2(60, 1.5f);
+        zone.transform.position = new Vector2(x, 1.5f);
         zone.GetComponent<BoxCollider2D>().size = new Vector2(2, 3);
         zone.GetComponent<BoxCollider2D>().isTrigger = true;
         ActivateZoneScript az = zone.AddComponent<ActivateZoneScript>();
@@ -845,7 +861,7 @@ public static partial class Scenes
         st.id = 1;
         st.action = 0;
 
-        Obj("CamPointEnd", parts.camPoints).transform.position = new Vector2(58, 3);
+        Obj("CamPointEnd", parts.camPoints).transform.position = new Vector2(x - 2, 3);
     }
 
     /// <summary>An enemy placed in a level: the character prefab, as a scene object.</summary>

@@ -96,6 +96,16 @@ public class MenuTests : GameTest
         Run("button ResetBinds");
         Assert.Equal((int)KeyCode.D, PlayerPrefs.GetInt("MoveRight"));
         Assert.Equal("D", Text("MoveRight"));
+
+        // Bound again, the key moves the player in a game scene.
+        Run("button MoveRight");
+        Step();
+        Run("press L");
+        Run("load Mission1");
+        Step(2);
+        Run("hold L");
+        Step(20);
+        Assert.True(PlayerScript.player.bodyScript.rb.velocity.x > 3);
     }
 
     [Fact]

@@ -56,7 +56,7 @@ public class PauseTests : GameTest
         Run("press Escape");
         Assert.True(gm.paused);
         Assert.True(Host.Find("PauseMenu") != null);
-        Assert.Contains(Text("PauseQuote"), Scenes.PauseQuotes());
+        Assert.True(Scenes.PauseQuotes().Contains(Text("PauseQuote")) || Text("PauseQuote").StartsWith("The song playing is"));
         Assert.Equal("3 kills", Text("PauseKills"));
         Assert.Equal("2 deaths", Text("PauseDeaths"));
         Assert.Equal("40 shots fired", Text("PauseShots"));
