@@ -476,7 +476,7 @@ public class WeaponScript : MonoBehaviour
 													limb.body.currentRecoil += Random.Range(-140f, 140f) * ironsightsReduction;
                                                 }
                                             }
-										} else if (limb.limbType == 2) //head
+										} else if (limb.limbType == 2) //leg
 										{
 											limb.body.temporarySlowdown += damage * 0.065f;
 										}

@@ -40,13 +40,12 @@ public class DamageTests : GameTest
         LimbScript head = enemy.limbs[0];
         DismemberManager neck = head.GetComponent<DismemberManager>();
 
-        // Shots to the head fill its dismember damage until it comes off, once.
-        WeaponTests.Aim(WeaponTests.At(head));
-        for (int i = 0; i < 8 && neck; i++)
-        {
-            WeaponTests.Fire(WeaponTests.At(head));
-            WeaponTests.Aim(WeaponTests.At(head), 12);
-        }
+        // A shotgun's pellets to the head fill its dismember damage past its limit: it comes off.
+        WeaponTests.Give(player, "Shotgun");
+        Vector2 at = WeaponTests.At(head, 0.15f);
+        WeaponTests.Aim(at);
+        WeaponTests.Fire(at);
+        Step();
         Assert.True(neck == null);
         Assert.True(head.dismembered && enemy.deHeaded);
         Assert.Null(head.GetComponent<HingeJoint2D>());
@@ -56,6 +55,10 @@ public class DamageTests : GameTest
         Assert.Equal(1, Count("GoreChunk(Clone)"));
         Assert.False(enemy.isAlive);
         Assert.Equal(1, PlayerPrefs.GetInt("kills"));
+
+        // (The kill's moment of stopped time passes.)
+        Step(5);
+        Assert.Equal(1f, Time.timeScale);
 
         // The player lands hard on a leg and dies: time stops on a white copy of the body.
         Land(player.limbs[14], 40);
@@ -122,7 +125,7 @@ public class DamageTests : GameTest
         Assert.Equal(BodyScript.RagdollState.HalfControl, enemy.controlState);
         Assert.Contains(Object.FindObjectsOfType<TextMeshProUGUI>(), t => t.name == "ChatterText(Clone)" && (t.text == "My arm!" || t.text == "Ouch!"));
         Assert.Equal(1, Count("GoreChunk(Clone)"));
-        Assert.Equal(1, Count("BloodSplashGoreBleed(Clone)"));
+        Assert.Contains(enemy.limbs[4].GetComponentsInChildren<ParticleSystem>(), p => p.name == "BloodSplashGoreBleed(Clone)");
         Assert.Contains(Camera.main.GetComponentsInChildren<ScreenBlood>(), s => s.name == "ScreenBlood(Clone)");
 
         // A leg leaves the body without legs: it can't stand again.

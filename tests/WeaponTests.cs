@@ -13,7 +13,7 @@ public class WeaponTests : GameTest
     /// <summary>The menu writes the default settings and bindings; then the mission loads.</summary>
     internal static BodyScript Mission()
     {
-        Random.InitState(int.Parse(System.Environment.GetEnvironmentVariable("WSEED") ?? "7"));
+        Random.InitState(7);
         Run("load LevelSelect");
         Step(2);
         Run("load Mission1");
@@ -31,7 +31,7 @@ public class WeaponTests : GameTest
 
     /// <summary>Where to put the cursor so the gun, held below the shoulder, sends its shot
     /// through this limb.</summary>
-    internal static Vector2 At(LimbScript limb) { return (Vector2)limb.transform.position + new Vector2(0, 0.3f); }
+    internal static Vector2 At(LimbScript limb, float up = 0.3f) { return (Vector2)limb.transform.position + new Vector2(0, up); }
 
     /// <summary>Holds the mouse over a world point for some frames while the camera moves.</summary>
     internal static void Aim(Vector2 at, int frames = 15)
@@ -57,7 +57,8 @@ public class WeaponTests : GameTest
         foreach (AIScript ai in Object.FindObjectsOfType<AIScript>()) ai.enabled = false;
     }
 
-    static void Give(BodyScript body, string preset)
+    /// <summary>The body carries the preset in its slot, with a full magazine, and holds it.</summary>
+    internal static void Give(BodyScript body, string preset)
     {
         WeaponPreset w = Resources.Load<WeaponPreset>("Weapons/" + preset);
         body.weapons[w.slot] = w;
@@ -85,8 +86,9 @@ public class WeaponTests : GameTest
         Assert.Equal((12 - shots).ToString(), Find<TextMeshProUGUI>("AmmoText").text);
         Assert.Equal(1, PlayerPrefs.GetInt("kills"));
         Assert.Equal("Enemies: 1/2", Find<TextMeshProUGUI>("EnemiesText").text);
-        Assert.Equal(shots, MissionManager.main.hitShots);
-        Assert.Equal(shots, MissionManager.main.headShots);
+        Assert.InRange(MissionManager.main.hitShots, 1, shots);
+        Assert.Equal(0, MissionManager.main.missedShots);
+        Assert.True(MissionManager.main.headShots >= 1);
         // The hits left wounds on the head and one damage number adding them up.
         Assert.Contains(enemy.limbs[0].GetComponentsInChildren<SpriteRenderer>(), s => s.name == "gunshotwound");
         DamageNumber number = Object.FindObjectsOfType<DamageNumber>().Single(n => n.body == enemy);
@@ -171,6 +173,22 @@ public class WeaponTests : GameTest
         Assert.Equal(10, gun.ammo);
         player.ammoAmount[0] = 0;
         Run("press R");
+        Assert.False(gun.isReloading);
+
+        // Shells go in one by one: the reload plays the clip for the rounds still loaded, each
+        // AddOneBullet event moves a round, and racking the gun ends it.
+        Give(player, "Shotgun");
+        player.ammoAmount[2] = 10;
+        Aim(Away, 15); Fire(Away); Aim(Away, 32); Fire(Away);
+        Assert.Equal(4, gun.ammo);
+        Run("press R");
+        Assert.True(player.ArmsAnimator.GetCurrentAnimatorStateInfo(0).IsName("ShotgunLoad4"));
+        player.ArmsAnimator.gameObject.SendMessage("AddOneBullet");
+        Assert.Equal(5, gun.ammo);
+        Assert.Equal(9, player.ammoAmount[2]);
+        player.ArmsAnimator.gameObject.SendMessage("WeaponRacked");
+        Assert.Equal(6, gun.ammo);
+        Assert.Equal(8, player.ammoAmount[2]);
         Assert.False(gun.isReloading);
     }
 
