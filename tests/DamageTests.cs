@@ -43,7 +43,7 @@ public class DamageTests : GameTest
         // A shotgun's pellets to the head fill its dismember damage past its limit: it comes off.
         WeaponTests.Give(player, "Shotgun");
         Vector2 at = WeaponTests.At(head, 0.15f);
-        WeaponTests.Aim(at);
+        Aim(at);
         WeaponTests.Fire(at);
         Step();
         Assert.True(neck == null);
@@ -95,7 +95,7 @@ public class DamageTests : GameTest
         WeaponTests.StillEnemies();
         BodyScript enemy = WeaponTests.EnemyInFront(player);
         WeaponPreset gun = enemy.weapon.stats;
-        WeaponTests.Aim(enemy.transform.position);
+        Aim(enemy.transform.position);
         // Its shot that hits the player hard cracks the screen.
         float health = player.health;
         if (enemy.isRight) enemy.SwitchDir(true);

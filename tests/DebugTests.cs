@@ -28,16 +28,6 @@ public class DebugTests : GameTest
     static readonly KeyCode[] Konami = { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.B, KeyCode.A };
     static readonly KeyCode[] Observer = { KeyCode.O, KeyCode.B, KeyCode.S, KeyCode.E, KeyCode.R, KeyCode.V, KeyCode.E };
 
-    static string Console(Action action)
-    {
-        TextWriter old = System.Console.Out;
-        StringWriter w = new StringWriter();
-        System.Console.SetOut(w);
-        try { action(); }
-        finally { System.Console.SetOut(old); }
-        return w.ToString();
-    }
-
     [Fact]
     public void EndSpaceTurnsOnDebugModeAndEachDebugKeyWorks()
     {

@@ -15,15 +15,6 @@ public class ExplosiveTests : GameTest
         return PlayerScript.player.bodyScript;
     }
 
-    static void Aim(Vector2 at, int frames)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            Host.MouseWorld(at);
-            Step();
-        }
-    }
-
     static BodyScript EnemyNear(float x)
     {
         return Object.FindObjectsOfType<AIScript>().Select(a => a.body).OrderBy(b => Mathf.Abs(b.transform.position.x - x)).First();

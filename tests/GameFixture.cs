@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -23,6 +25,27 @@ public abstract class GameTest : System.IDisposable
         GameObject g = Host.Find(name, true);
         Assert.True(g != null, "no object named " + name);
         return g.GetComponent<T>();
+    }
+
+    /// <summary>Holds the mouse over a world point for some frames while the camera moves.</summary>
+    protected internal static void Aim(Vector2 at, int frames = 15)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Host.MouseWorld(at);
+            Step();
+        }
+    }
+
+    /// <summary>What an action prints to standard output.</summary>
+    protected static string Console(Action action)
+    {
+        TextWriter old = System.Console.Out;
+        StringWriter w = new StringWriter();
+        System.Console.SetOut(w);
+        try { action(); }
+        finally { System.Console.SetOut(old); }
+        return w.ToString();
     }
 
     public void Dispose()

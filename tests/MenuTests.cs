@@ -18,16 +18,6 @@ public class MenuTests : GameTest
 
     static float Y(string name) { return Find<Transform>(name).localPosition.y; }
 
-    static string Console(Action action)
-    {
-        TextWriter old = System.Console.Out;
-        StringWriter w = new StringWriter();
-        System.Console.SetOut(w);
-        try { action(); }
-        finally { System.Console.SetOut(old); }
-        return w.ToString();
-    }
-
     [Fact]
     public void MenuNavigatesWritesSettingsAndReadsThemBack()
     {

@@ -30,16 +30,6 @@ public class MusicTests : GameTest
         return ai;
     }
 
-    static string Console(Action action)
-    {
-        TextWriter old = System.Console.Out;
-        StringWriter w = new StringWriter();
-        System.Console.SetOut(w);
-        try { action(); }
-        finally { System.Console.SetOut(old); }
-        return w.ToString();
-    }
-
     [Fact]
     public void SimpleMusicFollowsTheFightThePlayersStateAndTheFinish()
     {

@@ -35,16 +35,6 @@ public class PauseTests : GameTest
 
     static string Text(string name) { return Find<TextMeshProUGUI>(name).text; }
 
-    static string Console(Action action)
-    {
-        TextWriter old = System.Console.Out;
-        StringWriter w = new StringWriter();
-        System.Console.SetOut(w);
-        try { action(); }
-        finally { System.Console.SetOut(old); }
-        return w.ToString();
-    }
-
     [Fact]
     public void EscapeOpensThePauseMenuWhoseButtonsAndSlidersWork()
     {

@@ -17,16 +17,6 @@ public class PlayerTests : GameTest
         return PlayerScript.player.bodyScript;
     }
 
-    /// <summary>Holds the mouse over a world point for some frames while the camera moves.</summary>
-    static void Aim(Vector2 at, int frames)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            Host.MouseWorld(at);
-            Step();
-        }
-    }
-
     [Fact]
     public void WalksJumpsAndCrouchesOnTheBoundKeys()
     {

@@ -33,16 +33,6 @@ public class WeaponTests : GameTest
     /// through this limb.</summary>
     internal static Vector2 At(LimbScript limb, float up = 0.3f) { return (Vector2)limb.transform.position + new Vector2(0, up); }
 
-    /// <summary>Holds the mouse over a world point for some frames while the camera moves.</summary>
-    internal static void Aim(Vector2 at, int frames = 15)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            Host.MouseWorld(at);
-            Step();
-        }
-    }
-
     /// <summary>One click of the fire button, with the mouse kept on the point.</summary>
     internal static void Fire(Vector2 at)
     {
