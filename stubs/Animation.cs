@@ -94,6 +94,5 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { Find(name, true).floatValue = value; }
         public float GetFloat(string name) { Parameter p = Find(name, false); return p == null ? 0f : p.floatValue; }
         public void SetBool(string name, bool value) { Find(name, true).boolValue = value; }
-        public bool GetBool(string name) { Parameter p = Find(name, false); return p != null && p.boolValue; }
     }
 }

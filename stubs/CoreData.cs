@@ -151,7 +151,6 @@ namespace UnityEngine
             return (Object[])arr;
         }
 
-        public static void UnloadUnusedAssets() { }
     }
 
     /// <summary>Public and [SerializeField] fields as JSON, with Vector2, Vector3 and Color as
@@ -248,8 +247,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get { return Host.sceneOrder.IndexOf(name); } }
-        public bool IsValid() { return name != null; }
     }
 
     internal class AsyncOperationScene : AsyncOperation
@@ -264,13 +261,11 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() { return active; }
         public static void LoadScene(string sceneName) { World.pendingScene = sceneName; }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(Host.sceneOrder[sceneBuildIndex]); }
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             AsyncOperationScene op = new AsyncOperationScene { scene = sceneName, progress = 0.9f };
             World.pendingAsync.Add(op);
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(Host.sceneOrder[sceneBuildIndex]); }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
             public MonoBehaviour target;
             public string method;
             public float at;
-            public float repeat = -1;
         }
 
         internal static List<GameObject> objects = new List<GameObject>();
@@ -91,7 +90,7 @@ namespace UnityEngine
             {
                 if (inv.at > Time.time + 1e-5f) continue;
                 if (!inv.target || !inv.target.go.activeInHierarchy) { invokes.Remove(inv); continue; }
-                if (inv.repeat > 0) inv.at += inv.repeat; else invokes.Remove(inv);
+                invokes.Remove(inv);
                 Messages.Send(inv.target, inv.method);
             }
             foreach (MonoBehaviour mb in Live<MonoBehaviour>())
@@ -267,8 +266,6 @@ namespace UnityEngine
         public override bool keepWaiting { get { return Time.unscaledTime < until - 1e-5f; } }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
     {

@@ -10,7 +10,6 @@ namespace UnityEngine
     public static class Host
     {
         internal static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        internal static List<string> sceneOrder = new List<string>();
 
         /// <summary>Every error and exception logged since the last Reset.</summary>
         public static readonly List<string> Errors = new List<string>();
@@ -19,7 +18,6 @@ namespace UnityEngine
         public static void Scene(string name, Action builder)
         {
             scenes[name] = builder;
-            if (!sceneOrder.Contains(name)) sceneOrder.Add(name);
         }
 
         /// <summary>Registers a prefab under a Resources path; it is built on first load, as an

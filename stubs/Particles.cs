@@ -77,7 +77,6 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem system) { m_System = system; }
 
             public MinMaxCurve rateOverTime { get { return m_System.m_RateOverTime; } set { m_System.m_RateOverTime = value; } }
-            public int burstCount { get { return m_System.m_Bursts.Count; } }
             public Burst GetBurst(int index) { return m_System.m_Bursts[index]; }
             /// <summary>Sets the burst at index, adding bursts up to it if there are fewer.</summary>
             public void SetBurst(int index, Burst burst)
@@ -92,8 +91,6 @@ namespace UnityEngine
             ParticleSystem m_System;
             internal TextureSheetAnimationModule(ParticleSystem system) { m_System = system; }
 
-            public int spriteCount { get { return m_System.m_Sprites.Count; } }
-            public Sprite GetSprite(int index) { return m_System.m_Sprites[index]; }
             /// <summary>Sets the sprite at index, adding slots up to it if there are fewer.</summary>
             public void SetSprite(int index, Sprite sprite)
             {

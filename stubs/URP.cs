@@ -91,7 +91,6 @@ namespace UnityEngine.U2D
         public void InsertPointAt(int index, Vector3 point) { m_Positions.Insert(index, point); m_Modes.Insert(index, ShapeTangentMode.Linear); }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
         public void SetTangentMode(int index, ShapeTangentMode mode) { m_Modes[index] = mode; }
-        public ShapeTangentMode GetTangentMode(int index) { return m_Modes[index]; }
     }
 
     public class SpriteShapeController : MonoBehaviour
