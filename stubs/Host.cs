@@ -24,7 +24,8 @@ namespace UnityEngine
         /// inactive asset that only Instantiate copies.</summary>
         public static void Prefab(string path, Func<GameObject> builder) { Resources.prefabBuilders[path] = builder; }
 
-        /// <summary>Forgets every object, pref, time and input, for a fresh run.</summary>
+        /// <summary>Forgets every object, pref, time and input, and seeds Random, for a fresh and
+        /// repeatable run.</summary>
         public static void Reset()
         {
             foreach (GameObject g in World.objects.ToArray()) g.keepOnLoad = false;
@@ -38,6 +39,7 @@ namespace UnityEngine
             PlayerPrefs.values.Clear();
             GUIUtility.systemCopyBuffer = "";
             Time.Reset();
+            Random.InitState(0);
             Input.Reset();
             Physics2D.gravity = new Vector2(0, -9.81f);
             Application.ClearListeners();
