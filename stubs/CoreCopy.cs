@@ -155,7 +155,7 @@ namespace UnityEngine
             GameObject root = clones[0];
             root.name = source.name + "(Clone)";
             Transform rt = root.transform;
-            typeof(Transform).GetField("m_Parent", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(rt, null);
+            rt.m_Parent = null;
             World.objects.AddRange(clones);
             if (parent != null) rt.SetParent(parent, false);
             if (position.HasValue) { rt.position = position.Value; rt.rotation = rotation.Value; }

@@ -19,15 +19,20 @@ namespace UnityEngine
 
         internal static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
 
+        /// <summary>Builds objects as assets: kept out of the scene, with no lifecycle.</summary>
+        static GameObject AsAsset(Func<GameObject> build)
+        {
+            bool was = World.buildingAsset;
+            World.buildingAsset = true;
+            try { return build(); }
+            finally { World.buildingAsset = was; }
+        }
+
         static GameObject Prefab(string path)
         {
             if (loaded.TryGetValue("prefab:" + path, out Object o)) return (GameObject)o;
             if (!prefabBuilders.TryGetValue(path, out Func<GameObject> build)) return null;
-            bool was = World.buildingAsset;
-            World.buildingAsset = true;
-            GameObject go;
-            try { go = build(); }
-            finally { World.buildingAsset = was; }
+            GameObject go = AsAsset(build);
             go.name = path.Substring(path.LastIndexOf('/') + 1);
             loaded["prefab:" + path] = go;
             return go;
@@ -41,12 +46,10 @@ namespace UnityEngine
             Object result = null;
             if (type.IsAssignableFrom(typeof(TextAsset)) && File.Exists(file + ".txt"))
                 result = new TextAsset(File.ReadAllText(file + ".txt"));
-            else if (File.Exists(file + ".json") && (typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(Object)))
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && File.Exists(file + ".json"))
             {
                 string json = File.ReadAllText(file + ".json");
-                Type soType = type;
-                if (!typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract) return null;
-                ScriptableObject so = ScriptableObject.CreateInstance(soType);
+                ScriptableObject so = ScriptableObject.CreateInstance(type);
                 JsonUtility.FromJsonOverwrite(json, so);
                 LinkAssets((JsonObject)JsonNode.Parse(json), so);
                 result = so;
@@ -94,13 +97,7 @@ namespace UnityEngine
             string key = "art:" + path + ":" + type.Name;
             if (loaded.TryGetValue(key, out Object o)) return o;
             Object result;
-            if (type == typeof(GameObject))
-            {
-                bool was = World.buildingAsset;
-                World.buildingAsset = true;
-                result = new GameObject(Path.GetFileName(path));
-                World.buildingAsset = was;
-            }
+            if (type == typeof(GameObject)) result = AsAsset(() => new GameObject(Path.GetFileName(path)));
             else result = (Object)Activator.CreateInstance(type, true);
             result.name = Path.GetFileName(path);
             return loaded[key] = result;

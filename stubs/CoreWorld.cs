@@ -58,7 +58,7 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (MonoBehaviour mb in Live<MonoBehaviour>().OrderBy(ExecutionOrder))
+            foreach (MonoBehaviour mb in Live<MonoBehaviour>().Where(m => !m.started).OrderBy(ExecutionOrder))
             {
                 if (mb.started || !mb.awoken || !mb.enabled || mb.destroyed || !mb.go.activeInHierarchy) continue;
                 mb.started = true;
@@ -238,7 +238,6 @@ namespace UnityEngine
                 if (y is WaitForSecondsRealtime wr) wr.until = Time.unscaledTime + wr.seconds;
                 if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { stack.Push(nested); continue; }
                 waiting = y;
-                if (y is Coroutine || y is AsyncOperation || y is CustomYieldInstruction) { if (Waiting()) return; waiting = null; return; }
                 return;
             }
             done = true;
