@@ -170,8 +170,8 @@ public static partial class Scenes
             limb.animBody = animT;
             limb.limbType = (int)spec[i].type;
             limb.isCritical = i == 0;
-            // Arms, head and upper torso go limp in half control; legs and torso keep their pose.
-            limb.stopOnHalfControl = i <= 7;
+            // Arms, head and both torsos go limp in half control; the legs keep their pose.
+            limb.stopOnHalfControl = i <= 8;
             g.AddComponent<DismemberPasser>();
             limbs[i] = limb;
         }
@@ -182,6 +182,8 @@ public static partial class Scenes
                 objs[i].GetComponent<HingeJoint2D>().connectedBody = objs[spec[i].joint].GetComponent<Rigidbody2D>();
             }
         }
+        // The body follows its ragdoll: held to the torso once that is simulated (out of full control).
+        bodyObj.AddComponent<HingeJoint2D>().connectedBody = objs[8].GetComponent<Rigidbody2D>();
         // The four parts that can come off, each with the limbs it takes and the joint it breaks:
         // head (lethal), upper torso (lethal), the back arm and the front arm, the back leg and
         // the front leg. The HUD's limb icons show 0, 1, 2 and 9.
@@ -246,6 +248,8 @@ public static partial class Scenes
         body.runForce = runForce;
         body.jumpForce = jumpForce * rb.mass / 8f;
         body.flipSpeed = 1;
+        // No flip under way: a body placed just above the ground lands on its feet.
+        body.flipTime = -1;
         body.slowdownMult = 0.8f;
         body.swimSpeed = swimSpeed;
         body.oxygenUseMult = oxygenUse;
@@ -416,12 +420,23 @@ public static partial class Scenes
 
     static VehiclePart KartPart(string name, Transform parent, Vector2 at, Vector2 size, bool wheel)
     {
-        GameObject g = Obj(name, parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
+        GameObject g = Obj(name, parent, typeof(SpriteRenderer), typeof(Rigidbody2D));
         g.layer = 6;
         g.transform.localPosition = at;
         g.GetComponent<SpriteRenderer>().sprite = Art("Vehicles/GoKart" + name);
-        g.GetComponent<BoxCollider2D>().size = size;
-        g.GetComponent<Rigidbody2D>().mass = wheel ? 2 : 20;
+        Rigidbody2D rb = g.GetComponent<Rigidbody2D>();
+        rb.mass = wheel ? 2 : 20;
+        if (wheel)
+        {
+            // A round wheel on an axle of the chassis: spun by VehicleBase, it rolls the kart.
+            g.AddComponent<CircleCollider2D>().radius = size.x / 2;
+            g.AddComponent<HingeJoint2D>().connectedBody = parent.Find("Chassis").GetComponent<Rigidbody2D>();
+        }
+        else
+        {
+            g.AddComponent<BoxCollider2D>().size = size;
+            rb.freezeRotation = true;
+        }
         VehiclePart part = g.AddComponent<VehiclePart>();
         part.isWheel = wheel;
         part.health = wheel ? 150 : 300;
@@ -798,10 +813,11 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// "Mission1": a street 80 units long. The player starts at x 0. Behind, to the left: a
+    /// "Mission1": a street 90 units long. The player starts at x 0. Behind, to the left: a
     /// button (x -3) that opens a door (x -6), and a go-kart (x -9). Ahead: a crate (x 3), a
-    /// knee-high ledge (x 8), a pool of water (x 13), two enemies (x 24 and 34), and at x 60 a zone
-    /// that activates the SpecialTrigger that finishes the mission.
+    /// knee-high ledge (x 8), a pool of water 3 deep that cuts the street (x 11 to 15), two
+    /// enemies (x 18 and 34), and at x 60 a zone that activates the SpecialTrigger that finishes
+    /// the mission.
     /// </summary>
     static void BuildMission1()
     {
@@ -809,9 +825,14 @@ public static partial class Scenes
         // select at the next mission (index 1).
         GameParts parts = GameBase(new Vector2(0, 0.8f), 1, 1);
         Add<UnityEngine.Experimental.Rendering.Universal.Light2D>("Global Light 2D");
-        Ground("Street", new Vector2(30, -0.5f), new Vector2(90, 1));
+        Ground("Street", new Vector2(-2, -0.5f), new Vector2(26, 1));
+        Ground("StreetFar", new Vector2(45, -0.5f), new Vector2(60, 1));
         Ground("WallLeft", new Vector2(-15.5f, 4), new Vector2(1, 10));
         Ground("Ledge", new Vector2(8.5f, 0.5f), new Vector2(2, 1));
+        // The pool between the two streets: 3 deep, its water level with the street.
+        Ground("PoolFloor", new Vector2(13, -3.5f), new Vector2(6, 1));
+        Ground("PoolWallLeft", new Vector2(10.5f, -2), new Vector2(1, 3));
+        Ground("PoolWallRight", new Vector2(15.5f, -2), new Vector2(1, 3));
 
         GameObject button = Place("Obstacles/Button", new Vector2(-3, 0.6f));
         button.GetComponent<ButtonScript>().id = 2;
@@ -821,9 +842,10 @@ public static partial class Scenes
         Place("Obstacles/Crate", new Vector2(3, 0.5f));
         ExplosivesYard();
         CombatYard();
-        GameObject water = Place("Building/Water", new Vector2(13, 1.5f));
+        GameObject water = Place("Building/Water", new Vector2(13, -1.5f));
         water.GetComponent<SpriteRenderer>().size = new Vector2(4, 3);
         water.GetComponent<BoxCollider2D>().size = new Vector2(4, 3);
+        water.GetComponent<BuoyancyEffector2D>().surfaceLevel = 1.5f;
 
         Enemy("Enemies/Enemy", new Vector2(18, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(34, 0.8f));

@@ -138,7 +138,11 @@ public static class PartPrefabs
         g.tag = "Water";
         Sprite(g, "Building/Water", true).color = new Color(0.3f, 0.5f, 1f, 0.5f);
         TiledBox(g, true);
-        g.AddComponent<BuoyancyEffector2D>();
+        // Water as dense as a body: what is in it neither sinks nor rises, and slows down.
+        BuoyancyEffector2D buoyancy = g.AddComponent<BuoyancyEffector2D>();
+        buoyancy.density = 1;
+        buoyancy.linearDrag = 3;
+        buoyancy.angularDrag = 3;
         WaterScript water = g.AddComponent<WaterScript>();
         GameObject splash = Scenes.Obj("WaterSplash", null, typeof(ParticleSystem));
         water.SplashObject = splash;
@@ -258,13 +262,13 @@ public static class PartPrefabs
         return g;
     }
 
-    /// <summary>The saw spins on a kinematic body; its sparks are child(0).</summary>
+    /// <summary>The saw, a round blade, spins on a kinematic body; its sparks are child(0).</summary>
     static GameObject Saw()
     {
         GameObject g = Scenes.Obj("Saw");
         g.layer = Ground;
         Sprite(g, "Obstacles/Saw", false);
-        g.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+        g.AddComponent<CircleCollider2D>().radius = 1;
         g.AddComponent<Rigidbody2D>().isKinematic = true;
         Scenes.Obj("Sparks", g.transform, typeof(ParticleSystem));
         SawScript saw = g.AddComponent<SawScript>();

@@ -22,6 +22,7 @@ public static partial class Scenes
 
     public static void Register()
     {
+        CollisionMatrix();
         Scene(First, BuildFirst);
         Host.Prefab("Base/SceneLoader", BuildSceneLoader);
         RegisterMenu();
@@ -32,6 +33,21 @@ public static partial class Scenes
         RegisterOverlays();
         RegisterVehicles();
         RegisterCombat();
+    }
+
+    /// <summary>
+    /// The project's layer collision matrix: ragdoll limbs (Entity) pass through each other, and
+    /// weapons lying about (DropWeapon) and decor (Cosmetic) touch only the Ground.
+    /// </summary>
+    static void CollisionMatrix()
+    {
+        const int Ground = 6, Entity = 7, DropWeapon = 9, Cosmetic = 10;
+        Physics2D.IgnoreLayerCollision(Entity, Entity);
+        for (int layer = 0; layer < 32; layer++)
+        {
+            Physics2D.IgnoreLayerCollision(DropWeapon, layer, layer != Ground);
+            Physics2D.IgnoreLayerCollision(Cosmetic, layer, layer != Ground);
+        }
     }
 
     static partial void RegisterMenu();

@@ -62,13 +62,13 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The mission's explosives: a drone hovering above the start; an explosive barrel and a crate
-    /// on a shelf beside the first enemy; past the second enemy a crate under snow and a mini-crate
-    /// spawner.
+    /// The mission's explosives: a drone hovering before the end (x 50); an explosive barrel and
+    /// a crate on a shelf beside the first enemy; past the second enemy a crate under snow and a
+    /// mini-crate spawner low enough that its crates land whole.
     /// </summary>
     static void ExplosivesYard()
     {
-        Place("Enemies/Drone", new Vector2(5, 6));
+        Place("Enemies/Drone", new Vector2(50, 6));
         Ground("Shelf", new Vector2(20.6f, 3), new Vector2(2, 0.4f));
         Place("Obstacles/ExplosiveBarrel", new Vector2(19.9f, 3.8f));
         Place("Obstacles/Crate", new Vector2(21.1f, 3.7f)).name = "ShelfCrate";
@@ -77,6 +77,6 @@ public static partial class Scenes
         GameObject snow = Obj("Snow", snowy.transform, typeof(SpriteRenderer), typeof(SnowyObject));
         snow.transform.localPosition = new Vector3(0, 0.5f);
         snow.GetComponent<SpriteRenderer>().sprite = Art("Sprites/Obstacles/CrateSnow");
-        Place("Obstacles/MiniCrateSpawner", new Vector2(40, 3.5f)).GetComponent<MiniCrateSpawner>().spawnCool = 2;
+        Place("Obstacles/MiniCrateSpawner", new Vector2(40, 1.2f)).GetComponent<MiniCrateSpawner>().spawnCool = 2;
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: 2D physics, plain queries over collider shapes, no simulation.
+// Stand-in for the Unity engine: 2D physics, plain queries over collider shapes and a plain step:
+// gravity, contacts by bounds, joints, water. No rotation response, no restitution.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -63,7 +64,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A body: keeps its values; Physics2D.Simulate moves it by its velocity.</summary>
+    /// <summary>A body: Physics2D.Simulate moves it by its velocity, with gravity when it is dynamic.</summary>
     public class Rigidbody2D : Component
     {
         Vector2 m_Velocity;
@@ -143,10 +144,12 @@ namespace UnityEngine
 
         /// <summary>
         /// Rotational inertia: that of the world-size box of a BoxCollider2D on the same object,
-        /// or the mass alone when there is none.
+        /// or the disc of a CircleCollider2D, or the mass alone when there is neither.
         /// </summary>
         float Inertia()
         {
+            CircleCollider2D circle = GetComponent<CircleCollider2D>();
+            if (circle != null && circle.WorldRadius() > 0f) return m_Mass * circle.WorldRadius() * circle.WorldRadius() / 2f;
             BoxCollider2D box = GetComponent<BoxCollider2D>();
             if (box != null)
             {
@@ -166,17 +169,37 @@ namespace UnityEngine
             if ((m_Constraints & RigidbodyConstraints2D.FreezeRotation) != 0) m_AngularVelocity = 0f;
         }
 
-        /// <summary>One step: position by velocity and rotation by angular velocity, nothing else.</summary>
+        /// <summary>Simulated and not kinematic: moved by forces, gravity and contacts.</summary>
+        internal bool isDynamic { get { return m_Simulated && !m_IsKinematic; } }
+
+        /// <summary>One step: a dynamic body gains gravity, then position by velocity and rotation by angular velocity.</summary>
         internal void Step(float dt)
         {
+            if (!m_IsKinematic)
+                m_Velocity = new Vector2(m_Velocity.x + Physics2D.gravity.x * m_GravityScale * dt, m_Velocity.y + Physics2D.gravity.y * m_GravityScale * dt);
             ApplyConstraints();
-            if (m_Velocity.x != 0f || m_Velocity.y != 0f)
+            Move(new Vector2(m_Velocity.x * dt, m_Velocity.y * dt), m_AngularVelocity * dt);
+        }
+
+        /// <summary>
+        /// Moves the body's transform by delta and turns it by turn degrees. The simulated bodies
+        /// under it keep their world pose: each body's pose is its own.
+        /// </summary>
+        internal void Move(Vector2 delta, float turn = 0f)
+        {
+            if (delta.x == 0f && delta.y == 0f && turn == 0f) return;
+            List<(Transform t, Vector3 p, Quaternion r)> held = new List<(Transform, Vector3, Quaternion)>();
+            foreach (Rigidbody2D child in GetComponentsInChildren<Rigidbody2D>())
+                if (!ReferenceEquals(child, this) && child.m_Simulated)
+                    held.Add((child.transform, child.transform.position, child.transform.rotation));
+            Vector3 p = transform.position;
+            transform.position = new Vector3(p.x + delta.x, p.y + delta.y, p.z);
+            if (turn != 0f) rotation = rotation + turn;
+            foreach ((Transform t, Vector3 pos, Quaternion rot) in held)
             {
-                Vector3 p = transform.position;
-                transform.position = new Vector3(p.x + m_Velocity.x * dt, p.y + m_Velocity.y * dt, p.z);
+                t.position = pos;
+                t.rotation = rot;
             }
-            if (m_AngularVelocity != 0f)
-                rotation = rotation + m_AngularVelocity * dt;
         }
     }
 
@@ -276,6 +299,26 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A circle: a point grown by its radius. On the ground a spinning one rolls.</summary>
+    public class CircleCollider2D : Collider2D
+    {
+        float m_Radius = 0.5f;
+
+        public float radius { get { return m_Radius; } set { m_Radius = value; } }
+
+        /// <summary>The radius in the world, by the larger scale axis.</summary>
+        internal float WorldRadius()
+        {
+            Vector3 s = transform.lossyScale;
+            return Math.Abs(m_Radius) * Math.Max(Math.Abs(s.x), Math.Abs(s.y));
+        }
+
+        internal override PhysicsShape2D WorldShape()
+        {
+            return new PhysicsShape2D(new Vector2[] { transform.TransformPoint(offset) }, WorldRadius());
+        }
+    }
+
     /// <summary>A 3D collider: holds its values.</summary>
     public class Collider : Component { }
 
@@ -293,7 +336,11 @@ namespace UnityEngine
         public float max { get { return m_Max; } set { m_Max = value; } }
     }
 
-    /// <summary>Joints hold their values; nothing is solved and nothing breaks.</summary>
+    /// <summary>
+    /// A joint on a body. Each step an enabled HingeJoint2D or FixedJoint2D whose bodies are
+    /// simulated pulls the two together (Physics2D.Simulate); a destroyed or disabled one lets go.
+    /// Nothing breaks by force, and the other kinds hold their values.
+    /// </summary>
     public class Joint2D : Behaviour
     {
         Rigidbody2D m_ConnectedBody;
@@ -303,17 +350,25 @@ namespace UnityEngine
         public float breakForce { get { return m_BreakForce; } set { m_BreakForce = value; } }
     }
 
+    /// <summary>
+    /// Holds the anchor (in the body's space) onto the connected anchor (in the connected body's
+    /// space, or the world's without one). With autoConfigureConnectedAnchor, the connected anchor
+    /// is set where the anchor is when the joint first acts.
+    /// </summary>
     public class AnchoredJoint2D : Joint2D
     {
         Vector2 m_Anchor;
         Vector2 m_ConnectedAnchor;
         bool m_AutoConfigureConnectedAnchor = true;
+        [NonSerialized] internal bool configured;
+        [NonSerialized] internal float relativeAngle;
 
         public Vector2 anchor { get { return m_Anchor; } set { m_Anchor = value; } }
         public Vector2 connectedAnchor { get { return m_ConnectedAnchor; } set { m_ConnectedAnchor = value; } }
         public bool autoConfigureConnectedAnchor { get { return m_AutoConfigureConnectedAnchor; } set { m_AutoConfigureConnectedAnchor = value; } }
     }
 
+    /// <summary>The limits hold their values: the stand-in turns nothing by contact.</summary>
     public class HingeJoint2D : AnchoredJoint2D
     {
         bool m_UseLimits;
@@ -323,6 +378,7 @@ namespace UnityEngine
         public JointAngleLimits2D limits { get { return m_Limits; } set { m_Limits = value; } }
     }
 
+    /// <summary>Also holds the angle between the two bodies; frequency and damping hold their values.</summary>
     public class FixedJoint2D : AnchoredJoint2D
     {
         float m_Frequency;
@@ -336,10 +392,21 @@ namespace UnityEngine
 
     public class Effector2D : Behaviour { }
 
+    /// <summary>
+    /// Water, on a trigger: a dynamic body whose position is below the surface (surfaceLevel above
+    /// the effector's position) is pushed up against gravity by density, and slowed by the drags.
+    /// </summary>
     public class BuoyancyEffector2D : Effector2D
     {
         float m_SurfaceLevel;
+        float m_Density = 1f;
+        float m_LinearDrag = 1f;
+        float m_AngularDrag = 1f;
+
         public float surfaceLevel { get { return m_SurfaceLevel; } set { m_SurfaceLevel = value; } }
+        public float density { get { return m_Density; } set { m_Density = value; } }
+        public float linearDrag { get { return m_LinearDrag; } set { m_LinearDrag = value; } }
+        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
     }
 
     public struct RaycastHit2D
@@ -386,10 +453,7 @@ namespace UnityEngine
         public Vector2 normal { get { return m_Normal; } }
     }
 
-    /// <summary>
-    /// What OnCollisionEnter2D/Stay2D receive. No simulation makes these: the host builds one and
-    /// calls the message as the engine would.
-    /// </summary>
+    /// <summary>What OnCollisionEnter2D/Stay2D/Exit2D receive; the step makes one for each side.</summary>
     public class Collision2D
     {
         readonly Collider2D m_Collider;
@@ -432,12 +496,14 @@ namespace UnityEngine
         /// <summary>Shapes this close count as touching (Unity's default contact offset).</summary>
         internal const float ContactOffset = 0.01f;
 
-        /// <summary>A value only: nothing falls.</summary>
+        /// <summary>What a dynamic body gains each second, times its gravityScale.</summary>
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
         /// <summary>The pairs told to ignore each other, and the trigger pairs overlapping at the last step.</summary>
         static readonly HashSet<ColliderPair> s_Ignored = new HashSet<ColliderPair>();
         static List<ColliderPair> s_Overlaps = new List<ColliderPair>();
+        static HashSet<ColliderPair> s_Contacts = new HashSet<ColliderPair>();
+        static readonly int[] s_IgnoredLayers = new int[32];
 
         // ---- queries ----
 
@@ -552,11 +618,28 @@ namespace UnityEngine
             else s_Ignored.Remove(pair);
         }
 
+        /// <summary>The layer collision matrix, a project setting: whether two layers ignore each other.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) throw new ArgumentOutOfRangeException(nameof(layer1), "Layers are 0 to 31.");
+            if (ignore) { s_IgnoredLayers[layer1] |= 1 << layer2; s_IgnoredLayers[layer2] |= 1 << layer1; }
+            else { s_IgnoredLayers[layer1] &= ~(1 << layer2); s_IgnoredLayers[layer2] &= ~(1 << layer1); }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return (s_IgnoredLayers[layer1 & 31] & (1 << (layer2 & 31))) != 0;
+        }
+
         // ---- the step ----
 
+        /// <summary>Unity's friction when a collider has no material.</summary>
+        const float Friction = 0.4f;
+
         /// <summary>
-        /// One fixed step: simulated bodies, kinematic ones included, move by their velocity (no
-        /// gravity, no collision response), then trigger messages go out for the pairs whose bounds
+        /// One fixed step: simulated bodies move (dynamic ones with gravity), water pushes up what
+        /// is in it, joints pull their bodies together, touching colliders are separated with
+        /// their collision messages, then trigger messages go out for the pairs whose bounds
         /// overlap.
         /// </summary>
         internal static void Simulate(float dt)
@@ -566,7 +649,227 @@ namespace UnityEngine
                     rb.Step(dt);
 
             s_Ignored.RemoveWhere(p => p.a == null || p.b == null);
+            Buoyancy(dt);
+            // Joints and contacts are solved in turn a few times, so that a chain of bodies resting
+            // on the ground ends up both joined and out of the ground.
+            AnchoredJoint2D[] joints = Object.FindObjectsOfType<AnchoredJoint2D>();
+            List<Contact> contacts = new List<Contact>();
+            HashSet<ColliderPair> found = new HashSet<ColliderPair>();
+            for (int i = 0; i < 4; i++)
+            {
+                foreach (AnchoredJoint2D j in joints)
+                    if (j is HingeJoint2D || j is FixedJoint2D) Solve(j);
+                Separate(contacts, found);
+            }
+            SendCollisions(contacts, found);
             UpdateTriggers();
+        }
+
+        /// <summary>
+        /// Pulls an enabled joint's anchor onto its connected anchor: the two bodies share the move
+        /// by mass (a body that is not dynamic does not move) and then move together.
+        /// </summary>
+        static void Solve(AnchoredJoint2D j)
+        {
+            if (j == null || !j.enabled) return;
+            Rigidbody2D a = j.GetComponent<Rigidbody2D>();
+            Rigidbody2D b = j.connectedBody;
+            if (a == null || !a.simulated) return;
+            if ((object)b != null && (b == null || !b.simulated || !b.gameObject.activeInHierarchy)) return;
+            if (!j.configured)
+            {
+                j.configured = true;
+                if (j.autoConfigureConnectedAnchor)
+                {
+                    Vector3 at = a.transform.TransformPoint(j.anchor);
+                    j.connectedAnchor = b != null ? (Vector2)b.transform.InverseTransformPoint(at) : (Vector2)at;
+                }
+                j.relativeAngle = a.rotation - (b != null ? b.rotation : 0f);
+            }
+            float wa = a.isDynamic && a.mass > 0f ? 1f / a.mass : 0f;
+            float wb = b != null && b.isDynamic && b.mass > 0f ? 1f / b.mass : 0f;
+            if (wa + wb <= 0f) return;
+            Vector2 pa = a.transform.TransformPoint(j.anchor);
+            Vector2 pb = b != null ? (Vector2)b.transform.TransformPoint(j.connectedAnchor) : j.connectedAnchor;
+            Vector2 d = pb - pa;
+            a.Move(d * (wa / (wa + wb)));
+            if (b != null) b.Move(-d * (wb / (wa + wb)));
+            Vector2 vb = b != null ? b.velocity : Vector2.zero;
+            Vector2 v = wb == 0f ? vb : wa == 0f ? a.velocity : (a.velocity * a.mass + vb * b.mass) / (a.mass + b.mass);
+            if (wa > 0f) a.velocity = v;
+            if (wb > 0f) b.velocity = v;
+            if (j is FixedJoint2D)
+            {
+                float angle = (b != null ? b.rotation : 0f) + j.relativeAngle;
+                if (wa > 0f) { a.Move(Vector2.zero, Turn(a.rotation, angle)); a.angularVelocity = b != null ? b.angularVelocity : 0f; }
+                else b.Move(Vector2.zero, Turn(b.rotation, a.rotation - j.relativeAngle));
+            }
+        }
+
+        /// <summary>The shortest turn from one angle to another, in degrees.</summary>
+        static float Turn(float from, float to)
+        {
+            float d = (to - from) % 360f;
+            if (d > 180f) d -= 360f;
+            if (d < -180f) d += 360f;
+            return d;
+        }
+
+        /// <summary>Each water trigger pushes up and slows the dynamic bodies whose position is below its surface.</summary>
+        static void Buoyancy(float dt)
+        {
+            foreach (BuoyancyEffector2D water in Object.FindObjectsOfType<BuoyancyEffector2D>())
+            {
+                Collider2D area = water.GetComponent<Collider2D>();
+                if (!water.enabled || area == null || !area.isTrigger || !area.IsLive()) continue;
+                float surface = water.transform.position.y + water.surfaceLevel;
+                HashSet<Rigidbody2D> done = new HashSet<Rigidbody2D>();
+                PhysicsShape2D shape = area.WorldShape();
+                foreach (Collider2D c in LiveColliders())
+                {
+                    Rigidbody2D rb = c.attachedRigidbody;
+                    if (c.isTrigger || rb == null || !rb.isDynamic || !done.Add(rb)) continue;
+                    Vector2 at = rb.position;
+                    if (at.y > surface || PhysicsShape2D.DistanceToPoint(shape, at) > 0f || !CanInteract(area, null, c, rb)) continue;
+                    Vector2 lift = gravity * (-rb.gravityScale * water.density * dt);
+                    float slow = Math.Max(0f, 1f - water.linearDrag * dt);
+                    rb.velocity = (rb.velocity + lift) * slow;
+                    rb.angularVelocity *= Math.Max(0f, 1f - water.angularDrag * dt);
+                }
+            }
+        }
+
+        /// <summary>A contact found this step, kept for its messages.</summary>
+        struct Contact
+        {
+            public Collider2D a, b;
+            public Vector2 relativeVelocity, point, normal;
+        }
+
+        /// <summary>
+        /// Two solid colliders that may touch and whose bounds overlap are separated along the axis
+        /// of least overlap: a dynamic body wholly out of what is not dynamic, two dynamic bodies by
+        /// mass. The velocity into each other is removed (and the spin of what is not round), and friction (Unity's 0.4 with no
+        /// material) slows their sliding by at most 0.4 of that. A spinning circle on the ground rolls
+        /// instead: its speed along the ground is its angular velocity times its radius. A pair is kept the
+        /// first time it is found in a step, with its velocities from before.
+        /// </summary>
+        static void Separate(List<Contact> now, HashSet<ColliderPair> found)
+        {
+            List<Collider2D> live = LiveColliders().FindAll(c => !c.isTrigger);
+            int n = live.Count;
+            Rigidbody2D[] bodies = new Rigidbody2D[n];
+            Vector2[] mins = new Vector2[n], maxs = new Vector2[n];
+            for (int i = 0; i < n; i++)
+            {
+                bodies[i] = live[i].attachedRigidbody;
+                PhysicsShape2D.Bounds(live[i].WorldShape(), out mins[i], out maxs[i]);
+            }
+            for (int i = 0; i < n; i++)
+            {
+                for (int j = i + 1; j < n; j++)
+                {
+                    bool dynA = bodies[i] != null && bodies[i].isDynamic, dynB = bodies[j] != null && bodies[j].isDynamic;
+                    if (!dynA && !dynB) continue;
+                    float ox = Math.Min(maxs[i].x, maxs[j].x) - Math.Max(mins[i].x, mins[j].x);
+                    float oy = Math.Min(maxs[i].y, maxs[j].y) - Math.Max(mins[i].y, mins[j].y);
+                    if (ox < -ContactOffset || oy < -ContactOffset) continue;
+                    if (!CanInteract(live[i], bodies[i], live[j], bodies[j])) continue;
+
+                    // The normal points from a to b.
+                    Vector2 ca = (mins[i] + maxs[i]) * 0.5f, cb = (mins[j] + maxs[j]) * 0.5f;
+                    Vector2 normal = ox < oy ? new Vector2(cb.x >= ca.x ? 1f : -1f, 0f) : new Vector2(0f, cb.y >= ca.y ? 1f : -1f);
+                    float depth = Math.Min(ox, oy);
+                    Vector2 va = Velocity(bodies[i]), vb = Velocity(bodies[j]);
+                    Vector2 point = new Vector2(
+                        (Math.Max(mins[i].x, mins[j].x) + Math.Min(maxs[i].x, maxs[j].x)) * 0.5f,
+                        (Math.Max(mins[i].y, mins[j].y) + Math.Min(maxs[i].y, maxs[j].y)) * 0.5f);
+                    if (found.Add(new ColliderPair(live[i], live[j])))
+                        now.Add(new Contact { a = live[i], b = live[j], relativeVelocity = vb - va, point = point, normal = normal });
+
+                    float wa = dynA && bodies[i].mass > 0f ? 1f / bodies[i].mass : 0f;
+                    float wb = dynB && bodies[j].mass > 0f ? 1f / bodies[j].mass : 0f;
+                    if (wa + wb <= 0f) continue;
+                    if (depth > 0f)
+                    {
+                        if (wa > 0f) bodies[i].Move(normal * (-depth * wa / (wa + wb)));
+                        if (wb > 0f) bodies[j].Move(normal * (depth * wb / (wa + wb)));
+                        Refresh(live, bodies, mins, maxs, bodies[i]);
+                        Refresh(live, bodies, mins, maxs, bodies[j]);
+                    }
+                    float vn = Vector2.Dot(vb - va, normal);
+                    if (vn >= 0f) continue;
+                    float impulse = -vn / (wa + wb);
+                    Vector2 tangent = new Vector2(-normal.y, normal.x);
+                    float vt = Vector2.Dot(vb - va, tangent);
+                    float roll = (normal.y > 0.7f ? Rolling(live[j], bodies[j]) : 0f) + (normal.y < -0.7f ? Rolling(live[i], bodies[i]) : 0f);
+                    float ti = (roll - vt) / (wa + wb);
+                    if (roll == 0f) ti = Math.Clamp(ti, -Friction * impulse, Friction * impulse);
+                    Vector2 change = normal * impulse + tangent * ti;
+                    if (wa > 0f) Hit(bodies[i], live[i], va - change * wa);
+                    if (wb > 0f) Hit(bodies[j], live[j], vb + change * wb);
+                }
+            }
+
+        }
+
+        /// <summary>The collision messages: Enter on a pair's first step of contact, Stay while it lasts, Exit after.</summary>
+        static void SendCollisions(List<Contact> now, HashSet<ColliderPair> found)
+        {
+            HashSet<ColliderPair> before = s_Contacts;
+            s_Contacts = found;
+            foreach (Contact c in now)
+            {
+                string message = before.Contains(new ColliderPair(c.a, c.b)) ? "OnCollisionStay2D" : "OnCollisionEnter2D";
+                SendCollision(c.a, c.b, -c.relativeVelocity, c.point, -c.normal, message);
+                SendCollision(c.b, c.a, c.relativeVelocity, c.point, c.normal, message);
+            }
+            foreach (ColliderPair p in before)
+            {
+                if (s_Contacts.Contains(p) || p.a == null || p.b == null) continue;
+                SendCollision(p.a, p.b, Velocity(p.b.attachedRigidbody) - Velocity(p.a.attachedRigidbody), p.a.transform.position, Vector2.zero, "OnCollisionExit2D");
+                SendCollision(p.b, p.a, Velocity(p.a.attachedRigidbody) - Velocity(p.b.attachedRigidbody), p.b.transform.position, Vector2.zero, "OnCollisionExit2D");
+            }
+        }
+
+        /// <summary>A body's velocity after a hit; what is not round stops turning, as nothing turns it back.</summary>
+        static void Hit(Rigidbody2D rb, Collider2D c, Vector2 velocity)
+        {
+            rb.velocity = velocity;
+            if (!(c is CircleCollider2D)) rb.angularVelocity = 0f;
+        }
+
+        static Vector2 Velocity(Rigidbody2D rb) { return rb != null && rb.simulated ? rb.velocity : Vector2.zero; }
+
+        /// <summary>
+        /// How fast a spinning circle rolls along the ground below it, taken along the tangent
+        /// (-n.y, n.x) of the normal n from the ground to it: a counter-clockwise spin rolls that way.
+        /// </summary>
+        static float Rolling(Collider2D c, Rigidbody2D rb)
+        {
+            if (!(c is CircleCollider2D circle) || rb == null || !rb.isDynamic) return 0f;
+            return rb.angularVelocity * (MathF.PI / 180f) * circle.WorldRadius();
+        }
+
+        /// <summary>The bounds of every collider on a body that moved.</summary>
+        static void Refresh(List<Collider2D> live, Rigidbody2D[] bodies, Vector2[] mins, Vector2[] maxs, Rigidbody2D moved)
+        {
+            if (moved == null || !moved.isDynamic) return;
+            for (int k = 0; k < live.Count; k++)
+                if (ReferenceEquals(bodies[k], moved))
+                    PhysicsShape2D.Bounds(live[k].WorldShape(), out mins[k], out maxs[k]);
+        }
+
+        /// <summary>A Collision2D to self's object and its body's object, as the trigger messages go.</summary>
+        static void SendCollision(Collider2D self, Collider2D other, Vector2 relativeVelocity, Vector2 point, Vector2 normal, string message)
+        {
+            if (self == null || other == null) return;
+            Collision2D c = new Collision2D(other, self, relativeVelocity, new ContactPoint2D(point, normal));
+            GameObject go = self.gameObject;
+            Rigidbody2D body = self.attachedRigidbody;
+            go.SendMessage(message, c, SendMessageOptions.DontRequireReceiver);
+            if (body != null && body.gameObject != null && !ReferenceEquals(body.gameObject, go) && self != null && other != null)
+                body.gameObject.SendMessage(message, c, SendMessageOptions.DontRequireReceiver);
         }
 
         static void UpdateTriggers()
@@ -631,12 +934,14 @@ namespace UnityEngine
         // ---- shared helpers ----
 
         /// <summary>
-        /// Two colliders touch only if they are not on one body, are not told to ignore each other,
-        /// and one of them is on a dynamic (simulated, non-kinematic) body.
+        /// Two colliders touch only if they are not on one body, their layers may collide, they are
+        /// not told to ignore each other, and one of them is on a dynamic (simulated,
+        /// non-kinematic) body.
         /// </summary>
         internal static bool CanInteract(Collider2D a, Rigidbody2D bodyA, Collider2D b, Rigidbody2D bodyB)
         {
             if (bodyA != null && ReferenceEquals(bodyA, bodyB)) return false;
+            if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) return false;
             bool dynamicA = bodyA != null && bodyA.simulated && !bodyA.isKinematic;
             bool dynamicB = bodyB != null && bodyB.simulated && !bodyB.isKinematic;
             if (!dynamicA && !dynamicB) return false;

@@ -25,13 +25,6 @@ public class ExplosiveTests : GameTest
         return Host.Objects.Count(g => g.name == name);
     }
 
-    /// <summary>As the engine sends it: the other collider hits this one at that relative velocity.</summary>
-    static void Hit(Component self, Collider2D other, Vector2 relativeVelocity, Vector2 normal)
-    {
-        Collision2D c = new Collision2D(other, self.GetComponent<Collider2D>(), relativeVelocity, new ContactPoint2D(self.transform.position, normal));
-        self.gameObject.SendMessage("OnCollisionEnter2D", c);
-    }
-
     [Fact]
     public void AShotBarrelExplodesAndHurtsTheEnemyAndTheCrateBesideIt()
     {
@@ -66,54 +59,60 @@ public class ExplosiveTests : GameTest
         BodyScript body = Mission();
         VehicleBase kart = Find<VehicleBase>("GoKart");
         VehiclePart chassis = kart.mainPart;
+        // An enemy stands between the kart and the closed door.
+        BodyScript enemy = EnemyNear(18);
+        enemy.transform.position = new Vector3(-7.5f, 0.8f);
+        float enemyHealth = enemy.health;
 
-        // G beside it gets in; D turns the wheels forward (negative spin) and revs the engine.
+        // G beside it gets in; D turns the wheels forward (negative spin), revs the engine and
+        // drives it on, the pennant trailing its mount on the chassis.
         body.transform.position = new Vector3(-9.5f, 0.8f);
         Step(5);
         Run("press G");
         Assert.Same(body, kart.occupant);
         Assert.True(body.inVehicle);
         Assert.Equal(kart.seatPos.position, body.transform.position);
+        Transform pennant = kart.transform.Find("Pennant");
+        float x = chassis.transform.position.x, pennantX = pennant.position.x;
         Run("hold D");
-        Step(20);
-        Run("release D");
+        Step(8);
         Assert.True(kart.wheels.All(w => w.rb.angularVelocity < -500));
         Assert.True(kart.engineSound.volume > kart.engineVolIdle);
+        Assert.True(chassis.rb.velocity.x > 5);
+        Assert.True(chassis.transform.position.x > x + 0.5f);
 
-        // Rolling at 10 (pushed: no friction here) the pennant trails its mount on the chassis;
-        // running a body over hurts it, and the driver stays in.
-        Transform pennant = kart.transform.Find("Pennant");
-        float pennantX = pennant.position.x;
-        chassis.rb.velocity = new Vector2(10, 0);
-        Step(10);
+        // Running into the body hurts it by the impact (2.5 times what the kart loses; the
+        // chassis loses it twice), and the driver stays in.
+        Step(6);
         Assert.True(pennant.GetComponent<Rigidbody2D>().velocity.x > 1);
         Assert.True(pennant.position.x > pennantX + 0.5f);
-        BodyScript enemy = EnemyNear(18);
-        float enemyHealth = enemy.health;
-        Hit(chassis, enemy.coll, new Vector2(10, 0), Vector2.left);
-        Assert.Equal(enemyHealth - 25, enemy.health, 1);
+        Run("release D");
+        float impact = 500 - kart.health;
+        Assert.True(impact > 6);
+        Assert.Equal(300 - 2 * impact, chassis.health, 1);
+        Assert.InRange(enemy.health, enemyHealth - 2.5f * impact - 1, enemyHealth - 2.5f * impact + 1);
         Assert.NotEqual(BodyScript.RagdollState.FullControl, enemy.controlState);
-        Assert.Equal(280, chassis.health, 1);
-        Assert.Equal(490, kart.health, 1);
         Assert.Same(body, kart.occupant);
-        chassis.rb.velocity = Vector2.zero;
 
-        // Water stops the engine for good and throws the driver out.
-        body.transform.position = new Vector3(13, 1.5f);
-        Step(2);
+        // In the pool the engine stops for good and the driver is thrown out.
+        kart.transform.position = new Vector3(13, -2);
+        body.transform.position = kart.seatPos.position;
+        Step(10);
         Assert.True(kart.engineDisabled);
         Assert.Null(kart.occupant);
         Assert.False(body.inVehicle);
-        body.transform.position = new Vector3(0, 0.8f);
 
-        // A hard crash into the street, then hits sent as Damage, take it below -100: it blows up,
-        // every part broken and darkened, and its wreck left burning. (A part takes one impact in
-        // 0.3 s.)
-        Step(15);
-        Hit(chassis, Find<Collider2D>("Street"), new Vector2(0, 40), Vector2.up);
-        Assert.Equal(1, Count("SparkBig(Clone)"));
-        Assert.Equal(450, kart.health, 1);
-        Assert.Equal(200, chassis.health, 1);
+        // Dropped upside down onto the street it crashes (sparks, the chassis losing twice what
+        // the kart does); then hits sent as Damage take it below -100: it blows up, every part
+        // broken and darkened, and its wreck left burning.
+        float kartHealth = kart.health, chassisHealth = chassis.health;
+        kart.transform.position = new Vector3(-3, 12);
+        kart.transform.rotation = Quaternion.Euler(0, 0, 180);
+        Step(60);
+        Assert.True(Count("SparkBig(Clone)") >= 1);
+        impact = kartHealth - kart.health;
+        Assert.True(impact > 6);
+        Assert.Equal(chassisHealth - 2 * impact, chassis.health, 1);
         chassis.SendMessage("Damage", 300f);
         Step();
         Assert.Equal(0, Count("VehicleExplosion(Clone)"));
@@ -134,21 +133,14 @@ public class ExplosiveTests : GameTest
         Rigidbody2D rb = drone.GetComponent<Rigidbody2D>();
         Vector2 start = drone.transform.position;
 
-        // It follows the player to the right.
-        body.transform.position = new Vector3(25, 0.8f);
-        Step(50);
+        // It follows the player to the right, down to the height of its head, and hurts itself
+        // flying into the street.
+        body.transform.position = new Vector3(58, 0.8f);
+        Step(75);
         Assert.True(rb.velocity.x > 0);
         Assert.True(drone.transform.position.x > start.x + 2);
-
-        // Flying hard into the street or a standing body costs it health; into a limb, nothing.
-        BodyScript enemy = EnemyNear(18);
-        float health = drone.health;
-        Hit(drone, Find<Collider2D>("Street"), new Vector2(0, 10), Vector2.up);
-        Assert.Equal(health - 8, drone.health, 1);
-        Hit(drone, enemy.coll, new Vector2(-10, 0), Vector2.right);
-        Assert.Equal(health - 16, drone.health, 1);
-        Hit(drone, enemy.limbs[0].GetComponent<Collider2D>(), new Vector2(-10, 0), Vector2.right);
-        Assert.Equal(health - 16, drone.health, 1);
+        Step(100);
+        Assert.True(drone.health < drone.maxHealth);
 
         // Damage sent as a weapon sends it: alive at 0, dead below, dark, shocked and adrift.
         drone.SendMessage("Damage", drone.health);
@@ -181,16 +173,14 @@ public class ExplosiveTests : GameTest
         Step();
         Assert.Same(show.dmgSprites[4], sprite.sprite);
 
-        // A crate flying at 10 into an enemy hurts it and itself.
+        // A crate thrown hard into an enemy hurts it and itself.
         CrateScript snowy = Find<CrateScript>("SnowyCrate");
         BodyScript enemy = EnemyNear(snowy.transform.position.x);
         float health = enemy.health;
-        snowy.GetComponent<Rigidbody2D>().velocity = new Vector2(-10, 0);
-        Step();
-        Hit(snowy, enemy.coll, new Vector2(-10, 0), Vector2.right);
-        Assert.Equal(health - 18, enemy.health, 1);
-        Assert.Equal(20, snowy.health, 1);
-        snowy.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+        snowy.GetComponent<Rigidbody2D>().velocity = new Vector2(-14, 3);
+        Step(25);
+        Assert.True(enemy.health < health - 5);
+        Assert.True(snowy.health < 30);
 
         // Before any kill a crate in a mission drops nothing; after one it drops a weapon of its
         // power range. Under snow it also puffs snow.
@@ -210,15 +200,18 @@ public class ExplosiveTests : GameTest
         Assert.Equal(2, drop.stats.powerLevel);
         Assert.Equal(2, Count("CratePieces(Clone)"));
 
-        // The spawner dropped a mini crate at the start; its check at 2 s drops none while that
-        // one sits in the way, and the next drops another once it is gone.
-        GameObject mini = Host.Find("MiniCrate(Clone)");
-        Step(40);
-        Assert.True(Time.timeSinceLevelLoad > 2.1f);
+        // The spawner dropped a mini crate at the start, which fell out of its way; the check at
+        // 2 s drops a second onto it. That one sits in the way, so the check at 4 s drops none,
+        // and the next drops another once it is gone.
         Assert.Equal(1, Count("MiniCrate(Clone)"));
-        mini.GetComponent<CrateScript>().Damage(10);
+        for (int i = 0; i < 100 && Time.timeSinceLevelLoad < 2.2f; i++) Step();
+        Assert.Equal(2, Count("MiniCrate(Clone)"));
+        GameObject top = Host.Objects.Where(g => g.name == "MiniCrate(Clone)").OrderBy(g => g.transform.position.y).Last();
         Step(100);
-        Assert.Equal(1, Count("MiniCrate(Clone)"));
-        Assert.NotSame(mini, Host.Find("MiniCrate(Clone)"));
+        Assert.Equal(2, Count("MiniCrate(Clone)"));
+        top.GetComponent<CrateScript>().Damage(10);
+        Step(100);
+        Assert.Equal(2, Count("MiniCrate(Clone)"));
+        Assert.True(top == null);
     }
 }

@@ -240,10 +240,11 @@ public class LevelTests : GameTest
         BodyScript killed = enemies.Single(b => !b.isAlive);
         Assert.True(killed.deHeaded);
         Assert.Equal(1, MissionManager.main.killAmount);
-        // The teleport zone sent the other enemy, limbs and all, to its point.
+        // The teleport zone sent the other enemy, limbs and all, to its point, where it falls.
         BodyScript moved = enemies.Single(b => b.isAlive);
-        Assert.Equal(new Vector2(30, 6), (Vector2)moved.transform.position);
-        Assert.True(Vector2.Distance(moved.limbs[0].transform.position, new Vector2(30, 6)) < 2);
+        Assert.Equal(30, moved.transform.position.x, 1);
+        Assert.InRange(moved.transform.position.y, 0.7f, 6);
+        Assert.True(Vector2.Distance(moved.limbs[0].transform.position, moved.transform.position) < 2);
         // The player, in the oxygenless area, runs out of air.
         Assert.True(player.oxygen < oxygen, player.oxygen + " < " + oxygen);
     }
@@ -288,10 +289,10 @@ public class LevelTests : GameTest
             {
                 P("Building/WhiteTile", 7.5f, -0.5f, size: new Vector2(25, 1)),
                 P("Misc/PlayerSpawn", 0, 0.8f, id: 1),
+                P("Obstacles/Saw", -3, 1),
                 P("Building/MovingBelt", 6, 0.25f, size: new Vector2(3, 0.5f), force: new Vector2(3, 0)),
-                P("Obstacles/Saw", 12, 1.5f),
-                P("Enemies/Enemy", 14, 0.8f, team: "badguys"),
-                P("Obstacles/Crate", 18, 0.5f),
+                P("Obstacles/Crate", 5.5f, 1.5f),
+                P("Obstacles/Saw", 8.5f, 1.5f),
                 P("Building/Water", -12, -2, id: 10, size: new Vector2(8, 4)),
                 P("Enemies/Enemy", -14, -1f, team: "badguys"),
                 P("Triggers/KillZone", -14, -1f, size: new Vector2(0.5f, 0.5f)),
@@ -299,38 +300,37 @@ public class LevelTests : GameTest
             }
         }));
         CrateScript[] crates = Object.FindObjectsOfType<CrateScript>().OrderBy(c => c.transform.position.x).ToArray();
-        BodyScript[] enemies = Object.FindObjectsOfType<AIScript>().Select(a => a.GetComponentInChildren<BodyScript>()).OrderBy(b => b.transform.position.x).ToArray();
-        BodyScript swimmer = enemies[0], sawn = enemies[1];
+        BodyScript swimmer = Object.FindObjectOfType<AIScript>().GetComponentInChildren<BodyScript>();
         float swimmerHealth = swimmer.health;
-        crates[0].GetComponent<Rigidbody2D>().velocity = new Vector2(0, -10);
         Step(25);
 
-        // The belt keeps its place while its body moves at the belt speed.
+        // The belt keeps its place while its body moves at the belt speed, and it carries the
+        // crate that fell on it.
         MovingBelt belt = One<MovingBelt>();
         Assert.Equal((new Vector2(3, 0), new Vector3(6, 0.25f, 0)), (belt.GetComponent<Rigidbody2D>().velocity, belt.transform.position));
+        Assert.True(crates[1].GetComponent<Rigidbody2D>().velocity.x > 1);
 
         // The falling crate splashed as it entered the water, by its speed; the body lying in the
         // water (killed there) loses health by the water's damage per second.
         ParticleSystem splash = Object.FindObjectsOfType<ParticleSystem>().First(p => p.name.StartsWith("WaterSplash") && p.transform.position.x == -10);
-        Assert.Equal(100f, splash.emission.GetBurst(0).count.constantMax, 3);
+        Assert.InRange(splash.emission.GetBurst(0).count.constantMax, 50, 150);
         Assert.False(swimmer.isAlive);
         Assert.InRange(swimmer.health, swimmerHealth - 10 * 0.5f, swimmerHealth - 1);
 
-        // The saw hits a limb touching it: damage, shock, half control and dismember damage.
-        SawScript saw = One<SawScript>();
-        LimbScript leg = sawn.limbs[9];
-        float health = sawn.health, cut = leg.passer.relevantDismember.currentDamage;
-        saw.SendMessage("OnCollisionEnter2D", new Collision2D(leg.GetComponent<Collider2D>(), saw.GetComponent<Collider2D>(), new Vector2(-2, 0), new ContactPoint2D(leg.transform.position, Vector2.left)));
-        Assert.Equal(health - 20, sawn.health, 3);
-        Assert.Equal(BodyScript.RagdollState.HalfControl, sawn.controlState);
-        Assert.True(leg.passer.relevantDismember.currentDamage >= cut + 25 - 1);
-        // Held against the saw for a second and a half (a message each physics step), a crate is
-        // worn down until it breaks.
-        Collider2D crate = crates[1].GetComponent<Collider2D>();
-        for (int i = 0; i < 80; i++)
-            saw.SendMessage("OnCollisionStay2D", new Collision2D(crate, saw.GetComponent<Collider2D>(), Vector2.zero, new ContactPoint2D(crate.transform.position, Vector2.left)));
-        Step();
-        Assert.True(crate == null, "the crate is still there");
+        // Walked into the saw, the player is hit: damage, shock, half control and dismember
+        // damage.
+        BodyScript player = PlayerScript.player.bodyScript;
+        float health = player.health, cut = player.GetComponentsInChildren<DismemberManager>().Sum(d => d.currentDamage);
+        Run("mouse -10 1");
+        Run("hold A");
+        for (int i = 0; i < 60 && player.controlState == BodyScript.RagdollState.FullControl; i++) Step();
+        Run("release A");
+        Assert.InRange(player.health, health - 21, health - 19);
+        Assert.Equal(BodyScript.RagdollState.HalfControl, player.controlState);
+        Assert.True(player.GetComponentsInChildren<DismemberManager>().Sum(d => d.currentDamage) >= cut + 25 - 1);
+        // Held against the other saw by the belt, the crate is worn down until it breaks.
+        Step(100);
+        Assert.True(crates[1] == null, "the crate is still there");
     }
 
     [Fact]

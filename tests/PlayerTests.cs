@@ -79,36 +79,44 @@ public class PlayerTests : GameTest
     public void JumpsOnlyFromTheGroundOrJustAfterLeavingIt()
     {
         BodyScript body = Mission();
-        Vector2 spawn = body.transform.position;
 
-        // Lifted in the air, past the coyote time: no jump and no stamina spent.
-        body.transform.position = spawn + Vector2.up * 4;
-        Step(20);
-        Assert.False(body.grounded);
+        // A jump; a second press right after it is held back by the jump cool-down.
         float stamina = body.stamina;
-        Run("press Space");
-        Assert.Equal(0, body.rb.velocity.y);
-        Assert.Equal(stamina, body.stamina);
-
-        // Just off the ground (within 0.15 s) the jump still goes.
-        body.transform.position = spawn;
-        Step(5);
-        Assert.True(body.grounded);
-        body.transform.position = spawn + Vector2.up * 4;
-        Step(2);
-        Assert.False(body.grounded);
         Run("press Space");
         Assert.True(body.rb.velocity.y > 10);
         Assert.True(body.stamina < stamina - 9);
+        stamina = body.stamina;
+        float up = body.rb.velocity.y;
+        Run("press Space");
+        Assert.True(body.rb.velocity.y < up);
+        Assert.True(body.stamina > stamina - 1);
 
-        // A second press right after the jump is held back by the jump cool-down.
-        body.transform.position = spawn;
-        body.rb.velocity = Vector2.zero;
-        Step(1);
+        // High in the air, past the coyote time, no jump either; then it lands on the street.
+        Step(15);
+        Assert.False(body.grounded);
+        up = body.rb.velocity.y;
+        Run("press Space");
+        Assert.True(body.rb.velocity.y < up);
+        Step(40);
+        Assert.True(body.grounded);
+        Assert.InRange(body.transform.position.y, 0.7f, 0.8f);
+
+        // Jumped up onto the ledge and walked off its end: just off it (within 0.15 s) the jump
+        // still goes.
+        Aim(new Vector2(30, 1), 2);
+        Run("hold D");
+        for (int i = 0; i < 100 && body.transform.position.x < 5.3f; i++) Step();
+        Run("press Space");
+        for (int i = 0; i < 100 && body.transform.position.x < 7.8f; i++) Step();
+        Run("release D");
+        Step(40);
+        Assert.InRange(body.transform.position.y, 1.7f, 1.8f);
+        Run("hold D");
+        for (int i = 0; i < 100 && body.grounded; i++) Step();
         stamina = body.stamina;
         Run("press Space");
-        Assert.Equal(0, body.rb.velocity.y);
-        Assert.Equal(stamina, body.stamina, 1);
+        Assert.True(body.rb.velocity.y > 10);
+        Assert.True(body.stamina < stamina - 9);
     }
 
     [Fact]

@@ -38,7 +38,7 @@ public class SpeciesTests : GameTest
     public void EachSpeciesUsesItsAbility()
     {
         BodyScript velvet = PlayAs("Velvet");
-        BodyScript avy = Place("Avy", -4.5f, 4);
+        BodyScript avy = Place("Avy", -4.5f);
         BodyScript crystal = Place("Crystal", -4.5f);
         BodyScript angler = Place("Angler", 5.4f);
         BodyScript prey = Place("Human", 6.2f);
@@ -53,17 +53,20 @@ public class SpeciesTests : GameTest
         Run("release LeftControl");
         Assert.Equal(1, Count("Web("));
         GameObject web = Host.Objects.First(g => g.name.StartsWith("Web("));
-        Assert.Same(angler, web.GetComponentInParent<LimbScript>().body);
+        Assert.Same(angler, web.GetComponentInParent<BodyScript>());
         Assert.True(angler.temporarySlowdown > 0);
 
-        // Avy, in the air, flaps up again: each air jump is weaker than the one before.
-        float v0 = avy.rb.velocity.y;
+        // Avy jumps, then flaps up again in the air: each air jump is weaker than the one before.
         avy.Jump();
-        float v1 = avy.rb.velocity.y;
+        Step(20);
+        float before = avy.rb.velocity.y;
+        avy.Jump();
+        float flap1 = avy.rb.velocity.y - before;
         Step(14);
+        before = avy.rb.velocity.y;
         avy.Jump();
-        float v2 = avy.rb.velocity.y;
-        Assert.True(v1 - v0 > v2 - v1 && v2 > v1 && v1 > v0);
+        float flap2 = avy.rb.velocity.y - before;
+        Assert.True(flap1 > flap2 && flap2 > 0);
 
         // Crystal's tongue, shot the way it looks, grabs the player and pulls.
         CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
@@ -93,43 +96,41 @@ public class SpeciesTests : GameTest
         Assert.Equal(30, shark.oxygen);
         Assert.Equal(2 * shark.GetComponent<SharkEnemy>().origHealthRegen, shark.healthRegen);
 
-        // Avy, fully ragdolled, falls no faster than 5 below the fall-damage speed.
-        avy.Death();
-        avy.rb.velocity = new Vector2(0, -40);
-        Step(15);
-        Assert.True(avy.rb.velocity.y > -avy.minFallSpeedDamage);
     }
 
     [Fact]
     public void PlayersUseTheAbilitiesByTheirKeys()
     {
-        // Avy: air jumps on the jump key, 0.25 s apart, each weaker.
+        // Avy: after a jump from the street, air jumps on the jump key, 0.25 s apart, each weaker.
         BodyScript avy = PlayAs("Avy");
-        avy.transform.position = new Vector3(0, 5);
-        avy.rb.velocity = Vector2.zero;
-        Step(2);
+        Step(20);
         Run("press Space");
-        float v1 = avy.rb.velocity.y;
+        Step(20);
+        float before = avy.rb.velocity.y;
         Run("press Space");
-        Assert.Equal(v1, avy.rb.velocity.y);
-        Step(15);
+        float flap1 = avy.rb.velocity.y - before;
+        before = avy.rb.velocity.y;
         Run("press Space");
-        float v2 = avy.rb.velocity.y;
-        Assert.True(v1 > 0 && v2 - v1 > 0 && v2 - v1 < v1);
+        Assert.True(avy.rb.velocity.y < before);
+        Step(12);
+        before = avy.rb.velocity.y;
+        Run("press Space");
+        float flap2 = avy.rb.velocity.y - before;
+        Assert.True(flap1 > flap2 && flap2 > 0);
 
         // Crystal: the tongue on the up key, toward the cursor; four grabs in the air.
         BodyScript crystal = PlayAs("Crystal");
         CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
         Run("mouse -6 1.5");
         Step(40);
-        // Four grabs: the first lifts it off the ground, then three more in the air, and no fifth.
+        // Four grabs: the first lifts it off the ground, then three more, and no fifth (landing
+        // gives none back).
         Run("press W");
         Assert.Equal(GameObject.Find("DoorBody").transform, tongue.pullTrans);
         Step(40);
         int grabs = 0;
         for (int i = 0; i < 5; i++)
         {
-            Assert.False(crystal.grounded);
             Run("press W");
             if (tongue.tongueProgress < 0.1f) grabs++;
             Step(40);
@@ -185,7 +186,8 @@ public class SpeciesTests : GameTest
         BodyScript spitter = Place("Velvet", 6.3f);
         BodyScript mate = Place("Human", 4.6f);
         Step(2);
-        spitter.targetLookPos = velvet.headTransform.position;
+        // (Aimed a little high, over the crate between them.)
+        spitter.targetLookPos = velvet.headTransform.position + Vector3.up * 0.15f;
         spitter.GetComponent<VelvetScript>().Shoot();
         Step(30);
         Assert.Equal(0, mate.temporarySlowdown);

@@ -76,8 +76,9 @@ public class WeaponTests : GameTest
         Assert.Equal((12 - shots).ToString(), Find<TextMeshProUGUI>("AmmoText").text);
         Assert.Equal(1, PlayerPrefs.GetInt("kills"));
         Assert.Equal("Enemies: 1/2", Find<TextMeshProUGUI>("EnemiesText").text);
+        // (A shot that goes over the falling body counts as missed.)
         Assert.InRange(MissionManager.main.hitShots, 1, shots);
-        Assert.Equal(0, MissionManager.main.missedShots);
+        Assert.Equal(shots, MissionManager.main.hitShots + MissionManager.main.missedShots);
         Assert.True(MissionManager.main.headShots >= 1);
         // The hits left wounds on the head and one damage number adding them up.
         Assert.Contains(enemy.limbs[0].GetComponentsInChildren<SpriteRenderer>(), s => s.name == "gunshotwound");
@@ -296,7 +297,7 @@ public class WeaponTests : GameTest
         player.transform.position = Vector3.up * 0.8f;
 
         // In the water it goes out.
-        hay.transform.position = new Vector2(13, 1);
+        hay.transform.position = new Vector2(13, -1.5f);
         Step(20);
         Assert.True(fire == null);
 
@@ -307,7 +308,12 @@ public class WeaponTests : GameTest
         Assert.Equal(30 - 22, crate.health);
         Assert.Contains(crate.GetComponentsInChildren<SpriteRenderer>(), s => s.name == "BulletHole");
 
-        // The rocket launcher's shot is a rocket that leaves its shooter and blows the crate up.
+        // The rocket launcher's shot, from farther back, is a rocket that leaves its shooter and
+        // blows the crate up.
+        Run("hold A");
+        Step(30);
+        Run("release A");
+        Step(10);
         Give(player, "RocketLauncher");
         for (int i = 0; i < 12; i++) Aim(crate.transform.position, 1);
         Fire(crate.transform.position);
