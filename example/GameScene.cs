@@ -43,12 +43,16 @@ public static partial class Scenes
         Host.Prefab("Spawnables/DripParticle", () => Particles("DripParticle"));
         Host.Prefab("Spawnables/BreathMist", () => Particles("BreathMist"));
         Host.Prefab("Spawnables/Bubbles", () => Particles("Bubbles"));
-        foreach (string ps in new[] { "FurTuft", "EyeGib", "BrainGib", "BrainDestroyGib", "GutGib", "GoreChunk", "BloodSplashBleed", "BloodSplashGoreBleed", "BloodSplashVomit", "BloodSplashWater", "SnowParticle", "SnowPuff", "SparkBig" })
+        foreach (string ps in new[] { "FurTuft", "EyeGib", "BrainGib", "BrainDestroyGib", "GutGib", "GoreChunk", "BloodSplashBleed", "BloodSplashGoreBleed", "BloodSplashVomit", "BloodSplashWater", "SnowParticle", "SnowPuff", "SparkBig", "HitSpark", "LampShards" })
         {
             string name = ps;
             Host.Prefab("Spawnables/" + name, () => Particles(name));
         }
-        Host.Prefab("Spawnables/BloodPool", () => Obj("BloodPool", null, typeof(SpriteRenderer)));
+        foreach (string sprite in new[] { "BloodPool", "MuzzleFlash", "DeathBlackBack", "DeathSplash" })
+        {
+            string name = sprite;
+            Host.Prefab("Spawnables/" + name, () => Obj(name, null, typeof(SpriteRenderer)));
+        }
         Host.Prefab("Spawnables/MiniCrack", () => Obj("MiniCrack", null, typeof(SpriteRenderer)));
         Host.Prefab("Spawnables/DropMag", () => Obj("DropMag", null, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D)));
         Host.Prefab("Spawnables/WeaponLaser", () => Obj("WeaponLaser", null, typeof(LineRenderer)));

@@ -11,7 +11,7 @@ using System.Text.Json.Nodes;
 namespace UnityEngine
 {
     /// <summary>Looks a path up in the host's prefabs, then the data files under Resources/, then
-    /// gives a blank placeholder named by the path for art and for unregistered prefabs.</summary>
+    /// gives a blank placeholder named by the path for art; a prefab nothing registered is null.</summary>
     public static class Resources
     {
         internal static Dictionary<string, Func<GameObject>> prefabBuilders = new Dictionary<string, Func<GameObject>>();
@@ -96,9 +96,7 @@ namespace UnityEngine
         {
             string key = "art:" + path + ":" + type.Name;
             if (loaded.TryGetValue(key, out Object o)) return o;
-            Object result;
-            if (type == typeof(GameObject)) result = AsAsset(() => new GameObject(Path.GetFileName(path)));
-            else result = (Object)Activator.CreateInstance(type, true);
+            Object result = (Object)Activator.CreateInstance(type, true);
             result.name = Path.GetFileName(path);
             return loaded[key] = result;
         }
@@ -116,7 +114,6 @@ namespace UnityEngine
             Object data = Data(path, systemTypeInstance);
             if (data != null) return data;
             if (IsArt(systemTypeInstance)) return Placeholder(path, systemTypeInstance);
-            if (systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(Object)) return Placeholder(path, typeof(GameObject));
             return null;
         }
 
