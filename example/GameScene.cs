@@ -503,7 +503,9 @@ public static partial class Scenes
     {
         GameObject g = Obj("GameManager");
         GameManager gm = g.AddComponent<GameManager>();
-        g.AddComponent<AudioSource>().clip = Clip("Sounds/DeathStop");
+        AudioSource deathStop = g.AddComponent<AudioSource>();
+        deathStop.clip = Clip("Sounds/DeathStop");
+        deathStop.playOnAwake = false;
         gm.canGoToEditor = canGoToEditor;
         gm.gameType = 0;
         gm.swapAmount = 2;
@@ -642,6 +644,7 @@ public static partial class Scenes
         p.windSource = Sound("Wind", g.transform, "Sounds/Wind", true);
         p.slowmoSource = Sound("SlowmoSource", g.transform, null, false);
         p.tinnitus = Sound("Tinnitus", g.transform, "Sounds/Tinnitus", true);
+        p.tinnitus.playOnAwake = false;
 
         p.crossLine = Add<LineRenderer>("CrossLine", g.transform);
         p.levitLine = Add<LineRenderer>("LevitLine", g.transform);

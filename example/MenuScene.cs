@@ -98,7 +98,6 @@ public static partial class Scenes
         music.clip = Clip("Music/Menu");
         music.loop = true;
         music.outputAudioMixerGroup = Mixer();
-        music.Play();
 
         mm.camBackground = background;
         mm.clickSound = Clip("Sounds/UI/Click");
