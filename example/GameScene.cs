@@ -28,7 +28,7 @@ public static partial class Scenes
 
     static partial void RegisterGame()
     {
-        // The character select's species (the menu's table) get the full body, with their stats.
+        // The species of the table in MenuScene get the full body, with their stats.
         foreach (var s in Species)
         {
             var sp = s;
@@ -94,7 +94,7 @@ public static partial class Scenes
         GameObject bodyObj = Obj("Body", root.transform);
         bodyObj.tag = "Body";
         Rigidbody2D rb = bodyObj.AddComponent<Rigidbody2D>();
-        rb.mass = 5;
+        rb.mass = 8;
         rb.freezeRotation = true;
         BoxCollider2D coll = bodyObj.AddComponent<BoxCollider2D>();
         coll.size = new Vector2(0.5f, 1.5f);
@@ -248,14 +248,14 @@ public static partial class Scenes
         body.healthRegen = 2;
         body.maxSpeed = maxSpeed;
         body.runForce = runForce;
-        body.jumpForce = jumpForce * rb.mass / 8f;
+        body.jumpForce = jumpForce;
         body.flipSpeed = 1;
         body.slowdownMult = 0.8f;
         body.swimSpeed = swimSpeed;
         body.oxygenUseMult = oxygenUse;
         body.isRobot = robot;
         body.swappable = true;
-        body.swapUnlockIndex = System.Array.FindIndex(Species, x => x.name == species);
+        body.swapUnlockIndex = System.Math.Max(0, System.Array.FindIndex(MenuSpecies, x => x.name == species));
         body.enemyDescription = species + ": " + health + " health.";
         body.afterSwapTip = "You are now a " + species + ".";
         body.desiredStartWep = Resources.Load<WeaponPreset>("Weapons/Pistol");

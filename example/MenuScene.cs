@@ -7,13 +7,12 @@ using UnityEngine.UI;
 
 /// <summary>
 /// "LevelSelect", the main menu: MainMenuManager with its five screens, MissionSelect, ControlBinder,
-/// AchievementManager, and the species prefabs the character select reads.
+/// AchievementManager, and the species list of the character select.
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>The species of the character select: name, prefab path, and the body stats of the
-    /// blank prefab registered under that path (the game's body prefabs replace these when they are
-    /// registered after the menu's).</summary>
+    /// <summary>The species whose character prefab GameScene builds from this table: name, prefab
+    /// path and body stats (the others add an ability, in SpeciesPrefabs).</summary>
     static readonly (string name, string path, float health, float maxSpeed, float runForce, float jumpForce, float swim, float oxygen, bool gills)[] Species =
     {
         ("Human", "Enemies/HumanEnemy", 50, 7, 250, 100, 1, 1, false),
@@ -21,34 +20,24 @@ public static partial class Scenes
         ("Albino", "Enemies/AlbinoEnemy", 30, 6, 200, 80, 0.8f, 1.3f, false),
     };
 
+    /// <summary>The character select's list: each species' place in it is its swapUnlockIndex
+    /// ("charUnlocked" + place). The Albino takes the first place through Albinify.</summary>
+    static readonly (string name, string path, string gameplay)[] MenuSpecies =
+    {
+        ("Human", "Enemies/HumanEnemy", "Balanced all-rounder"),
+        ("Shark", "Enemies/SharkEnemy", "Breathes underwater, slow on land"),
+        ("Avy", "Enemies/AvyEnemy", "Jumps again in mid-air"),
+        ("Velvet", "Enemies/VelvetEnemy", "Spits webs"),
+        ("Angler", "Enemies/AnglerEnemy", "Eats the downed to heal"),
+        ("Crystal", "Enemies/CrystalEnemy", "Pulls itself along by its tongue"),
+        ("Carver", "Enemies/CarverEnemy", "Fades out when still"),
+        ("Robot", "Enemies/RobotEnemy", "Tough, needs no air"),
+        ("Abomination", "Enemies/Abomination", "What a regrown body becomes"),
+    };
+
     static partial void RegisterMenu()
     {
         Scene("LevelSelect", BuildMenu);
-        foreach (var s in Species)
-        {
-            var sp = s;
-            Host.Prefab(sp.path, () => BuildSpeciesBody(sp.name, sp.health, sp.maxSpeed, sp.runForce, sp.jumpForce, sp.swim, sp.oxygen, sp.gills));
-        }
-    }
-
-    /// <summary>A blank body: the BodyScript stats and start weapon that the character select shows.</summary>
-    static GameObject BuildSpeciesBody(string species, float health, float maxSpeed, float runForce, float jumpForce, float swim, float oxygen, bool gills)
-    {
-        GameObject g = Obj(species + "Enemy");
-        BodyScript body = g.AddComponent<BodyScript>();
-        body.speciesName = species;
-        body.health = health;
-        body.maxSpeed = maxSpeed;
-        body.runForce = runForce;
-        body.jumpForce = jumpForce;
-        body.swimSpeed = swim;
-        body.oxygenUseMult = oxygen;
-        WeaponPreset pistol = ScriptableObject.CreateInstance<WeaponPreset>();
-        pistol.name = "Pistol";
-        pistol.sprite = Art("Spawnables/Weapons/Pistol");
-        body.desiredStartWep = pistol;
-        if (gills) g.AddComponent<SharkEnemy>();
-        return g;
     }
 
     /// <summary>A button with ButtonSound, as every button of the menu has.</summary>
@@ -223,15 +212,15 @@ public static partial class Scenes
         mm.advInfoPanel.SetActive(false);
         MenuButton("CharBack", chars, mm.EnterLevelSelect, "Back");
         mm.characters = new List<SelectableCharacter>();
-        for (int i = 0; i < 2; i++)
+        foreach (var sp in MenuSpecies)
         {
             mm.characters.Add(new SelectableCharacter
             {
-                name = Species[i].name,
-                prefabPath = Species[i].path,
-                loreDescription = "A " + Species[i].name.ToLowerInvariant() + " from the badlands.",
-                gameplayDescription = i == 0 ? "Balanced all-rounder" : "Breathes underwater, slow on land",
-                charSprite = Art("Characters/" + Species[i].name),
+                name = sp.name,
+                prefabPath = sp.path,
+                loreDescription = "A " + sp.name.ToLowerInvariant() + " from the badlands.",
+                gameplayDescription = sp.gameplay,
+                charSprite = Art("Characters/" + sp.name),
             });
         }
 

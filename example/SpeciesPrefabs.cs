@@ -21,13 +21,10 @@ public static partial class Scenes
 
     static partial void RegisterSpecies()
     {
-        for (int i = 0; i < AbilitySpecies.Length; i++)
+        foreach (var s in AbilitySpecies)
         {
-            var sp = AbilitySpecies[i];
-            // Their index in the menu's species table when it lists them, else after it.
-            int listed = System.Array.FindIndex(Species, x => x.name == sp.name);
-            int unlockIndex = listed >= 0 ? listed : Species.Length + i;
-            Host.Prefab(sp.path, () => SpeciesBody(sp.name, sp.health, sp.maxSpeed, sp.runForce, sp.jumpForce, sp.swim, sp.oxygen, unlockIndex));
+            var sp = s;
+            Host.Prefab(sp.path, () => SpeciesBody(sp.name, sp.health, sp.maxSpeed, sp.runForce, sp.jumpForce, sp.swim, sp.oxygen));
         }
         // The level editor offers them as enemies, like "Enemies/Enemy" (with the shark).
         foreach (var sp in AbilitySpecies) EditorSpecies(sp.path, sp.name);
@@ -38,12 +35,11 @@ public static partial class Scenes
         Host.Prefab("Enemies/MakeFollower", () => Obj("MakeFollower", null, typeof(MakeFollower)));
     }
 
-    static GameObject SpeciesBody(string species, float health, float maxSpeed, float runForce, float jumpForce, float swim, float oxygen, int unlockIndex)
+    static GameObject SpeciesBody(string species, float health, float maxSpeed, float runForce, float jumpForce, float swim, float oxygen)
     {
         GameObject root = Character(species, health, maxSpeed, runForce, jumpForce, swim, oxygen, false, false, false);
         BodyScript body = root.GetComponentInChildren<BodyScript>();
         GameObject b = body.gameObject;
-        body.swapUnlockIndex = unlockIndex;
         // The face the species makes when it spits or eats.
         b.GetComponent<FacialExpression>().specialSprite = Art("Characters/" + species + "/FaceSpecial");
         SantaHat(body.headTransform);

@@ -201,6 +201,8 @@ public class DamageTests : GameTest
         Run("press R");
         BodyScript grown = PlayerScript.player.bodyScript;
         Assert.Equal("Abomination", grown.speciesName);
+        Assert.Equal(1, PlayerPrefs.GetInt("charUnlocked8"));   // its place in the character select
+        Assert.False(PlayerPrefs.HasKey("charUnlocked-1"));
         Assert.True(grown.isPlayer && grown.isAlive);
         Assert.Equal(player.mainTorso.transform.position.x, grown.transform.position.x, 1);
         Assert.Equal(1, GameManager.main.swapAmount);

@@ -55,7 +55,7 @@ public class MenuTests : GameTest
         Step(2);
         Assert.Equal(0, PlayerPrefs.GetInt("progress"));
         Assert.Equal(0, PlayerPrefs.GetInt("charUnlocked1"));
-        Assert.Equal("1/2 species unlocked", Text("CharUnlocked"));
+        Assert.Equal("1/9 species unlocked", Text("CharUnlocked"));
         Run("button ToLevelEditor");
         Step(5);
         Assert.True(SceneLoader.main.isLoading);
@@ -103,13 +103,14 @@ public class MenuTests : GameTest
     {
         PlayerPrefs.SetInt("charUnlocked1", 1);
         Menu();
-        Assert.Equal("2/2 species unlocked", Text("CharUnlocked"));
+        Assert.Equal("2/9 species unlocked", Text("CharUnlocked"));
         Run("button EnterLevelSelect");
         Run("button EnterCharacterSelect");
         Step();
         Assert.Equal("Human", Text("CharName"));
         Assert.Equal("Health: 100", Text("CharHealth"));
         Assert.Equal("Move speed: 100%", Text("CharMove"));
+        Assert.Equal("Jump force: 100%", Text("CharJump"));
         Assert.Equal(Resources.Load<GameObject>("Enemies/HumanEnemy").GetComponentInChildren<BodyScript>().desiredStartWep.name, Text("CharStartWep"));
         Run("press D");
         Assert.Equal("Shark", Text("CharName"));

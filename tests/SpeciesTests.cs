@@ -65,14 +65,6 @@ public class SpeciesTests : GameTest
         float v2 = avy.rb.velocity.y;
         Assert.True(v1 - v0 > v2 - v1 && v2 > v1 && v1 > v0);
 
-        // Crystal's tongue, shot the way it looks, grabs the player and pulls.
-        CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
-        tongue.Tongue();
-        Step(5);
-        Assert.Same(velvet.transform, tongue.pullTrans);
-        Assert.True(tongue.line.enabled);
-        Assert.True(crystal.rb.velocity.x > 0 && velvet.rb.velocity.x < 0);
-
         // Angler, crouched by a dead body, eats its head for health and stamina.
         prey.Death();
         angler.health = 30;
@@ -98,6 +90,14 @@ public class SpeciesTests : GameTest
         avy.rb.velocity = new Vector2(0, -40);
         Step(15);
         Assert.True(avy.rb.velocity.y > -avy.minFallSpeedDamage);
+
+        // Crystal's tongue, shot the way it looks, grabs the player and pulls.
+        CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
+        tongue.Tongue();
+        Step(5);
+        Assert.Same(velvet.transform, tongue.pullTrans);
+        Assert.True(tongue.line.enabled);
+        Assert.True(crystal.rb.velocity.x > 0 && velvet.rb.velocity.x < 0);
     }
 
     [Fact]
