@@ -238,7 +238,11 @@ public static partial class Scenes
         WeaponBackShow backShow = bodyObj.AddComponent<WeaponBackShow>();
         backShow.sprite1 = Add<SpriteRenderer>("BackWeapon1", objs[8].transform);
         backShow.sprite2 = Add<SpriteRenderer>("BackWeapon2", objs[8].transform);
-        if (gills) bodyObj.AddComponent<SharkEnemy>();
+        if (gills)
+        {
+            bodyObj.AddComponent<SharkEnemy>();
+            body.tails = new[] { Tail(species, root.transform, objs[8].transform, bodyObj.transform) };
+        }
 
         body.speciesName = species;
         body.team = "badguys";
@@ -284,6 +288,7 @@ public static partial class Scenes
         body.gunAnimTransform = gunAnim.transform;
 
         AIScript ai = root.AddComponent<AIScript>();
+        root.AddComponent<SusnessShow>();
         ai.body = body;
         ai.weapon = weapon;
         face.ai = ai;
@@ -304,6 +309,33 @@ public static partial class Scenes
         ai.crouchChance = 0.1f;
         ai.threatMusicAmount = 0.4f;
         return root;
+    }
+
+    /// <summary>A tail as BodyScript and CustJoint walk it: a CustJoint object (outside the body, so
+    /// the body's flip leaves it alone) that trails the torso, its first child the tail base, and
+    /// under that the jointed segments, each hinged to the one before.</summary>
+    static Transform Tail(string species, Transform root, Transform torso, Transform body)
+    {
+        GameObject g = Obj("Tail", root);
+        g.transform.position = torso.TransformPoint(new Vector3(-0.15f, -0.1f));
+        CustJoint joint = g.AddComponent<CustJoint>();
+        joint.transConnect = torso;
+        joint.scaleObj = body;
+        joint.updateSpeed = 10;
+        Transform parent = g.transform;
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject seg = Obj("TailSegment" + i, parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            seg.transform.localPosition = new Vector3(i == 0 ? 0 : -0.15f, 0);
+            seg.GetComponent<SpriteRenderer>().sprite = Art("Characters/" + species + "/Tail" + i);
+            seg.GetComponent<Rigidbody2D>().mass = 0.2f;
+            seg.GetComponent<BoxCollider2D>().size = new Vector2(0.15f, 0.1f);
+            HingeJoint2D hinge = seg.AddComponent<HingeJoint2D>();
+            hinge.anchor = new Vector2(0.075f, 0);
+            if (i > 0) hinge.connectedBody = parent.GetComponent<Rigidbody2D>();
+            parent = seg.transform;
+        }
+        return g.transform;
     }
 
     static DismemberManager Dismember(GameObject limb, BodyScript body, LimbScript[] limbs, int[] takes, bool lethal, bool deHead)
@@ -484,6 +516,7 @@ public static partial class Scenes
         // The player's body has no brain and no voice.
         Object.DestroyImmediate(g.GetComponent<AIScript>());
         Object.DestroyImmediate(g.GetComponentInChildren<Chatter>());
+        Object.DestroyImmediate(g.GetComponent<SusnessShow>());
         BodyScript body = g.GetComponentInChildren<BodyScript>();
         body.team = "goodguys";
         body.isPlayer = true;
@@ -807,7 +840,7 @@ public static partial class Scenes
     /// <summary>
     /// "Mission1": a street 80 units long. The player starts at x 0. Behind, to the left: a
     /// button (x -3) that opens a door (x -6), and a go-kart (x -9). Ahead: a crate (x 3), a
-    /// knee-high ledge (x 8), a pool of water (x 13), two enemies (x 24 and 34), and at x 60 a zone
+    /// knee-high ledge (x 8), a pool of water (x 13) with a shark in it, two enemies (x 18 and 34), and at x 60 a zone
     /// that activates the SpecialTrigger that finishes the mission.
     /// </summary>
     static void BuildMission1()
@@ -832,6 +865,7 @@ public static partial class Scenes
         water.GetComponent<SpriteRenderer>().size = new Vector2(4, 3);
         water.GetComponent<BoxCollider2D>().size = new Vector2(4, 3);
 
+        Enemy("Enemies/SharkEnemy", new Vector2(13, 1.5f));
         Enemy("Enemies/Enemy", new Vector2(18, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(34, 0.8f));
 

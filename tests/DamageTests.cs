@@ -81,7 +81,7 @@ public class DamageTests : GameTest
         Assert.Equal(1, GameManager.main.swapAmount);
         Assert.Equal(1, PlayerPrefs.GetInt("charUnlocked0"));
         Assert.Equal(1, PlayerPrefs.GetInt("newChar"));
-        Assert.Equal("Enemies: 0/2", Find<TextMeshProUGUI>("EnemiesText").text);
+        Assert.Equal("Enemies: 1/3", Find<TextMeshProUGUI>("EnemiesText").text);
         // Its stats double, and time comes back.
         Assert.Equal(100, other.maxHealth);
         Step(40);

@@ -57,7 +57,7 @@ public class ExplosiveTests : GameTest
         // Fire on the shelf, a crack in the floor below, both enemies alerted.
         Assert.True(Object.FindObjectsOfType<FireScript>().Length > 0);
         Assert.Equal(1, Count("FloorCrack(Clone)"));
-        Assert.True(Object.FindObjectsOfType<AIScript>().All(a => a.alerted));
+        Assert.True(Object.FindObjectsOfType<AIScript>().Where(a => a.body.speciesName == "Human").All(a => a.alerted));
     }
 
     [Fact]

@@ -123,7 +123,7 @@ public class LevelTests : GameTest
         Assert.Equal((6f, 1f), (water.damagePerSecond, water.GetComponent<BuoyancyEffector2D>().surfaceLevel));
         Assert.Equal(3f, One<MiniCrateSpawner>().spawnCool);
         Assert.Equal("robots", One<DroneScript>().team);
-        TextMeshPro text = One<TextMeshPro>();
+        TextMeshPro text = Object.FindObjectsOfType<TextMeshPro>().Single(t => !t.name.StartsWith("SwapTip"));   // not an enemy's mark
         Assert.Equal(("Welcome", true, new Vector2(3, 1)), (text.text, text.enableWordWrapping, text.rectTransform.sizeDelta));
 
         // The ground points became one shape for each id and are gone; the background was added.

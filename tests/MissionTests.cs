@@ -35,13 +35,13 @@ public class MissionTests : GameTest
     public void FinishingThroughTheTriggerRanksSavesAndTours()
     {
         BodyScript body = Mission();
-        Assert.Equal("Enemies: 2/2", Text("EnemiesText"));
+        Assert.Equal("Enemies: 3/3", Text("EnemiesText"));
 
         // The first enemy, shot at close range.
         body.transform.position = new Vector2(16, 0.8f);
         BodyScript enemy = null;
         foreach (BodyScript b in Object.FindObjectsOfType<BodyScript>())
-            if (!b.isPlayer && b.transform.position.x < 25) enemy = b;
+            if (!b.isPlayer && b.speciesName == "Human" && b.transform.position.x < 25) enemy = b;
         for (int shot = 0; shot < 12 && enemy.isAlive; shot++)
         {
             for (int i = 0; i < 12; i++)
@@ -54,14 +54,14 @@ public class MissionTests : GameTest
         }
         Assert.False(enemy.isAlive);
         Step();
-        Assert.Equal("Enemies: 1/2", Text("EnemiesText"));
+        Assert.Equal("Enemies: 2/3", Text("EnemiesText"));
 
         ReachTheEnd(body);
         MissionManager mm = MissionManager.main;
         Assert.True(mm.finished);
         Assert.True(Find<Transform>("FinishScreen").gameObject.activeSelf);
         Assert.False(Find<Canvas>("PlayerCanvas").gameObject.activeSelf);
-        Assert.Equal("1/2 kills", Text("FinalKillsText"));
+        Assert.Equal("1/3 kills", Text("FinalKillsText"));
         Assert.Equal("D", Text("FinalRankText"));
         Assert.Equal(1, PlayerPrefs.GetInt("progress"));
         Assert.Equal(1, PlayerPrefs.GetInt("Mission1score"));
@@ -95,7 +95,7 @@ public class MissionTests : GameTest
             }
         }
         Step();
-        Assert.Equal("Enemies: 0/2", Text("EnemiesText"));
+        Assert.Equal("Enemies: 0/3", Text("EnemiesText"));
 
         // The timer runs in seconds, and Backslash hides and shows it.
         Step(50);
@@ -112,7 +112,7 @@ public class MissionTests : GameTest
         // Finishing again with a worse rank keeps the saved progress and score.
         ReachTheEnd(body);
         Assert.True(MissionManager.main.finished);
-        Assert.Equal("2/2 kills", Text("FinalKillsText"));
+        Assert.Equal("3/3 kills", Text("FinalKillsText"));
         Assert.Equal(4, PlayerPrefs.GetInt("progress"));
         Assert.Equal(3, PlayerPrefs.GetInt("Mission1score"));
         Assert.Equal("D", Text("FinalRankText"));

@@ -21,10 +21,10 @@ public class WeaponTests : GameTest
         return PlayerScript.player.bodyScript;
     }
 
-    /// <summary>The first enemy, come up to stand a little in front of the player.</summary>
+    /// <summary>The first human enemy, come up to stand a little in front of the player.</summary>
     internal static BodyScript EnemyInFront(BodyScript player, float distance = 1.8f)
     {
-        BodyScript enemy = Object.FindObjectsOfType<BodyScript>().Where(b => !b.isPlayer && b.isAlive).OrderBy(b => b.transform.position.x).First();
+        BodyScript enemy = Object.FindObjectsOfType<BodyScript>().Where(b => !b.isPlayer && b.isAlive && b.speciesName == "Human").OrderBy(b => b.transform.position.x).First();
         enemy.transform.position = player.transform.position + Vector3.right * distance;
         return enemy;
     }
@@ -75,7 +75,7 @@ public class WeaponTests : GameTest
         Assert.Equal(shots, PlayerPrefs.GetInt("shotsFired"));
         Assert.Equal((12 - shots).ToString(), Find<TextMeshProUGUI>("AmmoText").text);
         Assert.Equal(1, PlayerPrefs.GetInt("kills"));
-        Assert.Equal("Enemies: 1/2", Find<TextMeshProUGUI>("EnemiesText").text);
+        Assert.Equal("Enemies: 2/3", Find<TextMeshProUGUI>("EnemiesText").text);
         Assert.InRange(MissionManager.main.hitShots, 1, shots);
         Assert.Equal(0, MissionManager.main.missedShots);
         Assert.True(MissionManager.main.headShots >= 1);
