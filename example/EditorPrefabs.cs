@@ -49,8 +49,8 @@ public static partial class Scenes
             p => { p.showSize = true; p.showId = true; p.idNameOverride = "Damage"; });
         Part("Building/MovingBelt", LevelEditType.Category.Obstacle, "Moving Belt", "Carries what stands on it at Force.", true, new Vector2(3, 0.5f),
             p => { p.showSize = true; p.fixedYSize = true; p.showForce = true; p.forceNameOverride = "Speed"; p.part.force = new Vector2(2, 0); });
-        Part("Obstacles/QDoor", LevelEditType.Category.Obstacle, "Q Door", "A door that opens by itself when its ID is activated.", true, new Vector2(0.5f, 3),
-            p => { p.showSize = true; p.showId = true; p.showActiveId = true; p.targetIdNameOverride = "Speed"; p.showForce = true; p.forceNameOverride = "Open Pos"; p.part.activId = 2; });
+        Part("Obstacles/QDoor", LevelEditType.Category.Obstacle, "Q Door", "A door that opens when Q is pressed near it (ID 69), or when its ID is activated.", true, new Vector2(0.5f, 3),
+            p => { p.showSize = true; p.showId = true; p.showActiveId = true; p.targetIdNameOverride = "Speed"; p.showForce = true; p.forceNameOverride = "Open Pos"; p.part.activId = 2; p.part.id = 69; });
         Part("Obstacles/Saw", LevelEditType.Category.Obstacle, "Saw", "A spinning saw blade.", false, new Vector2(1, 1), p => { });
         Part("Obstacles/MiniCrateSpawner", LevelEditType.Category.Obstacle, "Crate Spawner", "Drops a small crate every Force X seconds.", false, new Vector2(1, 1),
             p => { p.showForce = true; p.forceNameOverride = "Cooldown"; p.part.force = new Vector2(3, 0); });
@@ -58,6 +58,7 @@ public static partial class Scenes
             p => { p.showTeam = true; p.part.team = "badguys"; });
         Part("Enemies/WeaponChanger", LevelEditType.Category.Enemy, "Weapon Changer", "Gives enemies the weapon named in Team.", false, new Vector2(1, 1),
             p => { p.showTeam = true; p.showId = true; p.idNameOverride = "Give Weapon"; });
+        Part("Enemies/MakeFollower", LevelEditType.Category.Enemy, "Make Follower", "Placed on an enemy, makes it follow the player and fight beside them.", false, new Vector2(0.5f, 0.5f), p => { });
         Part("Decor/Text", LevelEditType.Category.Decor, "Text", "Shows the text typed in Team.", true, new Vector2(4, 1),
             p => { p.showSize = true; p.showTeam = true; p.part.team = "Text"; });
         Part("Misc/WepSpawn", LevelEditType.Category.Misc, "Weapon Spawn", "Places the weapon named in Team, with ID rounds.", false, new Vector2(1, 0.5f),

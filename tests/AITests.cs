@@ -133,9 +133,6 @@ public class AITests : GameTest
         give.giveWeapon = true;
         AIScript bare = Place("Enemies/Enemy", 20.5f);
         Scenes.Place("Enemies/WeaponChanger", new Vector2(20.5f, 0.8f));
-        AIScript follower = Place("Enemies/Enemy", 4.5f);
-        Scenes.Place("Enemies/MakeFollower", new Vector2(4.5f, 0.8f));
-        float health = follower.body.health;
         Step(3);
         Assert.Contains(armed.weapon.stats.name, GameManager.main.allWeapons.Where(w => w.powerLevel >= armed.minPower && w.powerLevel <= armed.maxPower).Select(w => w.name));
         Assert.Equal("Rifle", rifle.weapon.stats.name);
@@ -157,15 +154,19 @@ public class AITests : GameTest
             string from = list.Substring(list.IndexOf("[" + s + "]") + s.Length + 3);
             return from.Split('[')[0].Split('\n', System.StringSplitOptions.RemoveEmptyEntries);
         }
-        foreach (AIScript ai in new[] { armed, rifle, bare, follower })
+        foreach (AIScript ai in new[] { armed, rifle, bare })
             Assert.Contains(ai.body.characterName, Section("HUMAN").Concat(Section("BASE")));
         Assert.Contains(NameReader.RandomName("Albino"), Section("ALBINO"));
         Assert.Contains(NameReader.RandomName("base"), Section("BASE"));
         Assert.Contains(NameReader.RandomName("Carver"), Section("CARVER"));
         Assert.Equal("GLITCH GOD 3000 HAS ACTIVATED HIS HOLY SPELL", NameReader.RandomName("Nobody"));
 
-        // A follower marker on an enemy makes it join the player's team with doubled health and
-        // endless ammo; it walks up to the player and copies its crouch, aim and fire.
+        // Mission2's follower marker on the ally makes it join the player's team with doubled
+        // health and endless ammo; it walks up to the player and copies its crouch, aim and fire.
+        Run("load Mission2");
+        Step(2);
+        AIScript follower = Object.FindObjectsOfType<AIScript>().Single(a => a.transform.position.x == 4.5f);
+        float health = Resources.Load<GameObject>("Enemies/Enemy").GetComponentInChildren<BodyScript>().health;
         Assert.True(follower.followPlayer);
         Assert.Empty(Object.FindObjectsOfType<MakeFollower>());
         Assert.Equal("goodguys", follower.body.team);
