@@ -80,13 +80,15 @@ public static partial class Scenes
         Transform menus = UI("Menus", c).transform;
         menus.localPosition = new Vector3(SpawnMenuOrigin.x - Screen.width * 0.5f, SpawnMenuOrigin.y - Screen.height * 0.5f, 0);
         string[] names = { "Basic", "Obstacle", "Enemy", "Decor", "Misc", "Trigger" };
+        // The tabs' labels differ from the parts' names, so `button Enemy` finds the Enemy part.
+        string[] labels = { "Basics", "Obstacles", "Enemies", "Decor", "Misc", "Triggers" };
         GameObject[] menu = new GameObject[names.Length];
         for (int i = 0; i < names.Length; i++) menu[i] = UI(names[i] + "Menu", menus);
         for (int i = 0; i < names.Length; i++)
         {
             GameObject open = menu[i];
             Button tab = Button(names[i] + "Tab", c, () => { foreach (GameObject m in menu) m.SetActive(m == open); });
-            Text("Label", tab.transform, names[i]);
+            Text("Label", tab.transform, labels[i]);
             tab.transform.localPosition = new Vector3(-900 + 130 * i, -230, 0);
             if (i > 0) menu[i].SetActive(false);
         }

@@ -204,7 +204,9 @@ public static partial class Scenes
 
         // The gun, held in "Arms", and its pose in the animated arms.
         GameObject gun = Obj("Gun", arms, typeof(SpriteRenderer));
-        gun.transform.localPosition = new Vector3(0.25f, -0.4f);
+        // On the arms' aim line (less the arms' offset and the barrel's height), so a shot goes
+        // where the arms aim: at the pointer.
+        gun.transform.localPosition = new Vector3(0.25f, -0.1f);
         gun.GetComponent<SpriteRenderer>().sortingLayerName = "Normal";
         gun.GetComponent<SpriteRenderer>().sortingOrder = 20;
         gun.AddComponent<Rigidbody2D>().simulated = false;

@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using DigitalRuby.RainMaker;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Experimental.Rendering.Universal;
 using UnityEngine.UI;
 
 /// <summary>
@@ -80,6 +82,8 @@ public static class Program
                     Slider slider = FindComponent<Slider>(name);
                     Toggle toggle = FindComponent<Toggle>(name);
                     TMP_InputField field = FindComponent<TMP_InputField>(name);
+                    Selectable control = (Selectable)slider ?? (Selectable)toggle ?? field;
+                    if (control != null && !control.interactable) return name + " is not interactable";
                     if (slider != null) Host.Run(() => slider.value = F(value));
                     else if (toggle != null) Host.Run(() => toggle.isOn = value == "1" || value.ToLowerInvariant() == "true" || value.ToLowerInvariant() == "on");
                     else if (field != null) Host.Run(() => { field.text = value; field.onEndEdit.Invoke(value); });
@@ -102,10 +106,10 @@ public static class Program
         }
     }
 
+    /// <summary>The component on the first active object of that name that has one.</summary>
     static T FindComponent<T>(string name) where T : Component
     {
-        GameObject go = Host.Find(name);
-        return go != null ? go.GetComponent<T>() : null;
+        return Host.Objects.Where(g => g.activeInHierarchy && g.name == name).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
     }
 
     /// <summary>Active objects with position, texts and values; one object when named.</summary>
@@ -128,6 +132,27 @@ public static class Program
         if (slider != null) s += " value=" + slider.value.ToString(CultureInfo.InvariantCulture);
         Toggle toggle = g.GetComponent<Toggle>();
         if (toggle != null) s += " on=" + toggle.isOn;
+        // What a screen would show or a speaker play: one line a component.
+        foreach (AudioSource a in g.GetComponents<AudioSource>())
+            s += "\n  audio: " + (a.clip != null ? a.clip.name : "no clip") + (a.isPlaying ? " playing" : " stopped") + " volume " + N(a.volume);
+        Image image = g.GetComponent<Image>();
+        if (image != null) s += "\n  image: fill " + N(image.fillAmount) + " alpha " + N(image.color.a);
+        SpriteRenderer sprite = g.GetComponent<SpriteRenderer>();
+        if (sprite != null) s += "\n  sprite: " + (sprite.sprite != null ? sprite.sprite.name : "none") + " colour " + C(sprite.color);
+        Light2D light = g.GetComponent<Light2D>();
+        if (light != null) s += "\n  light: colour " + C(light.color) + " intensity " + N(light.intensity);
+        Camera cam = g.GetComponent<Camera>();
+        if (cam != null) s += "\n  camera: background " + C(cam.backgroundColor);
+        Volume volume = g.GetComponent<Volume>();
+        if (volume != null && volume.profile != null) s += "\n  volume: " + string.Join(" ", volume.profile.components.Where(v => v.active).Select(v => v.GetType().Name));
+        RainScript2D rain = g.GetComponent<RainScript2D>();
+        if (rain != null) s += "\n  rain: intensity " + N(rain.RainIntensity);
+        ParticleSystem ps = g.GetComponent<ParticleSystem>();
+        if (ps != null) s += "\n  particles: " + (ps.isPlaying ? "playing" : "stopped") + " rate " + N(ps.emission.rateOverTime.constantMax);
         return s;
     }
+
+    static string N(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
+
+    static string C(Color c) { return "(" + N(c.r) + " " + N(c.g) + " " + N(c.b) + " " + N(c.a) + ")"; }
 }

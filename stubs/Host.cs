@@ -41,6 +41,7 @@ namespace UnityEngine
             Time.Reset();
             Random.InitState(0);
             Input.Reset();
+            heldWorld = null;
             Physics2D.gravity = new Vector2(0, -9.81f);
             Application.ClearListeners();
             Errors.Clear();
@@ -49,18 +50,33 @@ namespace UnityEngine
         public static void Load(string scene) { World.Load(scene); }
         public static string ActiveScene { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
 
-        public static void Step(int frames = 1) { for (int i = 0; i < frames; i++) World.Step(); }
+        public static void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                HoldMouse();
+                World.Step();
+            }
+        }
 
         public static void Hold(KeyCode key) { Input.Press(key); }
         public static void Release(KeyCode key) { Input.Release(key); }
         /// <summary>Down for the next frame, released after it.</summary>
         public static void Press(KeyCode key) { Input.Press(key); Input.releaseAfterFrame.Add(key); }
-        public static void MouseScreen(Vector2 pixels) { Input.mousePosition = pixels; }
-        /// <summary>Puts the mouse over a world point, through the main camera.</summary>
+        public static void MouseScreen(Vector2 pixels) { heldWorld = null; Input.mousePosition = pixels; }
+        /// <summary>Puts the mouse over a world point, through the main camera, and keeps it over
+        /// that point before each frame as the camera moves, until the mouse is set again.</summary>
         public static void MouseWorld(Vector2 world)
         {
+            heldWorld = world;
+            HoldMouse();
+        }
+        static Vector2? heldWorld;
+        static void HoldMouse()
+        {
+            if (heldWorld == null) return;
             Camera cam = Camera.main;
-            Input.mousePosition = cam != null ? cam.WorldToScreenPoint(world) : (Vector3)world;
+            Input.mousePosition = cam != null ? cam.WorldToScreenPoint(heldWorld.Value) : (Vector3)heldWorld.Value;
         }
         public static void Scroll(float amount) { Input.mouseScrollDelta = new Vector2(0, amount); }
 

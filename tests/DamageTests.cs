@@ -42,7 +42,7 @@ public class DamageTests : GameTest
 
         // A shotgun's pellets to the head fill its dismember damage past its limit: it comes off.
         WeaponTests.Give(player, "Shotgun");
-        Vector2 at = WeaponTests.At(head, 0.15f);
+        Vector2 at = WeaponTests.At(head) + new Vector2(0, -0.1f);   // just under its middle
         Aim(at);
         WeaponTests.Fire(at);
         Step();

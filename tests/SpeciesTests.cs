@@ -120,7 +120,7 @@ public class SpeciesTests : GameTest
         // Crystal: the tongue on the up key, toward the cursor; four grabs in the air.
         BodyScript crystal = PlayAs("Crystal");
         CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
-        Run("mouse -6 1.5");
+        Run("mouse -7 2.9");
         Step(40);
         // Four grabs: the first lifts it off the ground, then three more in the air, and no fifth.
         Run("press W");

@@ -29,9 +29,8 @@ public class WeaponTests : GameTest
         return enemy;
     }
 
-    /// <summary>Where to put the cursor so the gun, held below the shoulder, sends its shot
-    /// through this limb.</summary>
-    internal static Vector2 At(LimbScript limb, float up = 0.3f) { return (Vector2)limb.transform.position + new Vector2(0, up); }
+    /// <summary>Where to put the cursor so the shot goes through this limb: on it.</summary>
+    internal static Vector2 At(LimbScript limb) { return limb.transform.position; }
 
     /// <summary>One click of the fire button, with the mouse kept on the point.</summary>
     internal static void Fire(Vector2 at)
