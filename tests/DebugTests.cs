@@ -99,8 +99,8 @@ public class DebugTests : GameTest
         Press(Konami);
         Assert.True(p.plazmaBurstActivated);
         MusicManager mm = MusicManager.main;
-        Assert.Equal("Plazma Burst - Ambience", mm.curPlaying.trackName);
-        Assert.Equal("Plazma Burst - Erges", mm.fightClips.Single().trackName);
+        Assert.Equal("Ambience", mm.curPlaying.trackName);
+        Assert.Equal("Erges", mm.fightClips.Single().trackName);
         Assert.True(mm.cantChangeToIntense);
         Assert.False(mm.simpleMusic);
         GameObject street = Host.Find("Street");
