@@ -602,7 +602,7 @@ public class LevelEditor : MonoBehaviour
             {
                 SwitchWallMode();
             }
-            if (Input.GetKeyDown(KeyCode.L) && !Input.GetKey(KeyCode.LeftControl))
+            if (Input.GetKeyDown(KeyCode.L))
             {
                 ToggleLighting();
             }
@@ -617,7 +617,7 @@ public class LevelEditor : MonoBehaviour
             }
             if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.L))
             {
-                LoadFromClipboard();
+                LoadLevel();
             }
             if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.D))
             {

@@ -62,7 +62,7 @@ public class EditorTests : GameTest
     }
 
     [Fact]
-    public void PlacedPartsAndLightingSurviveCtrlSClearAllAndCtrlL()
+    public void PlacedPartsAndLightingSurviveCtrlSClearAllAndLoad()
     {
         Open();
         // Menus come from the Editor prefabs, one button per part under its category; a hover
@@ -107,7 +107,7 @@ public class EditorTests : GameTest
         Step();
         Assert.Empty(Parts());
 
-        Ctrl("L");
+        Run("button Load");
         Step();
         Assert.Equal(before, Parts().Select(Describe).ToArray());
         Assert.Equal(Color.red, Parts()[1].GetComponent<Light2D>().color);
@@ -221,16 +221,16 @@ public class EditorTests : GameTest
     }
 
     [Fact]
-    public void CtrlLWithoutALevelOnTheClipboardKeepsTheLevelAndSaysSo()
+    public void LoadWithoutALevelOnTheClipboardKeepsTheLevelAndSaysSo()
     {
         Open();
         Spawn("Crate");
         Click(0, 0);
         Run("clipboard hello there");
-        Ctrl("L");
+        Run("button Load");
         Assert.Equal("No level in clipboard.", ed.infoText.text);
         GUIUtility.systemCopyBuffer = Compression.Compress("not json");
-        Ctrl("L");
+        Run("button Load");
         Step();
         Assert.Equal("Load <color=\"red\">failed.", ed.infoText.text);
         Assert.Single(Parts());
@@ -262,6 +262,12 @@ public class EditorTests : GameTest
         Open();
         Assert.Equal(new Vector2(3, 3), (Vector2)Parts().Single().transform.position);
         Assert.InRange(ed.GetComponent<AudioSource>().time, 30.9f, 31.3f);
+        // Ctrl+L reloads the opened level.
+        Spawn("Crate");
+        Click(-3, -3);
+        Ctrl("L");
+        Step();
+        Assert.Equal(new Vector2(3, 3), (Vector2)Parts().Single().transform.position);
         Run("button PlayTest");
         Level handed = JsonUtility.FromJson<Level>(SceneLoader.main.levelEditString);
         Assert.Equal("Misc/PlayerSpawn", handed.parts.Single().path);
