@@ -50,8 +50,8 @@ public class MusicManager : MonoBehaviour
 
     // Every 3 intensity is one section level, and from the first level a fight counts as on. The
     // AIs' 6 is level 2; at 0.25 a second the music calms 12 s after they stop holding it.
-    private const float levelSize = 3f;
-    private const float intensityFall = 0.25f;
+    public float levelSize = 3f;
+    public float intensityFall = 0.25f;
 
     private void Awake()
     {

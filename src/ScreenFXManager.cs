@@ -2,9 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Screen effects and the game clock around them. The player's HUD writes the targets (vignette,
-/// saturation, blur); this manager adds kill, slow motion and death effects on top and holds the
-/// values the camera's volume would show. It also gives time back: nothing else returns
-/// Time.timeScale to 1 after slow motion, a hit stop or the death freeze before a swap.
+/// saturation, blur) here. It gives time back: nothing else returns Time.timeScale to 1 after
+/// slow motion, a hit stop or the death freeze before a swap.
 /// </summary>
 public class ScreenFXManager : MonoBehaviour
 {
@@ -20,21 +19,10 @@ public class ScreenFXManager : MonoBehaviour
     public float targetBlur;
     public bool doFogBlur;
 
-    // What the volume shows: vignette intensity 0..1 and saturation -100..100 (0 is unchanged).
-    private float vignette;
-    private float shownSaturation;
-    // A short pulse from kills, slow motion and swaps, fading in real time.
-    private float kick;
-    // 0 alive, 0.5 dead and choosing a body to swap into, 1 after the final death.
-    private float deathLook;
-    private float shownDeathLook;
     private bool waitingForSwap;
     private bool slowmo;
     private bool restoring;
     private float resumeScale = 1f;
-
-    private const float killStopTime = 0.08f;
-    private const float timeReturnSpeed = 2f;
 
     private void Awake()
     {
@@ -44,18 +32,16 @@ public class ScreenFXManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A kill on screen freezes the game for a moment and pulses the vignette; one off screen only
-    /// pulses it.
+    /// A kill on screen freezes the game for a moment.
     /// </summary>
     public void OnKill(bool onscreen)
     {
-        kick = Mathf.Max(kick, onscreen ? 1f : 0.5f);
         // No stop while time is already frozen (death freeze, error overlay) or stopping.
         if (onscreen && Time.timeScale > 0f && fullStopTime <= 0f && !waitingForSwap)
         {
             resumeScale = Time.timeScale;
             Time.timeScale = 0f;
-            fullStopTime = killStopTime;
+            fullStopTime = 0.08f;
         }
     }
 
@@ -63,30 +49,26 @@ public class ScreenFXManager : MonoBehaviour
     {
         slowmo = true;
         restoring = false;
-        kick = 1f;
     }
 
     /// <summary>
     /// Called when the player dies with swaps left, after GameManager.CoolDeathEffect has stopped
-    /// time. Time stays stopped and the colours half drain until Swap.
+    /// time. Time stays stopped until Swap.
     /// </summary>
     public void PreSwap()
     {
         waitingForSwap = true;
         slowmo = false;
         restoring = false;
-        deathLook = 0.5f;
     }
 
     /// <summary>
     /// The player took over another body: time eases back to normal (so the white death copies
-    /// fade) and the death look clears.
+    /// fade).
     /// </summary>
     public void Swap()
     {
         waitingForSwap = false;
-        deathLook = 0f;
-        kick = 1f;
         if (Time.timeScale < 1f)
         {
             restoring = true;
@@ -94,28 +76,16 @@ public class ScreenFXManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The final death: no swaps are left, so the colours drain fully and the vignette closes.
+    /// The final death: no swaps are left, so nothing waits for a swap.
     /// </summary>
     public void PlayerDeath()
     {
         waitingForSwap = false;
-        deathLook = 1f;
     }
 
     private void Update()
     {
         float dt = Time.unscaledDeltaTime;
-        UpdateTime(dt);
-
-        kick = Mathf.Max(kick - dt * 2f, 0f);
-        shownDeathLook += Mathf.Clamp(deathLook - shownDeathLook, -dt, dt);
-        // The HUD keeps targetVign between 0.45 and 0.9; the pulse and death push past that.
-        vignette = Mathf.Lerp(vignette, Mathf.Clamp01(Mathf.Max(targetVign, shownDeathLook) + kick * 0.1f), dt * 8f);
-        shownSaturation = Mathf.Lerp(saturation, -100f, shownDeathLook);
-    }
-
-    private void UpdateTime(float dt)
-    {
         if (fullStopTime > 0f)
         {
             fullStopTime -= dt;
@@ -146,7 +116,7 @@ public class ScreenFXManager : MonoBehaviour
         }
         if (restoring && !playerSlowmo)
         {
-            Time.timeScale = Mathf.Min(Time.timeScale + dt * timeReturnSpeed, 1f);
+            Time.timeScale = Mathf.Min(Time.timeScale + dt * 2f, 1f);
             restoring = Time.timeScale < 1f;
         }
         // The mixer pitch follows timeScale (MainMenuManager resets it the same way). A full stop

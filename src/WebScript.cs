@@ -11,9 +11,9 @@ public class WebScript : MonoBehaviour
 {
     public string ignoreTeam;
 
-    private const float speed = 15f;
-    private const float webSlowdown = 2f;
-    private const float lifeTime = 10f;
+    public float speed = 15f;
+    public float webSlowdown = 2f;
+    public float lifeTime = 10f;
     private bool stuck;
 
     private void Start()

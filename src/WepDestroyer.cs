@@ -7,8 +7,8 @@ using UnityEngine;
 /// </summary>
 public class WepDestroyer : MonoBehaviour
 {
-    private const float lieTime = 5f;
-    private const float fadeTime = 1f;
+    public float lieTime = 5f;
+    public float fadeTime = 1f;
     private float time;
     private SpriteRenderer spr;
 
