@@ -15,18 +15,11 @@ public class SharkEnemy : MonoBehaviour
     private void Start()
     {
         body = GetComponent<BodyScript>();
-        if (body)
-        {
-            origHealthRegen = body.healthRegen;
-        }
+        origHealthRegen = body.healthRegen;
     }
 
     private void Update()
     {
-        if (!body)
-        {
-            return;
-        }
         if (body.isInWater)
         {
             // 30 is BodyScript's oxygen ceiling.

@@ -21,11 +21,7 @@ public class SpawnIcon : MonoBehaviour
     {
         // The menus sit on a screen-space overlay canvas, whose world units are screen pixels,
         // the same space as Input.mousePosition (LevelEditor moves hoverText to it that way).
-        RectTransform rect = transform as RectTransform;
-        if (!rect)
-        {
-            return;
-        }
+        RectTransform rect = (RectTransform)transform;
         bool over = rect.rect.Contains(rect.InverseTransformPoint(Input.mousePosition));
         if (over != hovered)
         {
@@ -46,10 +42,6 @@ public class SpawnIcon : MonoBehaviour
     {
         hovered = over;
         LevelEditor editor = LevelEditor.main;
-        if (!editor || !editor.hoverText)
-        {
-            return;
-        }
         if (over)
         {
             editor.hoverTextAmt++;

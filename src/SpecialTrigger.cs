@@ -24,20 +24,14 @@ public class SpecialTrigger : MonoBehaviour
         switch (action)
         {
             case 0:
-                if (MissionManager.main)
-                {
-                    MissionManager.main.FinishMission();
-                }
+                MissionManager.main.FinishMission();
                 break;
             case 1:
-                if (GameManager.main && GameManager.main.swapTip && PlayerScript.player)
+                GameObject tip = Instantiate(GameManager.main.swapTip, PlayerScript.player.bodyScript.transform.position + Vector3.up * 1.75f, Quaternion.identity);
+                tip.GetComponent<TextMeshPro>().text = text;
+                if (number > 0f)
                 {
-                    GameObject tip = Instantiate(GameManager.main.swapTip, PlayerScript.player.bodyScript.transform.position + Vector3.up * 1.75f, Quaternion.identity);
-                    tip.GetComponent<TextMeshPro>().text = text;
-                    if (number > 0f)
-                    {
-                        Destroy(tip, number);
-                    }
+                    Destroy(tip, number);
                 }
                 break;
         }

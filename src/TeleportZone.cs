@@ -23,7 +23,7 @@ public class TeleportZone : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
-        if (switchedOff || !teleportPoint)
+        if (switchedOff)
         {
             return;
         }
