@@ -16,7 +16,6 @@ public static partial class Scenes
     public class GameParts
     {
         public Camera camera;
-        public GameManager game;
         public PlayerScript player;
         /// <summary>The body the scene holds for the player: PlayerScript.Start swaps it for the
         /// charPrefab body spawned at its position.</summary>
@@ -459,7 +458,7 @@ public static partial class Scenes
         volume.profile.Add<WhiteBalance>();
         cam.gameObject.AddComponent<UnityEngine.Experimental.Rendering.Universal.PixelPerfectCamera>();
 
-        parts.game = BuildGameManager(canGoToEditor);
+        BuildGameManager(canGoToEditor);
         Add<ScreenFXManager>("ScreenFXManager");
         BuildMusic();
 
@@ -495,7 +494,7 @@ public static partial class Scenes
         return body;
     }
 
-    static GameManager BuildGameManager(bool canGoToEditor)
+    static void BuildGameManager(bool canGoToEditor)
     {
         GameObject g = Obj("GameManager");
         GameManager gm = g.AddComponent<GameManager>();
@@ -542,7 +541,6 @@ public static partial class Scenes
         gm.musicVolSlider = Slider("MusicVolume", pause.transform, 0, 1, v => gm.MusicVolumeChanged());
         gm.masterVolSlider = Slider("MasterVolume", pause.transform, 0, 1, v => gm.MasterVolumeChanged());
         pause.SetActive(false);
-        return gm;
     }
 
     /// <summary>The empty-handed weapon the GameManager gives a body with nothing in its hands.</summary>

@@ -9,12 +9,6 @@ using UnityEngine;
 /// </summary>
 public static partial class Scenes
 {
-    /// <summary>Nothing of these jobs is a prefab of its own: the game scenes' builders call the
-    /// helpers below, and the plazma music clips are data files.</summary>
-    static partial void RegisterOverlays()
-    {
-    }
-
     static readonly string[] Quotes =
     {
         "\"Stay low.\"", "\"Reload before you need to.\"", "\"Every body is a second chance.\"",

@@ -29,7 +29,6 @@ public static partial class Scenes
         RegisterEditor();
         RegisterLoader();
         RegisterSpecies();
-        RegisterOverlays();
         RegisterVehicles();
         RegisterCombat();
     }
@@ -39,7 +38,6 @@ public static partial class Scenes
     static partial void RegisterEditor();
     static partial void RegisterLoader();
     static partial void RegisterSpecies();
-    static partial void RegisterOverlays();
     static partial void RegisterVehicles();
     static partial void RegisterCombat();
 

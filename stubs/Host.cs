@@ -55,7 +55,6 @@ namespace UnityEngine
         public static void Release(KeyCode key) { Input.Release(key); }
         /// <summary>Down for the next frame, released after it.</summary>
         public static void Press(KeyCode key) { Input.Press(key); Input.releaseAfterFrame.Add(key); }
-        public static void MouseScreen(Vector2 pixels) { Input.mousePosition = pixels; }
         /// <summary>Puts the mouse over a world point, through the main camera.</summary>
         public static void MouseWorld(Vector2 world)
         {
@@ -73,7 +72,6 @@ namespace UnityEngine
             system.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
             system.ClearCollisionEvents();
         }
-        public static void Axis(string name, float value) { Input.axes[name] = value; }
 
         /// <summary>Runs a UI callback as the engine does: what it throws is logged.</summary>
         public static void Run(Action action)

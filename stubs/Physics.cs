@@ -415,7 +415,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
-        public int contactCount { get { return m_Contacts.Length; } }
         public ContactPoint2D GetContact(int index) { return m_Contacts[index]; }
     }
 

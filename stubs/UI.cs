@@ -19,12 +19,10 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
 
-    /// <summary>Says whether the pointer is over a UI object: no, unless the host says so.</summary>
+    /// <summary>Says whether the pointer is over a UI object: never, as nothing is drawn.</summary>
     public class EventSystem : UIBehaviour
     {
         static EventSystem s_Current;
-
-        internal bool pointerOverGameObject;
 
         /// <summary>The one set last, or else the first active one.</summary>
         public static EventSystem current
@@ -37,7 +35,7 @@ namespace UnityEngine.EventSystems
             set { s_Current = value; }
         }
 
-        public bool IsPointerOverGameObject() { return pointerOverGameObject; }
+        public bool IsPointerOverGameObject() { return false; }
     }
 }
 
