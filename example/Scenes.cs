@@ -22,6 +22,9 @@ public static partial class Scenes
 
     public static void Register()
     {
+        // The project's layers, after the engine's built-in ones (the scripts use 7 and 8 by number).
+        string[] layers = { "Ground", "Entity", "EntityStand", "DropWeapon", "Cosmetic", "NoNoZone" };
+        for (int i = 0; i < layers.Length; i++) Host.Layer(6 + i, layers[i]);
         Scene(First, BuildFirst);
         Host.Prefab("Base/SceneLoader", BuildSceneLoader);
         RegisterMenu();

@@ -20,6 +20,9 @@ namespace UnityEngine
             scenes[name] = builder;
         }
 
+        /// <summary>Names a user layer, as the project's settings do.</summary>
+        public static void Layer(int layer, string name) { LayerMask.s_Names[layer] = name; }
+
         /// <summary>Registers a prefab under a Resources path; it is built on first load, as an
         /// inactive asset that only Instantiate copies.</summary>
         public static void Prefab(string path, Func<GameObject> builder) { Resources.prefabBuilders[path] = builder; }

@@ -20,13 +20,14 @@ namespace UnityEngine
 
     public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
 
-    /// <summary>Layer names and masks. The layer table is the project's.</summary>
+    /// <summary>Layer names and masks: the engine's built-in layers, and those the host registers
+    /// as the project's settings.</summary>
     public struct LayerMask
     {
-        static readonly string[] s_Names = new string[32]
+        internal static readonly string[] s_Names = new string[32]
         {
-            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Ground", "Entity",
-            "EntityStand", "DropWeapon", "Cosmetic", "NoNoZone", "", "", "", "",
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "", "", "", "", "", "", "", "",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", ""
         };
 
