@@ -39,9 +39,7 @@ public static partial class Scenes
     static void BuildEditor()
     {
         MainCamera(Vector2.zero);
-        EventSystem();
-        ResourceManager();
-        ErrorDetector();
+        SceneBase();
 
         Light2D globalLight = Add<Light2D>("Global Light 2D");
         GameObject background = Obj("BackgroundParallax", null, typeof(SpriteRenderer));

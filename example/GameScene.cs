@@ -439,9 +439,7 @@ public static partial class Scenes
     public static GameParts GameBase(Vector2 playerSpawn, int progressToSet = 0, int missionIndexToLoad = 0, bool canGoToEditor = false)
     {
         GameParts parts = new GameParts();
-        ErrorDetector();
-        EventSystem();
-        ResourceManager();
+        SceneBase();
 
         // The camera: followed by CameraFollow, its first child the screen overlay.
         Camera cam = MainCamera(playerSpawn);

@@ -84,9 +84,7 @@ public static partial class Scenes
         Camera cam = MainCamera(Vector2.zero);
         SpriteRenderer background = Add<SpriteRenderer>("Background", cam.transform);
         background.sprite = Art("UI/MenuBackground");
-        EventSystem();
-        ResourceManager();
-        ErrorDetector();
+        SceneBase();
 
         Canvas canvas = Canvas("MenuCanvas");
         canvas.gameObject.AddComponent<CanvasResFix>();

@@ -152,19 +152,18 @@ public static partial class Scenes
         return mixer;
     }
 
-    public static ResourceManager ResourceManager(Transform parent = null)
+    static void ResourceManager()
     {
-        ResourceManager rm = Add<ResourceManager>("ResourceManager", parent);
+        ResourceManager rm = Add<ResourceManager>("ResourceManager");
         rm.mixer = Mixer();
         rm.characterEyes = new[] { Art("Characters/Eyes") };
         rm.lowWaterEnter = 5;
         rm.medWaterEnter = 10;
         rm.highWaterEnter = 20;
-        return rm;
     }
 
     /// <summary>The error overlay, kept across scenes once created.</summary>
-    public static ErrorDetector ErrorDetector()
+    static void ErrorDetector()
     {
         Canvas canvas = Canvas("ErrorCanvas");
         ErrorDetector ed = canvas.gameObject.AddComponent<ErrorDetector>();
@@ -179,12 +178,14 @@ public static partial class Scenes
         Button("Restart", image.transform, ed.Restart);
         Button("CopyToClipboard", image.transform, ed.CopyToClipboard);
         image.SetActive(false);
-        return ed;
     }
 
-    public static EventSystem EventSystem()
+    /// <summary>What every scene holds: the error overlay, the event system and the resource manager.</summary>
+    public static void SceneBase()
     {
-        return Add<EventSystem>("EventSystem");
+        ErrorDetector();
+        Add<EventSystem>("EventSystem");
+        ResourceManager();
     }
 
     // ---- the first scene and the scene loader ----
@@ -192,9 +193,7 @@ public static partial class Scenes
     static void BuildFirst()
     {
         MainCamera(Vector2.zero);
-        EventSystem();
-        ResourceManager();
-        ErrorDetector();
+        SceneBase();
         Canvas canvas = Canvas("ViolenceCanvas");
         Text("Warning", canvas.transform, "This game contains violence and gore.\nPress any key.");
         ViolenceScreen vs = canvas.gameObject.AddComponent<ViolenceScreen>();
