@@ -251,12 +251,9 @@ public class EditorTests : GameTest
         Run("button BackToMenu");
         Assert.Equal(2, PlayerPrefs.GetInt("lastEditorClip"));
         Assert.InRange(PlayerPrefs.GetFloat("lastEditorTime"), 30.9f, 31.2f);
-        if (Scenes.Names.Contains("LevelSelect"))
-        {
-            for (int i = 0; i < 100 && Host.ActiveScene != "LevelSelect"; i++) Step();
-            Assert.Equal("LevelSelect", Host.ActiveScene);
-            Step();
-        }
+        for (int i = 0; i < 100 && Host.ActiveScene != "LevelSelect"; i++) Step();
+        Assert.Equal("LevelSelect", Host.ActiveScene);
+        Step();
 
         // Coming back rebuilds the level from the scene loader and resumes the track.
         Open();
@@ -272,10 +269,7 @@ public class EditorTests : GameTest
         Level handed = JsonUtility.FromJson<Level>(SceneLoader.main.levelEditString);
         Assert.Equal("Misc/PlayerSpawn", handed.parts.Single().path);
         Assert.Equal(new Vector2(3, 3), handed.parts[0].pos);
-        if (Scenes.Names.Contains("LevelLoader"))
-        {
-            for (int i = 0; i < 100 && Host.ActiveScene != "LevelLoader"; i++) Step();
-            Assert.Equal("LevelLoader", Host.ActiveScene);
-        }
+        for (int i = 0; i < 100 && Host.ActiveScene != "LevelLoader"; i++) Step();
+        Assert.Equal("LevelLoader", Host.ActiveScene);
     }
 }

@@ -38,7 +38,8 @@ public class MenuTests : GameTest
         Run("set WindowedToggle off");
         Assert.Equal(0.4f, AudioListener.volume);
         Assert.Equal(FullScreenMode.ExclusiveFullScreen, Screen.fullScreenMode);
-        Assert.NotNull(Host.Find("Sound Click"));   // ButtonSound's click
+        AudioClip click = Find<ButtonSound>("MusicVolSlider").sound;
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip == click && a.isPlaying);   // ButtonSound's click
         Menu();
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("musicVol"));
         Assert.Equal(0.3f, Find<Slider>("MusicVolSlider").value);
@@ -146,7 +147,6 @@ public class MenuTests : GameTest
         Assert.InRange(loader.fadeImage.color.a, 0.05f, 0.99f);
         Assert.Equal(0, loader.progressImage.fillAmount);
         Assert.False(string.IsNullOrEmpty(loader.loadingTip.text));
-        if (!Scenes.Names.Contains("Mission1")) return;
         Step(60);
         Assert.Equal("Mission1", Host.ActiveScene);
         Assert.Contains("CHAPTER", loader.chapterText.text);
