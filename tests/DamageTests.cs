@@ -23,18 +23,10 @@ public class DamageTests : GameTest
         limb.SendMessage("OnCollisionEnter2D", new Collision2D(street, limb.GetComponent<Collider2D>(), new Vector2(0, speed), new ContactPoint2D(limb.transform.position, Vector2.up)));
     }
 
-    /// <summary>Clicks a world point, with the mouse kept on it.</summary>
-    static void Click(Vector2 at)
-    {
-        Host.MouseWorld(at);
-        Host.Press(KeyCode.Mouse0);
-        Step();
-    }
-
     [Fact]
     public void ALimbSeveredAndASwapIntoAnotherBody()
     {
-        BodyScript player = WeaponTests.Mission();
+        BodyScript player = Mission();
         WeaponTests.StillEnemies();
         BodyScript enemy = WeaponTests.EnemyInFront(player);
         LimbScript head = enemy.limbs[0];
@@ -44,8 +36,9 @@ public class DamageTests : GameTest
         WeaponTests.Give(player, "Shotgun");
         Vector2 at = WeaponTests.At(head, 0.15f);
         Aim(at);
-        WeaponTests.Fire(at);
+        Click(at);
         Step();
+        Assert.Equal(0f, Time.timeScale);   // the kill's moment of stopped time
         Assert.True(neck == null);
         Assert.True(head.dismembered && enemy.deHeaded);
         Assert.Null(head.GetComponent<HingeJoint2D>());
@@ -78,6 +71,13 @@ public class DamageTests : GameTest
         Assert.True(other.isPlayer);
         Assert.Equal("goodguys", other.team);
         Assert.Null(other.GetComponentInParent<AIScript>());
+        // Time eases back within half a second; the white copies of the dead body fade once it runs.
+        Step(5);
+        Assert.InRange(Time.timeScale, 0.05f, 0.95f);
+        Step(25);
+        Assert.Equal(1f, Time.timeScale);
+        Step(30);
+        Assert.Equal(0, Count("LimbDeathSprite"));
         Assert.Equal(1, GameManager.main.swapAmount);
         Assert.Equal(1, PlayerPrefs.GetInt("charUnlocked0"));
         Assert.Equal(1, PlayerPrefs.GetInt("newChar"));
@@ -91,7 +91,7 @@ public class DamageTests : GameTest
     [Fact]
     public void ALimbComesOffOnceWithWhatItTakes()
     {
-        BodyScript player = WeaponTests.Mission();
+        BodyScript player = Mission();
         WeaponTests.StillEnemies();
         BodyScript enemy = WeaponTests.EnemyInFront(player);
         WeaponPreset gun = enemy.weapon.stats;
@@ -147,7 +147,7 @@ public class DamageTests : GameTest
     [Fact]
     public void DeathDropsTheGunAndCountsAKillOrADeath()
     {
-        BodyScript player = WeaponTests.Mission();
+        BodyScript player = Mission();
         WeaponTests.StillEnemies();
         BodyScript enemy = WeaponTests.EnemyInFront(player);
         WeaponPreset gun = enemy.weapon.stats;
@@ -191,7 +191,7 @@ public class DamageTests : GameTest
     [Fact]
     public void SwapsRegrowAndAreRefusedWhenNoneAreLeft()
     {
-        BodyScript player = WeaponTests.Mission();
+        BodyScript player = Mission();
         WeaponTests.StillEnemies();
         player.health = -1;
         player.Damaged();
@@ -231,38 +231,9 @@ public class DamageTests : GameTest
     }
 
     [Fact]
-    public void TimeStopsForAKillAndForADeathThenComesBack()
-    {
-        BodyScript player = WeaponTests.Mission();
-        WeaponTests.StillEnemies();
-        // A kill on screen stops time for a moment.
-        BodyScript enemy = WeaponTests.EnemyInFront(player);
-        enemy.health = -1;
-        enemy.Damaged();
-        Assert.Equal(0f, Time.timeScale);
-        Step(5);
-        Assert.Equal(1f, Time.timeScale);
-
-        // The player's death stops it until a swap; then it eases back within half a second.
-        player.health = -1;
-        player.Damaged();
-        Step(50);
-        Assert.Equal(0f, Time.timeScale);
-        BodyScript other = WeaponTests.EnemyInFront(player, 3);
-        Click(other.transform.position);
-        Step(5);
-        Assert.InRange(Time.timeScale, 0.05f, 0.95f);
-        Step(25);
-        Assert.Equal(1f, Time.timeScale);
-        // The white copies of the dead body fade once time runs.
-        Step(30);
-        Assert.Equal(0, Count("LimbDeathSprite"));
-    }
-
-    [Fact]
     public void FallsHurtNumbersAddUpAndBloodIsLeftBehind()
     {
-        BodyScript player = WeaponTests.Mission();
+        BodyScript player = Mission();
         WeaponTests.StillEnemies();
 
         // A landing at 20 (6 over the body's limit of 14, 4 a unit, times 1.5) costs 36.

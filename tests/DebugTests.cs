@@ -12,15 +12,6 @@ using Xunit;
 /// sequences as the scene sets them, in "Mission1". (RightShift+Space in the menu is in MenuTests.)</summary>
 public class DebugTests : GameTest
 {
-    static GameManager Mission()
-    {
-        Run("load LevelSelect");
-        Step(2);
-        Run("load Mission1");
-        Step(6);
-        return GameManager.main;
-    }
-
     static BodyScript Player { get { return PlayerScript.player.bodyScript; } }
 
     static void Press(params KeyCode[] keys) { foreach (KeyCode k in keys) Run("press " + k); }
@@ -31,7 +22,8 @@ public class DebugTests : GameTest
     [Fact]
     public void EndSpaceTurnsOnDebugModeAndEachDebugKeyWorks()
     {
-        GameManager gm = Mission();
+        Mission();
+        GameManager gm = GameManager.main;
         Press(KeyCode.I);
         Assert.Equal(2, gm.swapAmount);   // no debug keys before End+Space
         Host.Hold(KeyCode.End);

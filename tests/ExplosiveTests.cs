@@ -5,16 +5,6 @@ using Xunit;
 /// <summary>Explosives, crates, vehicles and drones in the mission scene (job 14).</summary>
 public class ExplosiveTests : GameTest
 {
-    /// <summary>The menu writes the default settings and bindings; then the mission loads.</summary>
-    static BodyScript Mission()
-    {
-        Run("load LevelSelect");
-        Step(2);
-        Run("load Mission1");
-        Step(30);
-        return PlayerScript.player.bodyScript;
-    }
-
     static BodyScript EnemyNear(float x)
     {
         return Object.FindObjectsOfType<AIScript>().Select(a => a.body).OrderBy(b => Mathf.Abs(b.transform.position.x - x)).First();

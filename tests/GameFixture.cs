@@ -20,6 +20,25 @@ public abstract class GameTest : System.IDisposable
 
     protected static string Run(string command) { return Program.Run(command); }
 
+    /// <summary>The menu writes the default settings and bindings on its first start; then the
+    /// mission loads and settles. The player's body.</summary>
+    protected internal static BodyScript Mission()
+    {
+        Run("load LevelSelect");
+        Step(2);
+        Run("load Mission1");
+        Step(30);
+        return PlayerScript.player.bodyScript;
+    }
+
+    /// <summary>One click of the fire button at a world point, with the mouse kept on it.</summary>
+    protected internal static void Click(Vector2 at)
+    {
+        Host.MouseWorld(at);
+        Host.Press(KeyCode.Mouse0);
+        Step();
+    }
+
     protected static T Find<T>(string name) where T : Component
     {
         GameObject g = Host.Find(name, true);

@@ -7,16 +7,6 @@ using Xunit;
 /// actions rest on.</summary>
 public class PlayerTests : GameTest
 {
-    /// <summary>The menu writes the default settings and bindings; then the mission loads.</summary>
-    static BodyScript Mission()
-    {
-        Run("load LevelSelect");
-        Step(2);
-        Run("load Mission1");
-        Step(30);
-        return PlayerScript.player.bodyScript;
-    }
-
     [Fact]
     public void WalksJumpsAndCrouchesOnTheBoundKeys()
     {

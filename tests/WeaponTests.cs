@@ -10,17 +10,6 @@ public class WeaponTests : GameTest
     /// push the shooter into the street.</summary>
     static readonly Vector2 Away = new Vector2(-12, 1.3f);
 
-    /// <summary>The menu writes the default settings and bindings; then the mission loads.</summary>
-    internal static BodyScript Mission()
-    {
-        Random.InitState(7);
-        Run("load LevelSelect");
-        Step(2);
-        Run("load Mission1");
-        Step(30);
-        return PlayerScript.player.bodyScript;
-    }
-
     /// <summary>The first enemy, come up to stand a little in front of the player.</summary>
     internal static BodyScript EnemyInFront(BodyScript player, float distance = 1.8f)
     {
@@ -32,14 +21,6 @@ public class WeaponTests : GameTest
     /// <summary>Where to put the cursor so the gun, held below the shoulder, sends its shot
     /// through this limb.</summary>
     internal static Vector2 At(LimbScript limb, float up = 0.3f) { return (Vector2)limb.transform.position + new Vector2(0, up); }
-
-    /// <summary>One click of the fire button, with the mouse kept on the point.</summary>
-    internal static void Fire(Vector2 at)
-    {
-        Host.MouseWorld(at);
-        Host.Press(KeyCode.Mouse0);
-        Step();
-    }
 
     /// <summary>The enemies hold still (as the debug mode's K does), so only the player acts.</summary>
     internal static void StillEnemies()
@@ -66,7 +47,7 @@ public class WeaponTests : GameTest
         int shots = 0;
         while (enemy.isAlive && shots < 6)
         {
-            Fire(At(enemy.limbs[0]));
+            Click(At(enemy.limbs[0]));
             shots++;
             Aim(At(enemy.limbs[0]), 12);
         }
@@ -100,7 +81,7 @@ public class WeaponTests : GameTest
         Vector3 back = new Vector3(18, 0.8f);
         Aim(At(enemy.limbs[8]));
         float health = enemy.health, stamina = enemy.stamina;
-        Fire(At(enemy.limbs[8]));
+        Click(At(enemy.limbs[8]));
         float hit = health - enemy.health;
         Assert.InRange(hit, 18.5f, 25f);
         Assert.InRange(stamina - enemy.stamina, hit * 1.5f - 0.5f, hit * 1.5f + 0.5f);
@@ -110,13 +91,13 @@ public class WeaponTests : GameTest
         enemy = EnemyInFront(player);
         Aim(At(enemy.limbs[0]), 12);
         health = enemy.health;
-        Fire(At(enemy.limbs[0]));
+        Click(At(enemy.limbs[0]));
         Assert.InRange(health - enemy.health, 2 * 18.5f, 2 * 25f);
         Assert.Equal(1, MissionManager.main.headShots);
         Assert.Equal(2, MissionManager.main.hitShots);
 
         Aim(Away, 20);
-        Fire(Away);
+        Click(Away);
         Assert.Equal(1, MissionManager.main.missedShots);
         Assert.Equal(3, PlayerPrefs.GetInt("shotsFired"));
     }
@@ -128,7 +109,7 @@ public class WeaponTests : GameTest
         StillEnemies();
         WeaponScript gun = player.weapon;
         Aim(Away);
-        for (int i = 0; i < 3; i++) { Fire(Away); Aim(Away, 12); }
+        for (int i = 0; i < 3; i++) { Click(Away); Aim(Away, 12); }
         Assert.Equal(9, gun.ammo);
 
         // The coroutine waits out the reload animation (1 s), then tops the magazine up.
@@ -143,7 +124,7 @@ public class WeaponTests : GameTest
         Assert.Equal("12", Find<TextMeshProUGUI>("AmmoText").text);
 
         // The animation's MagInserted event ends it early, and the wait then refills nothing more.
-        Fire(Away); Aim(Away, 12); Fire(Away);
+        Click(Away); Aim(Away, 12); Click(Away);
         Run("press R");
         Step(5);
         player.ArmsAnimator.gameObject.SendMessage("MagInserted");
@@ -155,10 +136,10 @@ public class WeaponTests : GameTest
         // A full magazine starts nothing; a shot cancels a reload; an empty reserve starts nothing.
         Run("press R");
         Assert.False(gun.isReloading);
-        Aim(Away, 12); Fire(Away);
+        Aim(Away, 12); Click(Away);
         Run("press R");
         Assert.True(gun.isReloading);
-        Aim(Away, 12); Fire(Away);
+        Aim(Away, 12); Click(Away);
         Assert.False(gun.isReloading);
         Assert.Equal(10, gun.ammo);
         player.ammoAmount[0] = 0;
@@ -169,7 +150,7 @@ public class WeaponTests : GameTest
         // AddOneBullet event moves a round, and racking the gun ends it.
         Give(player, "Shotgun");
         player.ammoAmount[2] = 10;
-        Aim(Away, 15); Fire(Away); Aim(Away, 32); Fire(Away);
+        Aim(Away, 15); Click(Away); Aim(Away, 32); Click(Away);
         Assert.Equal(4, gun.ammo);
         Run("press R");
         Assert.True(player.ArmsAnimator.GetCurrentAnimatorStateInfo(0).IsName("ShotgunLoad4"));
@@ -195,13 +176,13 @@ public class WeaponTests : GameTest
         Run("release Mouse0");
         Assert.Equal(11, gun.ammo);
         // A press inside its 0.2 s cooldown does nothing; one after it fires.
-        Fire(Away);
+        Click(Away);
         Assert.Equal(10, gun.ammo);
         Aim(Away, 3);
-        Fire(Away);
+        Click(Away);
         Assert.Equal(10, gun.ammo);
         Aim(Away, 10);
-        Fire(Away);
+        Click(Away);
         Assert.Equal(9, gun.ammo);
 
         // The rifle is full-auto: held, it fires every 0.1 s.
@@ -215,7 +196,7 @@ public class WeaponTests : GameTest
 
         // Empty, a press fires nothing and (autoReload on) starts the reload.
         gun.ammo = 0;
-        Fire(Away);
+        Click(Away);
         Assert.Equal(0, gun.ammo);
         Assert.True(gun.isReloading);
     }
@@ -284,7 +265,7 @@ public class WeaponTests : GameTest
         // The hay bale catches fire; the fire burns a body standing in it.
         GameObject hay = Host.Find("HayBale");
         Aim(new Vector2(-2, 0.3f));
-        Fire(new Vector2(-2, 0.3f));
+        Click(new Vector2(-2, 0.3f));
         FireScript fire = hay.GetComponentInChildren<FireScript>();
         Assert.NotNull(fire);
         // (The 5 s of fire immunity a body has after waking are over.)
@@ -303,14 +284,14 @@ public class WeaponTests : GameTest
         // Anything else is sent Damage: the crate loses the shot's damage (and is knocked away).
         CrateScript crate = Host.Find("Crate").GetComponent<CrateScript>();
         Aim(new Vector2(3, 0.4f));
-        Fire(new Vector2(3, 0.4f));
+        Click(new Vector2(3, 0.4f));
         Assert.Equal(30 - 22, crate.health);
         Assert.Contains(crate.GetComponentsInChildren<SpriteRenderer>(), s => s.name == "BulletHole");
 
         // The rocket launcher's shot is a rocket that leaves its shooter and blows the crate up.
         Give(player, "RocketLauncher");
         for (int i = 0; i < 12; i++) Aim(crate.transform.position, 1);
-        Fire(crate.transform.position);
+        Click(crate.transform.position);
         GameObject rocket = Host.Find("Rocket(Clone)");
         Assert.NotNull(rocket.GetComponent<RocketProjectile>());
         Assert.Equal(0, player.weapon.ammo);
