@@ -22,6 +22,9 @@ public static partial class Scenes
 
     public static void Register()
     {
+        // The project's layers, after the engine's built-in ones (the scripts use 7 and 8 by number).
+        string[] layers = { "Ground", "Entity", "EntityStand", "DropWeapon", "Cosmetic", "NoNoZone" };
+        for (int i = 0; i < layers.Length; i++) Host.Layer(6 + i, layers[i]);
         Scene(First, BuildFirst);
         Host.Prefab("Base/SceneLoader", BuildSceneLoader);
         RegisterMenu();
@@ -29,7 +32,6 @@ public static partial class Scenes
         RegisterEditor();
         RegisterLoader();
         RegisterSpecies();
-        RegisterOverlays();
         RegisterVehicles();
         RegisterCombat();
     }
@@ -39,7 +41,6 @@ public static partial class Scenes
     static partial void RegisterEditor();
     static partial void RegisterLoader();
     static partial void RegisterSpecies();
-    static partial void RegisterOverlays();
     static partial void RegisterVehicles();
     static partial void RegisterCombat();
 
@@ -151,19 +152,18 @@ public static partial class Scenes
         return mixer;
     }
 
-    public static ResourceManager ResourceManager(Transform parent = null)
+    static void ResourceManager()
     {
-        ResourceManager rm = Add<ResourceManager>("ResourceManager", parent);
+        ResourceManager rm = Add<ResourceManager>("ResourceManager");
         rm.mixer = Mixer();
         rm.characterEyes = new[] { Art("Characters/Eyes") };
         rm.lowWaterEnter = 5;
         rm.medWaterEnter = 10;
         rm.highWaterEnter = 20;
-        return rm;
     }
 
     /// <summary>The error overlay, kept across scenes once created.</summary>
-    public static ErrorDetector ErrorDetector()
+    static void ErrorDetector()
     {
         Canvas canvas = Canvas("ErrorCanvas");
         ErrorDetector ed = canvas.gameObject.AddComponent<ErrorDetector>();
@@ -178,12 +178,14 @@ public static partial class Scenes
         Button("Restart", image.transform, ed.Restart);
         Button("CopyToClipboard", image.transform, ed.CopyToClipboard);
         image.SetActive(false);
-        return ed;
     }
 
-    public static EventSystem EventSystem()
+    /// <summary>What every scene holds: the error overlay, the event system and the resource manager.</summary>
+    public static void SceneBase()
     {
-        return Add<EventSystem>("EventSystem");
+        ErrorDetector();
+        Add<EventSystem>("EventSystem");
+        ResourceManager();
     }
 
     // ---- the first scene and the scene loader ----
@@ -191,9 +193,7 @@ public static partial class Scenes
     static void BuildFirst()
     {
         MainCamera(Vector2.zero);
-        EventSystem();
-        ResourceManager();
-        ErrorDetector();
+        SceneBase();
         Canvas canvas = Canvas("ViolenceCanvas");
         Text("Warning", canvas.transform, "This game contains violence and gore.\nPress any key.");
         ViolenceScreen vs = canvas.gameObject.AddComponent<ViolenceScreen>();

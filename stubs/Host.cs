@@ -20,6 +20,9 @@ namespace UnityEngine
             scenes[name] = builder;
         }
 
+        /// <summary>Names a user layer, as the project's settings do.</summary>
+        public static void Layer(int layer, string name) { LayerMask.s_Names[layer] = name; }
+
         /// <summary>Registers a prefab under a Resources path; it is built on first load, as an
         /// inactive asset that only Instantiate copies.</summary>
         public static void Prefab(string path, Func<GameObject> builder) { Resources.prefabBuilders[path] = builder; }
@@ -63,7 +66,6 @@ namespace UnityEngine
         public static void Release(KeyCode key) { Input.Release(key); }
         /// <summary>Down for the next frame, released after it.</summary>
         public static void Press(KeyCode key) { Input.Press(key); Input.releaseAfterFrame.Add(key); }
-        public static void MouseScreen(Vector2 pixels) { heldWorld = null; Input.mousePosition = pixels; }
         /// <summary>Puts the mouse over a world point, through the main camera, and keeps it over
         /// that point before each frame as the camera moves, until the mouse is set again.</summary>
         public static void MouseWorld(Vector2 world)
@@ -89,7 +91,6 @@ namespace UnityEngine
             system.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
             system.ClearCollisionEvents();
         }
-        public static void Axis(string name, float value) { Input.axes[name] = value; }
 
         /// <summary>Runs a UI callback as the engine does: what it throws is logged.</summary>
         public static void Run(Action action)
