@@ -253,7 +253,7 @@ public static partial class Scenes
         body.healthRegen = 2;
         body.maxSpeed = maxSpeed;
         body.runForce = runForce;
-        body.jumpForce = jumpForce;
+        body.jumpForce = jumpForce;   // the menu's base is 100; on a mass of 8 it jumps at 12.5
         body.flipSpeed = 1;
         body.slowdownMult = 0.8f;
         body.swimSpeed = swimSpeed;
@@ -838,8 +838,8 @@ public static partial class Scenes
     /// <summary>
     /// "Mission1": a street 80 units long. The player starts at x 0. Behind, to the left: a
     /// button (x -3) that opens a door (x -6), and a go-kart (x -9). Ahead: a crate (x 3), a
-    /// knee-high ledge (x 8), a pool of water (x 13) with a shark in it, two enemies (x 18 and 34), and at x 60 a zone
-    /// that activates the SpecialTrigger that finishes the mission.
+    /// knee-high ledge (x 8), a pool of water (x 13) with a shark in it, two enemies (x 18 and
+    /// 34), and at x 60 a zone that activates the SpecialTrigger that finishes the mission.
     /// </summary>
     static void BuildMission1()
     {
