@@ -44,6 +44,7 @@ public class MenuTests : GameTest
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("musicVol"));
         Assert.Equal(0.3f, Find<Slider>("MusicVolSlider").value);
         Assert.Equal(0.3f, Find<AudioSource>("MainMenuManager").volume);
+        Assert.True(Find<AudioSource>("MainMenuManager").isPlaying);   // the menu music, played on awake
         Assert.False(Find<Toggle>("BloomToggle").isOn);
         Assert.Equal(0, PlayerPrefs.GetInt("bloom"));
         Assert.False(Find<Toggle>("WindowedToggle").isOn);
