@@ -16,7 +16,6 @@ public static partial class Scenes
     public class GameParts
     {
         public Camera camera;
-        public GameManager game;
         public PlayerScript player;
         /// <summary>The body the scene holds for the player: PlayerScript.Start swaps it for the
         /// charPrefab body spawned at its position.</summary>
@@ -28,7 +27,7 @@ public static partial class Scenes
 
     static partial void RegisterGame()
     {
-        // The character select's species (the menu's table) get the full body, with their stats.
+        // The species of the table in MenuScene get the full body, with their stats.
         foreach (var s in Species)
         {
             var sp = s;
@@ -43,12 +42,16 @@ public static partial class Scenes
         Host.Prefab("Spawnables/DripParticle", () => Particles("DripParticle"));
         Host.Prefab("Spawnables/BreathMist", () => Particles("BreathMist"));
         Host.Prefab("Spawnables/Bubbles", () => Particles("Bubbles"));
-        foreach (string ps in new[] { "FurTuft", "EyeGib", "BrainGib", "BrainDestroyGib", "GutGib", "GoreChunk", "BloodSplashBleed", "BloodSplashGoreBleed", "BloodSplashVomit", "BloodSplashWater", "SnowParticle", "SnowPuff", "SparkBig" })
+        foreach (string ps in new[] { "FurTuft", "EyeGib", "BrainGib", "BrainDestroyGib", "GutGib", "GoreChunk", "BloodSplashBleed", "BloodSplashGoreBleed", "BloodSplashVomit", "BloodSplashWater", "SnowParticle", "SnowPuff", "SparkBig", "HitSpark", "LampShards" })
         {
             string name = ps;
             Host.Prefab("Spawnables/" + name, () => Particles(name));
         }
-        Host.Prefab("Spawnables/BloodPool", () => Obj("BloodPool", null, typeof(SpriteRenderer)));
+        foreach (string sprite in new[] { "BloodPool", "MuzzleFlash", "DeathBlackBack", "DeathSplash" })
+        {
+            string name = sprite;
+            Host.Prefab("Spawnables/" + name, () => Obj(name, null, typeof(SpriteRenderer)));
+        }
         Host.Prefab("Spawnables/MiniCrack", () => Obj("MiniCrack", null, typeof(SpriteRenderer)));
         Host.Prefab("Spawnables/DropMag", () => Obj("DropMag", null, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D)));
         Host.Prefab("Spawnables/WeaponLaser", () => Obj("WeaponLaser", null, typeof(LineRenderer)));
@@ -90,7 +93,7 @@ public static partial class Scenes
         GameObject bodyObj = Obj("Body", root.transform);
         bodyObj.tag = "Body";
         Rigidbody2D rb = bodyObj.AddComponent<Rigidbody2D>();
-        rb.mass = 5;
+        rb.mass = 8;
         rb.freezeRotation = true;
         BoxCollider2D coll = bodyObj.AddComponent<BoxCollider2D>();
         coll.size = new Vector2(0.5f, 1.5f);
@@ -202,7 +205,9 @@ public static partial class Scenes
 
         // The gun, held in "Arms", and its pose in the animated arms.
         GameObject gun = Obj("Gun", arms, typeof(SpriteRenderer));
-        gun.transform.localPosition = new Vector3(0.25f, -0.4f);
+        // On the arms' aim line (less the arms' offset and the barrel's height), so a shot goes
+        // where the arms aim: at the pointer.
+        gun.transform.localPosition = new Vector3(0.25f, -0.1f);
         gun.GetComponent<SpriteRenderer>().sortingLayerName = "Normal";
         gun.GetComponent<SpriteRenderer>().sortingOrder = 20;
         gun.AddComponent<Rigidbody2D>().simulated = false;
@@ -236,7 +241,11 @@ public static partial class Scenes
         WeaponBackShow backShow = bodyObj.AddComponent<WeaponBackShow>();
         backShow.sprite1 = Add<SpriteRenderer>("BackWeapon1", objs[8].transform);
         backShow.sprite2 = Add<SpriteRenderer>("BackWeapon2", objs[8].transform);
-        if (gills) bodyObj.AddComponent<SharkEnemy>();
+        if (gills)
+        {
+            bodyObj.AddComponent<SharkEnemy>();
+            body.tails = new[] { Tail(species, root.transform, objs[8].transform, bodyObj.transform) };
+        }
 
         body.speciesName = species;
         body.team = "badguys";
@@ -246,7 +255,7 @@ public static partial class Scenes
         body.healthRegen = 2;
         body.maxSpeed = maxSpeed;
         body.runForce = runForce;
-        body.jumpForce = jumpForce * rb.mass / 8f;
+        body.jumpForce = jumpForce;   // the menu's base is 100; on a mass of 8 it jumps at 12.5
         body.flipSpeed = 1;
         // No flip under way: a body placed just above the ground lands on its feet.
         body.flipTime = -1;
@@ -255,7 +264,7 @@ public static partial class Scenes
         body.oxygenUseMult = oxygenUse;
         body.isRobot = robot;
         body.swappable = true;
-        body.swapUnlockIndex = System.Array.FindIndex(Species, x => x.name == species);
+        body.swapUnlockIndex = System.Math.Max(0, System.Array.FindIndex(MenuSpecies, x => x.name == species));
         body.enemyDescription = species + ": " + health + " health.";
         body.afterSwapTip = "You are now a " + species + ".";
         body.desiredStartWep = Resources.Load<WeaponPreset>("Weapons/Pistol");
@@ -284,6 +293,7 @@ public static partial class Scenes
         body.gunAnimTransform = gunAnim.transform;
 
         AIScript ai = root.AddComponent<AIScript>();
+        root.AddComponent<SusnessShow>();
         ai.body = body;
         ai.weapon = weapon;
         face.ai = ai;
@@ -304,6 +314,33 @@ public static partial class Scenes
         ai.crouchChance = 0.1f;
         ai.threatMusicAmount = 0.4f;
         return root;
+    }
+
+    /// <summary>A tail as BodyScript and CustJoint walk it: a CustJoint object (outside the body, so
+    /// the body's flip leaves it alone) that trails the torso, its first child the tail base, and
+    /// under that the jointed segments, each hinged to the one before.</summary>
+    static Transform Tail(string species, Transform root, Transform torso, Transform body)
+    {
+        GameObject g = Obj("Tail", root);
+        g.transform.position = torso.TransformPoint(new Vector3(-0.15f, -0.1f));
+        CustJoint joint = g.AddComponent<CustJoint>();
+        joint.transConnect = torso;
+        joint.scaleObj = body;
+        joint.updateSpeed = 10;
+        Transform parent = g.transform;
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject seg = Obj("TailSegment" + i, parent, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
+            seg.transform.localPosition = new Vector3(i == 0 ? 0 : -0.15f, 0);
+            seg.GetComponent<SpriteRenderer>().sprite = Art("Characters/" + species + "/Tail" + i);
+            seg.GetComponent<Rigidbody2D>().mass = 0.2f;
+            seg.GetComponent<BoxCollider2D>().size = new Vector2(0.15f, 0.1f);
+            HingeJoint2D hinge = seg.AddComponent<HingeJoint2D>();
+            hinge.anchor = new Vector2(0.075f, 0);
+            if (i > 0) hinge.connectedBody = parent.GetComponent<Rigidbody2D>();
+            parent = seg.transform;
+        }
+        return g.transform;
     }
 
     static DismemberManager Dismember(GameObject limb, BodyScript body, LimbScript[] limbs, int[] takes, bool lethal, bool deHead)
@@ -455,9 +492,7 @@ public static partial class Scenes
     public static GameParts GameBase(Vector2 playerSpawn, int progressToSet = 0, int missionIndexToLoad = 0, bool canGoToEditor = false)
     {
         GameParts parts = new GameParts();
-        ErrorDetector();
-        EventSystem();
-        ResourceManager();
+        SceneBase();
 
         // The camera: followed by CameraFollow, its first child the screen overlay.
         Camera cam = MainCamera(playerSpawn);
@@ -474,7 +509,7 @@ public static partial class Scenes
         volume.profile.Add<WhiteBalance>();
         cam.gameObject.AddComponent<UnityEngine.Experimental.Rendering.Universal.PixelPerfectCamera>();
 
-        parts.game = BuildGameManager(canGoToEditor);
+        BuildGameManager(canGoToEditor);
         Add<ScreenFXManager>("ScreenFXManager");
         BuildMusic();
 
@@ -495,6 +530,7 @@ public static partial class Scenes
         // The player's body has no brain and no voice.
         Object.DestroyImmediate(g.GetComponent<AIScript>());
         Object.DestroyImmediate(g.GetComponentInChildren<Chatter>());
+        Object.DestroyImmediate(g.GetComponent<SusnessShow>());
         BodyScript body = g.GetComponentInChildren<BodyScript>();
         body.team = "goodguys";
         body.isPlayer = true;
@@ -510,11 +546,13 @@ public static partial class Scenes
         return body;
     }
 
-    static GameManager BuildGameManager(bool canGoToEditor)
+    static void BuildGameManager(bool canGoToEditor)
     {
         GameObject g = Obj("GameManager");
         GameManager gm = g.AddComponent<GameManager>();
-        g.AddComponent<AudioSource>().clip = Clip("Sounds/DeathStop");
+        AudioSource deathStop = g.AddComponent<AudioSource>();
+        deathStop.clip = Clip("Sounds/DeathStop");
+        deathStop.playOnAwake = false;
         gm.canGoToEditor = canGoToEditor;
         gm.gameType = 0;
         gm.swapAmount = 2;
@@ -557,7 +595,6 @@ public static partial class Scenes
         gm.musicVolSlider = Slider("MusicVolume", pause.transform, 0, 1, v => gm.MusicVolumeChanged());
         gm.masterVolSlider = Slider("MasterVolume", pause.transform, 0, 1, v => gm.MasterVolumeChanged());
         pause.SetActive(false);
-        return gm;
     }
 
     /// <summary>The empty-handed weapon the GameManager gives a body with nothing in its hands.</summary>
@@ -653,6 +690,7 @@ public static partial class Scenes
         p.windSource = Sound("Wind", g.transform, "Sounds/Wind", true);
         p.slowmoSource = Sound("SlowmoSource", g.transform, null, false);
         p.tinnitus = Sound("Tinnitus", g.transform, "Sounds/Tinnitus", true);
+        p.tinnitus.playOnAwake = false;
 
         p.crossLine = Add<LineRenderer>("CrossLine", g.transform);
         p.levitLine = Add<LineRenderer>("LevitLine", g.transform);
@@ -815,9 +853,9 @@ public static partial class Scenes
     /// <summary>
     /// "Mission1": a street 90 units long. The player starts at x 0. Behind, to the left: a
     /// button (x -3) that opens a door (x -6), and a go-kart (x -9). Ahead: a crate (x 3), a
-    /// knee-high ledge (x 8), a pool of water 3 deep that cuts the street (x 11 to 15), two
-    /// enemies (x 18 and 34), and at x 60 a zone that activates the SpecialTrigger that finishes
-    /// the mission.
+    /// knee-high ledge (x 8), a pool of water 3 deep that cuts the street (x 11 to 15) with a
+    /// shark in it, two enemies (x 18 and 34), and at x 60 a zone that activates the
+    /// SpecialTrigger that finishes the mission.
     /// </summary>
     static void BuildMission1()
     {
@@ -829,7 +867,7 @@ public static partial class Scenes
         Ground("StreetFar", new Vector2(45, -0.5f), new Vector2(60, 1));
         Ground("WallLeft", new Vector2(-15.5f, 4), new Vector2(1, 10));
         Ground("Ledge", new Vector2(8.5f, 0.5f), new Vector2(2, 1));
-        // The pool between the two streets: 3 deep, its water level with the street.
+        // The pool between the two streets, 3 deep.
         Ground("PoolFloor", new Vector2(13, -3.5f), new Vector2(6, 1));
         Ground("PoolWallLeft", new Vector2(10.5f, -2), new Vector2(1, 3));
         Ground("PoolWallRight", new Vector2(15.5f, -2), new Vector2(1, 3));
@@ -842,23 +880,29 @@ public static partial class Scenes
         Place("Obstacles/Crate", new Vector2(3, 0.5f));
         ExplosivesYard();
         CombatYard();
-        GameObject water = Place("Building/Water", new Vector2(13, -1.5f));
-        water.GetComponent<SpriteRenderer>().size = new Vector2(4, 3);
-        water.GetComponent<BoxCollider2D>().size = new Vector2(4, 3);
-        water.GetComponent<BuoyancyEffector2D>().surfaceLevel = 1.5f;
+        // Its water stands a unit below the street: a hop out of it does not clear the edge, so
+        // a swimmer climbs out.
+        GameObject water = Place("Building/Water", new Vector2(13, -2));
+        water.GetComponent<SpriteRenderer>().size = new Vector2(4, 2);
+        water.GetComponent<BoxCollider2D>().size = new Vector2(4, 2);
+        water.GetComponent<BuoyancyEffector2D>().surfaceLevel = 1;
 
+        Enemy("Enemies/SharkEnemy", new Vector2(13, -1.5f));
         Enemy("Enemies/Enemy", new Vector2(18, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(34, 0.8f));
 
         EndZone(60, parts);
     }
 
-    /// <summary>The second mission: the street again, one enemy and the end zone.</summary>
+    /// <summary>The second mission: the street again, an ally (x 4.5) that a MakeFollower marker
+    /// makes follow the player, one enemy (x 12) and the end zone.</summary>
     static void BuildMission2()
     {
         GameParts parts = GameBase(new Vector2(0, 0.8f), 2, 1);
         Add<UnityEngine.Experimental.Rendering.Universal.Light2D>("Global Light 2D");
         Ground("Street", new Vector2(15, -0.5f), new Vector2(40, 1));
+        Enemy("Enemies/Enemy", new Vector2(4.5f, 0.8f)).GetComponentInChildren<BodyScript>().team = "goodguys";
+        Place("Enemies/MakeFollower", new Vector2(4.5f, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(12, 0.8f));
         EndZone(25, parts);
     }

@@ -21,13 +21,14 @@ namespace UnityEngine
 
     public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
 
-    /// <summary>Layer names and masks. The layer table is the project's.</summary>
+    /// <summary>Layer names and masks: the engine's built-in layers, and those the host registers
+    /// as the project's settings.</summary>
     public struct LayerMask
     {
-        static readonly string[] s_Names = new string[32]
+        internal static readonly string[] s_Names = new string[32]
         {
-            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Ground", "Entity",
-            "EntityStand", "DropWeapon", "Cosmetic", "NoNoZone", "", "", "", "",
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "", "", "", "", "", "", "", "",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", ""
         };
 
@@ -479,7 +480,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
-        public int contactCount { get { return m_Contacts.Length; } }
         public ContactPoint2D GetContact(int index) { return m_Contacts[index]; }
     }
 

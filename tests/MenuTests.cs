@@ -38,11 +38,13 @@ public class MenuTests : GameTest
         Run("set WindowedToggle off");
         Assert.Equal(0.4f, AudioListener.volume);
         Assert.Equal(FullScreenMode.ExclusiveFullScreen, Screen.fullScreenMode);
-        Assert.NotNull(Host.Find("Sound Click"));   // ButtonSound's click
+        AudioClip click = Find<ButtonSound>("MusicVolSlider").sound;
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip == click && a.isPlaying);   // ButtonSound's click
         Menu();
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("musicVol"));
         Assert.Equal(0.3f, Find<Slider>("MusicVolSlider").value);
         Assert.Equal(0.3f, Find<AudioSource>("MainMenuManager").volume);
+        Assert.True(Find<AudioSource>("MainMenuManager").isPlaying);   // the menu music, played on awake
         Assert.False(Find<Toggle>("BloomToggle").isOn);
         Assert.Equal(0, PlayerPrefs.GetInt("bloom"));
         Assert.False(Find<Toggle>("WindowedToggle").isOn);
@@ -55,7 +57,7 @@ public class MenuTests : GameTest
         Step(2);
         Assert.Equal(0, PlayerPrefs.GetInt("progress"));
         Assert.Equal(0, PlayerPrefs.GetInt("charUnlocked1"));
-        Assert.Equal("1/2 species unlocked", Text("CharUnlocked"));
+        Assert.Equal("1/9 species unlocked", Text("CharUnlocked"));
         Run("button ToLevelEditor");
         Step(5);
         Assert.True(SceneLoader.main.isLoading);
@@ -103,13 +105,14 @@ public class MenuTests : GameTest
     {
         PlayerPrefs.SetInt("charUnlocked1", 1);
         Menu();
-        Assert.Equal("2/2 species unlocked", Text("CharUnlocked"));
+        Assert.Equal("2/9 species unlocked", Text("CharUnlocked"));
         Run("button EnterLevelSelect");
         Run("button EnterCharacterSelect");
         Step();
         Assert.Equal("Human", Text("CharName"));
         Assert.Equal("Health: 100", Text("CharHealth"));
         Assert.Equal("Move speed: 100%", Text("CharMove"));
+        Assert.Equal("Jump force: 100%", Text("CharJump"));
         Assert.Equal(Resources.Load<GameObject>("Enemies/HumanEnemy").GetComponentInChildren<BodyScript>().desiredStartWep.name, Text("CharStartWep"));
         Run("press D");
         Assert.Equal("Shark", Text("CharName"));
@@ -146,7 +149,6 @@ public class MenuTests : GameTest
         Assert.InRange(loader.fadeImage.color.a, 0.05f, 0.99f);
         Assert.Equal(0, loader.progressImage.fillAmount);
         Assert.False(string.IsNullOrEmpty(loader.loadingTip.text));
-        if (!Scenes.Names.Contains("Mission1")) return;
         Step(60);
         Assert.Equal("Mission1", Host.ActiveScene);
         Assert.Contains("CHAPTER", loader.chapterText.text);

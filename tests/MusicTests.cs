@@ -22,7 +22,7 @@ public class MusicTests : GameTest
     /// <summary>An enemy as it is once it has seen the player.</summary>
     static AIScript Spot()
     {
-        AIScript ai = UnityEngine.Object.FindObjectsOfType<AIScript>().First();
+        AIScript ai = UnityEngine.Object.FindObjectsOfType<AIScript>().First(a => a.body.speciesName == "Human");
         ai.targetBody = Player;
         ai.alerted = true;
         ai.susness = 1;

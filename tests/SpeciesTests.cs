@@ -42,7 +42,7 @@ public class SpeciesTests : GameTest
         BodyScript crystal = Place("Crystal", -4.5f);
         BodyScript angler = Place("Angler", 5.4f);
         BodyScript prey = Place("Human", 6.2f);
-        BodyScript shark = Place("Shark", 13, 1.5f);
+        BodyScript shark = Place("Shark", 13, -1.5f);
         BodyScript carver = Place("Carver", 22);
 
         // Velvet spits ahead: one web per 1.25 s, flying through her own head and sticking on the
@@ -68,14 +68,6 @@ public class SpeciesTests : GameTest
         float flap2 = avy.rb.velocity.y - before;
         Assert.True(flap1 > flap2 && flap2 > 0);
 
-        // Crystal's tongue, shot the way it looks, grabs the player and pulls.
-        CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
-        tongue.Tongue();
-        Step(5);
-        Assert.Same(velvet.transform, tongue.pullTrans);
-        Assert.True(tongue.line.enabled);
-        Assert.True(crystal.rb.velocity.x > 0 && velvet.rb.velocity.x < 0);
-
         // Angler, crouched by a dead body, eats its head for health and stamina.
         prey.Death();
         angler.health = 30;
@@ -91,11 +83,20 @@ public class SpeciesTests : GameTest
         Assert.True(angler.GetComponent<AnglerScript>().bloodSprite.gameObject.activeSelf);
         Assert.True(carverHead.color.a < 0.95f && carver.susnessMult < 0.95f);
 
-        // A shark in the pool keeps full lungs and heals twice as fast.
+        // A shark in the pool (it hops out and falls back in) keeps full lungs and heals twice
+        // as fast while in the water.
+        for (int i = 0; i < 100 && !shark.isInWater; i++) Step();
         Assert.True(shark.isInWater);
         Assert.Equal(30, shark.oxygen);
         Assert.Equal(2 * shark.GetComponent<SharkEnemy>().origHealthRegen, shark.healthRegen);
 
+        // Crystal's tongue, shot the way it looks, grabs the player and pulls.
+        CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
+        tongue.Tongue();
+        Step(5);
+        Assert.Same(velvet.transform, tongue.pullTrans);
+        Assert.True(tongue.line.enabled);
+        Assert.True(crystal.rb.velocity.x > 0 && velvet.rb.velocity.x < 0);
     }
 
     [Fact]
@@ -121,7 +122,7 @@ public class SpeciesTests : GameTest
         // Crystal: the tongue on the up key, toward the cursor; four grabs in the air.
         BodyScript crystal = PlayAs("Crystal");
         CrystalTongue tongue = crystal.GetComponent<CrystalTongue>();
-        Run("mouse -6 1.5");
+        Run("mouse -7 2.9");
         Step(40);
         // Four grabs: the first lifts it off the ground, then three more, and no fifth (landing
         // gives none back).
