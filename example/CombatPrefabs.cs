@@ -9,14 +9,18 @@ public static partial class Scenes
 {
     static partial void RegisterCombat()
     {
-        // The presets' bloodSplash: its particles leave blood drops where they land.
-        Host.Prefab("Spawnables/BloodSplash", BloodSplashPrefab);
+        // The presets' bloodSplash, and the bleeding a hard fall starts: their particles leave
+        // blood drops where they land (a bleed's a darker red).
+        Host.Prefab("Spawnables/BloodSplash", () => BloodSplashPrefab("BloodSplash", new Color(0.6f, 0, 0)));
+        Host.Prefab("Spawnables/BloodSplashBleed", () => BloodSplashPrefab("BloodSplashBleed", new Color(0.5f, 0, 0)));
     }
 
-    static GameObject BloodSplashPrefab()
+    static GameObject BloodSplashPrefab(string name, Color color)
     {
-        GameObject g = Particles("BloodSplash");
-        g.AddComponent<BleedParticle>().color = new Color(0.6f, 0, 0);
+        GameObject g = Particles(name);
+        ParticleSystem.CollisionModule collision = g.GetComponent<ParticleSystem>().collision;
+        collision.enabled = true;
+        g.AddComponent<BleedParticle>().color = color;
         return g;
     }
 

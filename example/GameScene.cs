@@ -42,7 +42,7 @@ public static partial class Scenes
         Host.Prefab("Spawnables/DripParticle", () => Particles("DripParticle"));
         Host.Prefab("Spawnables/BreathMist", () => Particles("BreathMist"));
         Host.Prefab("Spawnables/Bubbles", () => Particles("Bubbles"));
-        foreach (string ps in new[] { "FurTuft", "EyeGib", "BrainGib", "BrainDestroyGib", "GutGib", "GoreChunk", "BloodSplashBleed", "BloodSplashGoreBleed", "BloodSplashVomit", "BloodSplashWater", "SnowParticle", "SnowPuff", "SparkBig", "HitSpark", "LampShards" })
+        foreach (string ps in new[] { "FurTuft", "EyeGib", "BrainGib", "BrainDestroyGib", "GutGib", "GoreChunk", "BloodSplashGoreBleed", "BloodSplashVomit", "BloodSplashWater", "SnowParticle", "SnowPuff", "SparkBig", "HitSpark", "LampShards" })
         {
             string name = ps;
             Host.Prefab("Spawnables/" + name, () => Particles(name));

@@ -163,7 +163,7 @@ public static class PartPrefabs
 
     static GameObject GroundShape()
     {
-        GameObject g = Scenes.Obj("GroundShape", null, typeof(SpriteShapeController));
+        GameObject g = Scenes.Obj("GroundShape", null, typeof(PolygonCollider2D), typeof(SpriteShapeController));
         g.layer = Ground;
         return g;
     }

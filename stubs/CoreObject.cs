@@ -312,7 +312,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Awake, OnEnable, OnDisable and OnDestroy as objects come and go, and play on awake.</summary>
+    /// <summary>Awake, OnEnable, OnDisable and OnDestroy as objects come and go, and play on awake
+    /// (audio sources that ask for it, particle systems).</summary>
     internal static class Lifecycle
     {
         internal static void Awaken(Component c)
@@ -326,6 +327,7 @@ namespace UnityEngine
             if (c is Behaviour b && b.enabled && c is MonoBehaviour && !c.destroyed && c.go.activeInHierarchy) Messages.Send(c, "OnEnable");
             // An audio source set to play on awake starts as it becomes active, as the engine does.
             if (c is AudioSource s && s.enabled && s.playOnAwake && s.clip != null && c.go.activeInHierarchy) s.Play();
+            if (c is ParticleSystem ps && c.go.activeInHierarchy) ps.Play(false);
         }
 
         internal static void Awaken(List<GameObject> objects)

@@ -82,15 +82,6 @@ namespace UnityEngine
         }
         public static void Scroll(float amount) { Input.mouseScrollDelta = new Vector2(0, amount); }
 
-        /// <summary>A particle of the system hit other at a point, as the collision module reports
-        /// it: the event is there for GetCollisionEvents while OnParticleCollision(other) is sent.</summary>
-        public static void ParticleCollision(ParticleSystem system, GameObject other, Vector3 point, Vector3 normal)
-        {
-            system.ClearCollisionEvents();
-            system.AddCollisionEvent(other, new ParticleCollisionEvent(point, normal));
-            system.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
-            system.ClearCollisionEvents();
-        }
 
         /// <summary>Runs a UI callback as the engine does: what it throws is logged.</summary>
         public static void Run(Action action)

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: particle systems that emit nothing and hold their settings.
+// Stand-in for the Unity engine: particle systems that hold their settings and emit no particles;
+// one with collision on reports the collider its particles would fall onto.
 using System;
 using System.Collections.Generic;
 
@@ -12,7 +13,7 @@ namespace UnityEngine
         readonly Vector3 m_Intersection;
         readonly Vector3 m_Normal;
 
-        public ParticleCollisionEvent(Vector3 intersection, Vector3 normal)
+        internal ParticleCollisionEvent(Vector3 intersection, Vector3 normal)
         {
             m_Intersection = intersection;
             m_Normal = normal;
@@ -24,8 +25,9 @@ namespace UnityEngine
 
     public class ParticleSystemRenderer : Renderer { }
 
-    /// <summary>Emits no particles. Play and Stop set isPlaying; the modules are handles whose
-    /// values live in the system, so a module copy kept in a field still writes to it.</summary>
+    /// <summary>Emits no particles. It plays as it becomes active (the engine's play on awake); Play
+    /// and Stop set isPlaying. The modules are handles whose values live in the system, so a module
+    /// copy kept in a field still writes to it.</summary>
     public class ParticleSystem : Component
     {
         [Serializable]
@@ -86,6 +88,15 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Whether the particles hit colliders: then the system reports the collider below it as it emits.</summary>
+        public struct CollisionModule
+        {
+            ParticleSystem m_System;
+            internal CollisionModule(ParticleSystem system) { m_System = system; }
+
+            public bool enabled { get { return m_System.m_Collision; } set { m_System.m_Collision = value; } }
+        }
+
         public struct TextureSheetAnimationModule
         {
             ParticleSystem m_System;
@@ -106,7 +117,10 @@ namespace UnityEngine
         List<Burst> m_Bursts = new List<Burst>();
         List<Sprite> m_Sprites = new List<Sprite>();
         bool m_Playing;
+        bool m_Collision;
         float m_Time;
+        /// <summary>When it last started emitting (real time), or NaN when its hit is reported.</summary>
+        [NonSerialized] float m_EmittedAt = float.NaN;
         [NonSerialized] List<(GameObject other, ParticleCollisionEvent e)> m_CollisionEvents;
 
         List<(GameObject other, ParticleCollisionEvent e)> CollisionEvents
@@ -116,6 +130,7 @@ namespace UnityEngine
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
+        public CollisionModule collision { get { return new CollisionModule(this); } }
         public TextureSheetAnimationModule textureSheetAnimation { get { return new TextureSheetAnimationModule(this); } }
 
         public bool isPlaying { get { return m_Playing; } }
@@ -131,7 +146,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem s in Systems(withChildren))
             {
-                if (!s.m_Playing) s.m_Time = 0f;
+                if (!s.m_Playing) { s.m_Time = 0f; s.m_EmittedAt = Time.unscaledTime; }
                 s.m_Playing = true;
             }
         }
@@ -166,14 +181,26 @@ namespace UnityEngine
             return events.Count;
         }
 
-        /// <summary>The host's call: records a particle collision with other, to be read by
-        /// GetCollisionEvents (usually just before sending OnParticleCollision).</summary>
-        internal void AddCollisionEvent(GameObject other, ParticleCollisionEvent e)
+        /// <summary>
+        /// The physics step's call, from the frame after the system started emitting: with its
+        /// collision module enabled, its particles fall onto the first collider below it (one it
+        /// starts in does not count). The event is there for GetCollisionEvents while
+        /// OnParticleCollision(other) is sent.
+        /// </summary>
+        internal void ReportHit()
         {
-            CollisionEvents.Add((other, e));
+            if (float.IsNaN(m_EmittedAt) || Time.unscaledTime <= m_EmittedAt) return;
+            m_EmittedAt = float.NaN;
+            if (!m_Collision) return;
+            foreach (RaycastHit2D hit in Physics2D.RaycastAll(transform.position, Vector2.down))
+            {
+                if (hit.distance <= 0f || hit.collider.isTrigger) continue;
+                CollisionEvents.Clear();
+                CollisionEvents.Add((hit.collider.gameObject, new ParticleCollisionEvent(hit.point, hit.normal)));
+                gameObject.SendMessage("OnParticleCollision", hit.collider.gameObject, SendMessageOptions.DontRequireReceiver);
+                CollisionEvents.Clear();
+                return;
+            }
         }
-
-        /// <summary>The host's call: forgets the recorded collisions.</summary>
-        internal void ClearCollisionEvents() { CollisionEvents.Clear(); }
     }
 }

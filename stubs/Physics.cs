@@ -320,6 +320,25 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// An outline of points in the object's space. It collides and answers queries as the convex
+    /// hull of its points, so a hollow in the outline is filled.
+    /// </summary>
+    public class PolygonCollider2D : Collider2D
+    {
+        Vector2[] m_Points = new Vector2[0];
+
+        public Vector2[] points { get { return m_Points; } set { m_Points = value ?? new Vector2[0]; } }
+
+        internal override PhysicsShape2D WorldShape()
+        {
+            List<Vector2> world = new List<Vector2>(m_Points.Length);
+            foreach (Vector2 p in m_Points) world.Add(transform.TransformPoint(p + offset));
+            if (world.Count == 0) world.Add(transform.position);
+            return new PhysicsShape2D(PhysicsShape2D.Hull(world), 0f);
+        }
+    }
+
     /// <summary>A 3D collider: holds its values.</summary>
     public class Collider : Component { }
 
@@ -443,8 +462,8 @@ namespace UnityEngine
         Vector2 m_Point;
         Vector2 m_Normal;
 
-        /// <summary>For the host: a contact at a world point with the surface normal there.</summary>
-        public ContactPoint2D(Vector2 point, Vector2 normal)
+        /// <summary>The step's: a contact at a world point with the surface normal there.</summary>
+        internal ContactPoint2D(Vector2 point, Vector2 normal)
         {
             m_Point = point;
             m_Normal = normal;
@@ -463,10 +482,10 @@ namespace UnityEngine
         readonly ContactPoint2D[] m_Contacts;
 
         /// <summary>
-        /// For the host. collider is the incoming collider, otherCollider the one receiving the
+        /// The step's. collider is the incoming collider, otherCollider the one receiving the
         /// message; contacts are the contact points.
         /// </summary>
-        public Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity, params ContactPoint2D[] contacts)
+        internal Collision2D(Collider2D collider, Collider2D otherCollider, Vector2 relativeVelocity, params ContactPoint2D[] contacts)
         {
             m_Collider = collider;
             m_OtherCollider = otherCollider;
@@ -639,8 +658,8 @@ namespace UnityEngine
         /// <summary>
         /// One fixed step: simulated bodies move (dynamic ones with gravity), water pushes up what
         /// is in it, joints pull their bodies together, touching colliders are separated with
-        /// their collision messages, then trigger messages go out for the pairs whose bounds
-        /// overlap.
+        /// their collision messages, trigger messages go out for the pairs whose bounds
+        /// overlap, and particle systems that began emitting report what their particles hit.
         /// </summary>
         internal static void Simulate(float dt)
         {
@@ -663,6 +682,7 @@ namespace UnityEngine
             }
             SendCollisions(contacts, found);
             UpdateTriggers();
+            foreach (ParticleSystem ps in Object.FindObjectsOfType<ParticleSystem>()) ps.ReportHit();
         }
 
         /// <summary>

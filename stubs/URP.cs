@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's render pipeline packages (URP, 2D lights, SpriteShape): settings holders.
+// Stand-in for the Unity engine's render pipeline packages (URP, 2D lights, SpriteShape): settings
+// holders; a sprite shape also fills its polygon collider from its spline.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -86,17 +87,32 @@ namespace UnityEngine.U2D
         List<Vector3> m_Positions = new List<Vector3>();
         List<ShapeTangentMode> m_Modes = new List<ShapeTangentMode>();
 
-        public void Clear() { m_Positions.Clear(); m_Modes.Clear(); }
+        /// <summary>Counts the changes, for the controller to refill its collider.</summary>
+        [NonSerialized] internal int version;
+
+        public void Clear() { m_Positions.Clear(); m_Modes.Clear(); version++; }
         public int GetPointCount() { return m_Positions.Count; }
-        public void InsertPointAt(int index, Vector3 point) { m_Positions.Insert(index, point); m_Modes.Insert(index, ShapeTangentMode.Linear); }
+        public void InsertPointAt(int index, Vector3 point) { m_Positions.Insert(index, point); m_Modes.Insert(index, ShapeTangentMode.Linear); version++; }
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
         public void SetTangentMode(int index, ShapeTangentMode mode) { m_Modes[index] = mode; }
     }
 
+    /// <summary>Each frame that its spline has changed, it fills the PolygonCollider2D on its object with the spline's points.</summary>
     public class SpriteShapeController : MonoBehaviour
     {
         Spline m_Spline = new Spline();
+        [NonSerialized] int m_Filled = -1;
 
         public Spline spline { get { return m_Spline; } }
+
+        void LateUpdate()
+        {
+            PolygonCollider2D polygon = GetComponent<PolygonCollider2D>();
+            if (polygon == null || m_Filled == m_Spline.version) return;
+            m_Filled = m_Spline.version;
+            Vector2[] points = new Vector2[m_Spline.GetPointCount()];
+            for (int i = 0; i < points.Length; i++) points[i] = m_Spline.GetPosition(i);
+            polygon.points = points;
+        }
     }
 }

@@ -9,18 +9,13 @@ public class DamageTests : GameTest
 {
     static int Count(string name) { return Host.Objects.Count(g => g.name == name); }
 
-    /// <summary>A hard landing as the engine reports it: the body was coming down at speed and the
-    /// limb meets the street.</summary>
-    static void Land(LimbScript limb, float speed)
+    /// <summary>The body, lifted that high over where it is, falls onto the street: the steps until
+    /// the landing hurts it.</summary>
+    static void Drop(BodyScript body, float height)
     {
-        BodyScript body = limb.body;
-        Vector3 at = body.transform.position;
-        body.rb.velocity = new Vector2(0, -speed);
-        Step();
-        body.rb.velocity = Vector2.zero;
-        body.transform.position = at;
-        Collider2D street = Host.Find("Street").GetComponent<Collider2D>();
-        limb.SendMessage("OnCollisionEnter2D", new Collision2D(street, limb.GetComponent<Collider2D>(), new Vector2(0, speed), new ContactPoint2D(limb.transform.position, Vector2.up)));
+        float health = body.health;
+        body.transform.position += Vector3.up * height;
+        for (int i = 0; i < 150 && body.health > health - 1; i++) Step();
     }
 
     [Fact]
@@ -53,8 +48,8 @@ public class DamageTests : GameTest
         Step(5);
         Assert.Equal(1f, Time.timeScale);
 
-        // The player lands hard on a leg and dies: time stops on a white copy of the body.
-        Land(player.limbs[14], 40);
+        // The player falls hard onto the street and dies: time stops on a white copy of the body.
+        Drop(player, 32);
         Assert.False(player.isAlive);
         Assert.Equal(1, PlayerPrefs.GetInt("deaths"));
         Assert.Equal(0f, Time.timeScale);
@@ -238,32 +233,27 @@ public class DamageTests : GameTest
         BodyScript player = Mission();
         WeaponTests.StillEnemies();
 
-        // A landing at 20 (6 over the body's limit of 14, 4 a unit, times 1.5) costs 36.
-        LimbScript shin = player.limbs[13];
-        DismemberManager leg = player.limbs[12].GetComponent<DismemberManager>();
-        Land(shin, 20);
-        Assert.Equal(100 - 36, player.health, 1);
-        Assert.Equal(36 * 0.46f, leg.currentDamage, 1);
-        Assert.NotNull(shin.GetComponentsInChildren<ParticleSystem>().FirstOrDefault(p => p.name == "BloodSplashBleed(Clone)"));
+        // Dropped 9 units onto the street (21.2 at the landing: 7.2 over the body's limit of 14, 4
+        // a unit, times 1.5 is 43), falling fast enough to go limp on the way: the limb it lands on
+        // costs that much health, takes 0.46 of it as dismember damage, and bleeds.
+        Drop(player, 9);
+        float dealt = 100 - player.health;
+        LimbScript hit = Host.Find("BloodSplashBleed(Clone)").transform.parent.GetComponent<LimbScript>();
+        Assert.InRange(dealt, 40, 45);
+        Assert.InRange(hit.passer.relevantDismember.currentDamage, dealt * 0.46f - 0.5f, dealt * 0.46f + 0.5f);
         Assert.Equal(BodyScript.RagdollState.HalfControl, player.controlState);
         DamageNumber number = Object.FindObjectsOfType<DamageNumber>().Single();
-        Assert.Equal("36", number.GetComponent<TextMeshPro>().text);
-        // The screen's blood bars show the loss.
-        Step();
+        Assert.Equal(Mathf.RoundToInt(dealt).ToString(), number.GetComponent<TextMeshPro>().text);
+        // The screen's blood bars show the loss, and the bleeding leaves a drop of its own red on
+        // what lies below it.
+        Step(2);
         Assert.True(Find<UnityEngine.UI.Image>("BloodLeft").color.a > 1);
-        // Another landing adds to the same number; after 1.1 s without damage it is gone.
-        Step(20);
-        Land(shin, 20);
+        Assert.Contains(Host.Objects, g => g.name == "BloodDrop" && g.GetComponent<SpriteRenderer>().color == new Color(0.5f, 0, 0, 0.7f));
+        // Another drop soon after adds to the same number; after 1.1 s without damage it is gone.
+        Drop(player, 6);
         Assert.Same(number, Object.FindObjectsOfType<DamageNumber>().Single());
-        Assert.Equal("72", number.GetComponent<TextMeshPro>().text);
+        Assert.True(int.Parse(number.GetComponent<TextMeshPro>().text) > Mathf.RoundToInt(dealt) + 5);
         Step(60);
         Assert.True(number == null);
-
-        // A blood particle landing on the street leaves a drop there.
-        ParticleSystem splash = ((GameObject)Object.Instantiate(Resources.Load("Spawnables/BloodSplash"), new Vector3(1, 1), Quaternion.identity)).GetComponent<ParticleSystem>();
-        Step();
-        Host.ParticleCollision(splash, Host.Find("Street"), new Vector3(1.5f, 0), Vector3.up);
-        Assert.Contains(Host.Objects, g => g.name == "BloodDrop" && g.transform.parent.name == "Street" && Mathf.Abs(g.transform.position.x - 1.5f) < 0.01f);
-
     }
 }

@@ -129,6 +129,10 @@ public class LevelTests : GameTest
         // The ground points became one shape for each id and are gone; the background was added.
         Assert.Empty(Object.FindObjectsOfType<GroundPoint>());
         Assert.Equal(new[] { 2, 3 }, Object.FindObjectsOfType<SpriteShapeController>().Select(s => s.spline.GetPointCount()).OrderBy(n => n));
+        // Each shape is solid ground: looking down from under the tile, the first one's top.
+        RaycastHit2D onShape = Physics2D.Raycast(new Vector2(1, -2), Vector2.down, 10, LayerMask.GetMask("Ground"));
+        Assert.NotNull(onShape.collider.GetComponent<SpriteShapeController>());
+        Assert.Equal(-3, onShape.point.y, 3);
         Assert.Equal(3, Object.FindObjectsOfType<Parallax>().Length);
         // The global light and the camera follow the level.
         Assert.Equal(new Color(1f, 0.5f, 0.25f), Object.FindObjectsOfType<Light2D>().First(l => l.name == "Global Light").color);
