@@ -778,13 +778,7 @@ namespace UnityEngine
         {
             List<Collider2D> live = LiveColliders().FindAll(c => !c.isTrigger);
             int n = live.Count;
-            Rigidbody2D[] bodies = new Rigidbody2D[n];
-            Vector2[] mins = new Vector2[n], maxs = new Vector2[n];
-            for (int i = 0; i < n; i++)
-            {
-                bodies[i] = live[i].attachedRigidbody;
-                PhysicsShape2D.Bounds(live[i].WorldShape(), out mins[i], out maxs[i]);
-            }
+            Gather(live, out Rigidbody2D[] bodies, out Vector2[] mins, out Vector2[] maxs);
             for (int i = 0; i < n; i++)
             {
                 for (int j = i + 1; j < n; j++)
@@ -892,17 +886,25 @@ namespace UnityEngine
                 body.gameObject.SendMessage(message, c, SendMessageOptions.DontRequireReceiver);
         }
 
-        static void UpdateTriggers()
+        /// <summary>Each collider's body and the bounds of its shape.</summary>
+        static void Gather(List<Collider2D> live, out Rigidbody2D[] bodies, out Vector2[] mins, out Vector2[] maxs)
         {
-            List<Collider2D> live = LiveColliders();
             int n = live.Count;
-            Rigidbody2D[] bodies = new Rigidbody2D[n];
-            Vector2[] mins = new Vector2[n], maxs = new Vector2[n];
+            bodies = new Rigidbody2D[n];
+            mins = new Vector2[n];
+            maxs = new Vector2[n];
             for (int i = 0; i < n; i++)
             {
                 bodies[i] = live[i].attachedRigidbody;
                 PhysicsShape2D.Bounds(live[i].WorldShape(), out mins[i], out maxs[i]);
             }
+        }
+
+        static void UpdateTriggers()
+        {
+            List<Collider2D> live = LiveColliders();
+            int n = live.Count;
+            Gather(live, out Rigidbody2D[] bodies, out Vector2[] mins, out Vector2[] maxs);
 
             List<ColliderPair> now = new List<ColliderPair>();
             HashSet<ColliderPair> nowSet = new HashSet<ColliderPair>();

@@ -49,11 +49,8 @@ public abstract class GameTest : System.IDisposable
     /// <summary>Holds the mouse over a world point for some frames while the camera moves.</summary>
     protected internal static void Aim(Vector2 at, int frames = 15)
     {
-        for (int i = 0; i < frames; i++)
-        {
-            Host.MouseWorld(at);
-            Step();
-        }
+        Host.MouseWorld(at);
+        Step(frames);
     }
 
     /// <summary>What an action prints to standard output.</summary>
