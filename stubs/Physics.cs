@@ -640,12 +640,11 @@ namespace UnityEngine
         /// <summary>The layer collision matrix, a project setting: whether two layers ignore each other.</summary>
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
         {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) throw new ArgumentOutOfRangeException(nameof(layer1), "Layers are 0 to 31.");
             if (ignore) { s_IgnoredLayers[layer1] |= 1 << layer2; s_IgnoredLayers[layer2] |= 1 << layer1; }
             else { s_IgnoredLayers[layer1] &= ~(1 << layer2); s_IgnoredLayers[layer2] &= ~(1 << layer1); }
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        internal static bool GetIgnoreLayerCollision(int layer1, int layer2)
         {
             return (s_IgnoredLayers[layer1 & 31] & (1 << (layer2 & 31))) != 0;
         }
