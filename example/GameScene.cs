@@ -894,15 +894,15 @@ public static partial class Scenes
         EndZone(60, parts);
     }
 
-    /// <summary>The second mission: the street again, an ally (x 4.5) that a MakeFollower marker
-    /// makes follow the player, one enemy (x 12) and the end zone.</summary>
+    /// <summary>The second mission: the street again, an ally behind the player (x -3) that a
+    /// MakeFollower marker makes follow the player, one enemy (x 12) and the end zone.</summary>
     static void BuildMission2()
     {
         GameParts parts = GameBase(new Vector2(0, 0.8f), 2, 1);
         Add<UnityEngine.Experimental.Rendering.Universal.Light2D>("Global Light 2D");
         Ground("Street", new Vector2(15, -0.5f), new Vector2(40, 1));
-        Enemy("Enemies/Enemy", new Vector2(4.5f, 0.8f)).GetComponentInChildren<BodyScript>().team = "goodguys";
-        Place("Enemies/MakeFollower", new Vector2(4.5f, 0.8f));
+        Enemy("Enemies/Enemy", new Vector2(-3, 0.8f)).GetComponentInChildren<BodyScript>().team = "goodguys";
+        Place("Enemies/MakeFollower", new Vector2(-3, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(12, 0.8f));
         EndZone(25, parts);
     }

@@ -165,7 +165,7 @@ public class AITests : GameTest
         // health and endless ammo; it walks up to the player and copies its crouch, aim and fire.
         Run("load Mission2");
         Step(2);
-        AIScript follower = Object.FindObjectsOfType<AIScript>().Single(a => a.transform.position.x == 4.5f);
+        AIScript follower = Object.FindObjectsOfType<AIScript>().Single(a => a.transform.position.x == -3f);
         float health = Resources.Load<GameObject>("Enemies/Enemy").GetComponentInChildren<BodyScript>().health;
         Assert.True(follower.followPlayer);
         Assert.Empty(Object.FindObjectsOfType<MakeFollower>());
@@ -178,7 +178,7 @@ public class AITests : GameTest
         Assert.True(follower.body.isCrouching);
         Assert.Equal(PlayerScript.player.bodyScript.targetLookPos, follower.body.targetLookPos);
         Assert.False(follower.body.isRight);
-        Assert.True(follower.body.transform.position.x < 4.3f);
+        Assert.True(follower.body.transform.position.x > -2.8f);
         Run("release S");
         int ammo = follower.weapon.ammo;
         Run("hold Mouse0");
