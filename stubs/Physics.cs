@@ -768,10 +768,11 @@ namespace UnityEngine
         /// <summary>
         /// Two solid colliders that may touch and whose bounds overlap are separated along the axis
         /// of least overlap: a dynamic body wholly out of what is not dynamic, two dynamic bodies by
-        /// mass. The velocity into each other is removed (and the spin of what is not round), and friction (Unity's 0.4 with no
-        /// material) slows their sliding by at most 0.4 of that. A spinning circle on the ground rolls
-        /// instead: its speed along the ground is its angular velocity times its radius. A pair is kept the
-        /// first time it is found in a step, with its velocities from before.
+        /// mass. The velocity into each other is removed (and the spin of what is not round), and
+        /// friction (Unity's 0.4 with no material) slows their sliding by at most 0.4 of that. A
+        /// spinning circle on the ground rolls instead: its speed along the ground is its angular
+        /// velocity times its radius. A pair is kept the first time it is found in a step, with its
+        /// velocities from before.
         /// </summary>
         static void Separate(List<Contact> now, HashSet<ColliderPair> found)
         {
@@ -963,8 +964,8 @@ namespace UnityEngine
         {
             if (bodyA != null && ReferenceEquals(bodyA, bodyB)) return false;
             if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) return false;
-            bool dynamicA = bodyA != null && bodyA.simulated && !bodyA.isKinematic;
-            bool dynamicB = bodyB != null && bodyB.simulated && !bodyB.isKinematic;
+            bool dynamicA = bodyA != null && bodyA.isDynamic;
+            bool dynamicB = bodyB != null && bodyB.isDynamic;
             if (!dynamicA && !dynamicB) return false;
             return s_Ignored.Count == 0 || !s_Ignored.Contains(new ColliderPair(a, b));
         }
