@@ -68,8 +68,8 @@ namespace UnityEngine
     /// <summary>A body: Physics2D.Simulate moves it by its velocity, with gravity when it is dynamic.</summary>
     public class Rigidbody2D : Component
     {
-        Vector2 m_Velocity;
-        float m_AngularVelocity;
+        Vector2 m_Velocity, m_Force, m_StepStart;
+        float m_AngularVelocity, m_Torque;
         float m_Mass = 1f;
         float m_GravityScale = 1f;
         bool m_IsKinematic;
@@ -116,23 +116,22 @@ namespace UnityEngine
         /// <summary>Nothing sleeps here.</summary>
         public void WakeUp() { }
 
-        /// <summary>A force changes velocity by F/m over one fixed step; an impulse by F/m.</summary>
+        /// <summary>A force gathers until the step applies it; an impulse changes velocity by F/m at once.</summary>
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
             if (m_IsKinematic || m_Mass <= 0f) return;
-            float scale = (mode == ForceMode2D.Force ? Time.fixedDeltaTime : 1f) / m_Mass;
-            m_Velocity = new Vector2(m_Velocity.x + force.x * scale, m_Velocity.y + force.y * scale);
+            if (mode == ForceMode2D.Force) { m_Force += force; return; }
+            m_Velocity = new Vector2(m_Velocity.x + force.x / m_Mass, m_Velocity.y + force.y / m_Mass);
             ApplyConstraints();
         }
 
-        /// <summary>A torque changes angular velocity by T/I (over one fixed step for Force).</summary>
+        /// <summary>A torque gathers until the step applies it; an impulse changes angular velocity by T/I at once.</summary>
         public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
         {
             if (m_IsKinematic || freezeRotation) return;
+            if (mode == ForceMode2D.Force) { m_Torque += torque; return; }
             float inertia = Inertia();
-            if (inertia <= 0f) return;
-            float scale = mode == ForceMode2D.Force ? Time.fixedDeltaTime : 1f;
-            m_AngularVelocity += torque / inertia * scale * (180f / MathF.PI);
+            if (inertia > 0f) m_AngularVelocity += torque / inertia * (180f / MathF.PI);
         }
 
         /// <summary>The force, plus the torque it makes about the body's position.</summary>
@@ -170,12 +169,25 @@ namespace UnityEngine
             if ((m_Constraints & RigidbodyConstraints2D.FreezeRotation) != 0) m_AngularVelocity = 0f;
         }
 
+        /// <summary>How far the body has moved in this step, so far.</summary>
+        internal Vector2 stepMove { get { return position - m_StepStart; } }
+
         /// <summary>Simulated and not kinematic: moved by forces, gravity and contacts.</summary>
         internal bool isDynamic { get { return m_Simulated && !m_IsKinematic; } }
 
-        /// <summary>One step: a dynamic body gains gravity, then position by velocity and rotation by angular velocity.</summary>
+        /// <summary>
+        /// One step: a dynamic body gains its gathered forces and gravity, then position by velocity
+        /// and rotation by angular velocity.
+        /// </summary>
         internal void Step(float dt)
         {
+            m_StepStart = position;
+            Vector2 force = m_Force;
+            float torque = m_Torque;
+            m_Force = Vector2.zero;
+            m_Torque = 0f;
+            AddForce(force * dt, ForceMode2D.Impulse);
+            AddTorque(torque * dt, ForceMode2D.Impulse);
             if (!m_IsKinematic)
                 m_Velocity = new Vector2(m_Velocity.x + Physics2D.gravity.x * m_GravityScale * dt, m_Velocity.y + Physics2D.gravity.y * m_GravityScale * dt);
             ApplyConstraints();
@@ -498,6 +510,7 @@ namespace UnityEngine
         public Rigidbody2D rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
         public GameObject gameObject { get { return m_Collider != null ? m_Collider.gameObject : null; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
+        /// <summary>The other body's velocity minus the receiver's: a landing body reads a positive y.</summary>
         public Vector2 relativeVelocity { get { return m_RelativeVelocity; } }
         public ContactPoint2D GetContact(int index) { return m_Contacts[index]; }
     }
@@ -677,8 +690,10 @@ namespace UnityEngine
             {
                 foreach (AnchoredJoint2D j in joints)
                     if (j is HingeJoint2D || j is FixedJoint2D) Solve(j);
-                Separate(contacts, found);
+                Separate(contacts, found, false);
             }
+            // Last, whatever the joints pulled into static or kinematic colliders is put out of them.
+            Separate(contacts, found, true);
             SendCollisions(contacts, found);
             UpdateTriggers();
             foreach (ParticleSystem ps in Object.FindObjectsOfType<ParticleSystem>()) ps.ReportHit();
@@ -772,9 +787,10 @@ namespace UnityEngine
         /// friction (Unity's 0.4 with no material) slows their sliding by at most 0.4 of that. A
         /// spinning circle on the ground rolls instead: its speed along the ground is its angular
         /// velocity times its radius. A pair is kept the first time it is found in a step, with its
-        /// velocities from before.
+        /// velocities from before. A pair whose bounds overlapped along one axis only before this
+        /// step's moves is separated along the other, the way they came together, however deep.
         /// </summary>
-        static void Separate(List<Contact> now, HashSet<ColliderPair> found)
+        static void Separate(List<Contact> now, HashSet<ColliderPair> found, bool staticOnly)
         {
             List<Collider2D> live = LiveColliders().FindAll(c => !c.isTrigger);
             int n = live.Count;
@@ -784,16 +800,20 @@ namespace UnityEngine
                 for (int j = i + 1; j < n; j++)
                 {
                     bool dynA = bodies[i] != null && bodies[i].isDynamic, dynB = bodies[j] != null && bodies[j].isDynamic;
-                    if (!dynA && !dynB) continue;
-                    float ox = Math.Min(maxs[i].x, maxs[j].x) - Math.Max(mins[i].x, mins[j].x);
-                    float oy = Math.Min(maxs[i].y, maxs[j].y) - Math.Max(mins[i].y, mins[j].y);
+                    if (dynA == dynB && (staticOnly || !dynA)) continue;
+                    float ox = Overlap(mins[i].x, maxs[i].x, mins[j].x, maxs[j].x);
+                    float oy = Overlap(mins[i].y, maxs[i].y, mins[j].y, maxs[j].y);
                     if (ox < -ContactOffset || oy < -ContactOffset) continue;
                     if (!CanInteract(live[i], bodies[i], live[j], bodies[j])) continue;
 
-                    // The normal points from a to b.
-                    Vector2 ca = (mins[i] + maxs[i]) * 0.5f, cb = (mins[j] + maxs[j]) * 0.5f;
-                    Vector2 normal = ox < oy ? new Vector2(cb.x >= ca.x ? 1f : -1f, 0f) : new Vector2(0f, cb.y >= ca.y ? 1f : -1f);
-                    float depth = Math.Min(ox, oy);
+                    // The normal points from a to b, as they stood before this step's moves.
+                    Vector2 moved = Moved(bodies[i]) - Moved(bodies[j]);
+                    Vector2 ca = (mins[i] + maxs[i]) * 0.5f - moved, cb = (mins[j] + maxs[j]) * 0.5f;
+                    bool wasX = Overlap(mins[i].x - moved.x, maxs[i].x - moved.x, mins[j].x, maxs[j].x) > 0f;
+                    bool wasY = Overlap(mins[i].y - moved.y, maxs[i].y - moved.y, mins[j].y, maxs[j].y) > 0f;
+                    bool alongX = wasX != wasY ? wasY : ox < oy;
+                    Vector2 normal = alongX ? new Vector2(cb.x >= ca.x ? 1f : -1f, 0f) : new Vector2(0f, cb.y >= ca.y ? 1f : -1f);
+                    float depth = alongX ? ox : oy;
                     Vector2 va = Velocity(bodies[i]), vb = Velocity(bodies[j]);
                     Vector2 point = new Vector2(
                         (Math.Max(mins[i].x, mins[j].x) + Math.Min(maxs[i].x, maxs[j].x)) * 0.5f,
@@ -835,8 +855,8 @@ namespace UnityEngine
             foreach (Contact c in now)
             {
                 string message = before.Contains(new ColliderPair(c.a, c.b)) ? "OnCollisionStay2D" : "OnCollisionEnter2D";
-                SendCollision(c.a, c.b, -c.relativeVelocity, c.point, -c.normal, message);
-                SendCollision(c.b, c.a, c.relativeVelocity, c.point, c.normal, message);
+                SendCollision(c.a, c.b, c.relativeVelocity, c.point, -c.normal, message);
+                SendCollision(c.b, c.a, -c.relativeVelocity, c.point, c.normal, message);
             }
             foreach (ColliderPair p in before)
             {
@@ -854,6 +874,10 @@ namespace UnityEngine
         }
 
         static Vector2 Velocity(Rigidbody2D rb) { return rb != null && rb.simulated ? rb.velocity : Vector2.zero; }
+
+        static Vector2 Moved(Rigidbody2D rb) { return rb != null && rb.simulated ? rb.stepMove : Vector2.zero; }
+
+        static float Overlap(float minA, float maxA, float minB, float maxB) { return Math.Min(maxA, maxB) - Math.Max(minA, minB); }
 
         /// <summary>
         /// How fast a spinning circle rolls along the ground below it, taken along the tangent

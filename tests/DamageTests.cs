@@ -233,6 +233,14 @@ public class DamageTests : GameTest
         BodyScript player = Mission();
         WeaponTests.StillEnemies();
 
+        // Dropped 6 units on its feet, it lands at about 17, upward from the body's side: its own
+        // landing costs (17 - 14) x 4 x 1.5 = 18 and more, and no limb takes a share.
+        Drop(player, 6);
+        Assert.InRange(100 - player.health, 15, 25);
+        Assert.Null(Host.Find("BloodSplashBleed(Clone)"));
+        player.health = 100;
+        Step(60);
+
         // Dropped 9 units onto the street (21.2 at the landing: 7.2 over the body's limit of 14, 4
         // a unit, times 1.5 is 43), falling fast enough to go limp on the way: the limb it lands on
         // costs that much health, takes 0.46 of it as dismember damage, and bleeds.

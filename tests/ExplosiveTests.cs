@@ -127,13 +127,17 @@ public class ExplosiveTests : GameTest
         Rigidbody2D rb = drone.GetComponent<Rigidbody2D>();
         Vector2 start = drone.transform.position;
 
-        // It follows the player to the right, down to the height of its head, and hurts itself
-        // flying into the street.
+        // With no one in sight it holds its height: its lift, a force, is not cut by its 1 % slowing.
+        Step(250);
+        Assert.InRange(drone.transform.position.y, start.y - 0.2f, start.y + 0.2f);
+
+        // It follows the player to the right, down to the height of its head, and soon hurts itself
+        // on what it flies into.
         body.transform.position = new Vector3(58, 0.8f);
         Step(75);
         Assert.True(rb.velocity.x > 0);
         Assert.True(drone.transform.position.x > start.x + 2);
-        Step(100);
+        for (int i = 0; i < 300 && drone.health == drone.maxHealth; i++) Step();
         Assert.True(drone.health < drone.maxHealth);
 
         // Damage sent as a weapon sends it: alive at 0, dead below, dark, shocked and adrift.

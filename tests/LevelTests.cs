@@ -285,6 +285,21 @@ public class LevelTests : GameTest
     }
 
     [Fact]
+    public void ABodyFallingFastOntoUnitTilesRestsOnThemWhole()
+    {
+        // A floor of one-unit tiles, as the editor places them, and the spawn 9.25 units above it:
+        // the body goes limp on the way down and lands at over 20, in one step deeper than a limb
+        // is wide.
+        Play(Code(new Level { parts = Enumerable.Range(-3, 7).Select(x => P("Building/WhiteTile", x, -0.5f, size: Vector2.one)).Append(P("Misc/PlayerSpawn", 0, 9.25f)).ToArray() }));
+        BodyScript body = PlayerScript.player.bodyScript;
+        Step(80);
+        // The landing costs what the scripts deal; the body and torso rest on the tiles, not in them.
+        Assert.InRange(body.health, 40, 70);
+        Assert.True(body.transform.position.y > 0 && body.limbs[8].transform.position.y > 0);
+        Assert.DoesNotContain(body.limbs, l => l.dismembered);
+    }
+
+    [Fact]
     public void BeltSawAndWaterActOnWhatTouchesThem()
     {
         Play(Code(new Level

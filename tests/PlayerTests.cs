@@ -87,7 +87,7 @@ public class PlayerTests : GameTest
         up = body.rb.velocity.y;
         Run("press Space");
         Assert.True(body.rb.velocity.y < up);
-        Step(40);
+        Step(70);
         Assert.True(body.grounded);
         Assert.InRange(body.transform.position.y, 0.7f, 0.8f);
 
