@@ -16,8 +16,8 @@ public static partial class Scenes
 
     static void BuildLevelLoaderScene()
     {
-        // First in the scene, so its Start places the parts, the player spawn and the camera
-        // points before the player, the managers and the mission look at the level.
+        // Its Start runs first (execution order -60), so it places the parts, the player spawn and
+        // the camera points before the player, the managers and the mission look at the level.
         GameObject loaderObj = Obj("LevelLoader");
         Light2D globalLight = Obj("Global Light", null, typeof(Light2D)).GetComponent<Light2D>();
         GameParts game = GameBase(Vector2.zero, canGoToEditor: true);

@@ -38,6 +38,7 @@ public class LevelEditType : MonoBehaviour {
     Trigger
   }
 }
+[DefaultExecutionOrder(-60)]
 public class LevelLoader : MonoBehaviour {
   public string levelCode;
   Level level;

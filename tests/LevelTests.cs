@@ -83,13 +83,14 @@ public class LevelTests : GameTest
             P("Building/GroundPoint", 20, -3, id: 3),
             P("Building/GroundPoint", 22, -3, id: 3),
         };
+        PlayerPrefs.SetInt("lighting", 1);   // low lighting dims the level's lights to 85 %
         Play(Code(level));
 
         Assert.Equal("LevelLoader", Host.ActiveScene);
         SpriteRenderer tile = GameObject.FindGameObjectsWithTag("Replacable").Single().GetComponent<SpriteRenderer>();
         Assert.Equal((new Vector2(20, 1), new Vector2(20, 1)), (tile.size, tile.GetComponent<BoxCollider2D>().size));
         Light2D lamp = One<ColorLampTag>().GetComponent<Light2D>();
-        Assert.Equal((new Color(1, 0, 0), 2f), (lamp.color, lamp.intensity));
+        Assert.Equal((new Color(1, 0, 0), 1.7f), (lamp.color, lamp.intensity));
         Assert.Equal(0.4f, lamp.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().color.a, 3);
         Volume volume = Object.FindObjectsOfType<Volume>().Single(v => v.GetComponent<BoxCollider>());
         Assert.Equal((new Vector3(4, 5, 9999), 3f), (volume.GetComponent<BoxCollider>().size, volume.blendDistance));
@@ -135,7 +136,8 @@ public class LevelTests : GameTest
         Assert.Equal(-3, onShape.point.y, 3);
         Assert.Equal(3, Object.FindObjectsOfType<Parallax>().Length);
         // The global light and the camera follow the level.
-        Assert.Equal(new Color(1f, 0.5f, 0.25f), Object.FindObjectsOfType<Light2D>().First(l => l.name == "Global Light").color);
+        Light2D global = Object.FindObjectsOfType<Light2D>().First(l => l.name == "Global Light");
+        Assert.Equal((new Color(1f, 0.5f, 0.25f), 0.68f), (global.color, global.intensity));
         Near(new Color(0.24f, 0.12f, 0.06f, 0.24f), Camera.main.backgroundColor);
 
         // The enemy: its team and flags, and the rifle the weapon changer gave it.
