@@ -834,12 +834,12 @@ public static partial class Scenes
 
     // ---- the mission ----
 
-    /// <summary>A piece of level ground: a box on the Ground layer.</summary>
+    /// <summary>A piece of level ground: a box on the Ground layer. Not "Replacable", the tag of
+    /// unit tiles, whose boxes the konami code sets to one tile.</summary>
     public static GameObject Ground(string name, Vector2 center, Vector2 size)
     {
         GameObject g = Obj(name, null, typeof(SpriteRenderer));
         g.layer = 6;
-        g.tag = "Replacable";
         g.transform.position = center;
         SpriteRenderer sr = g.GetComponent<SpriteRenderer>();
         sr.sprite = Art("Building/Tile");

@@ -95,9 +95,6 @@ public class DebugTests : GameTest
         Assert.Equal("Erges", mm.fightClips.Single().trackName);
         Assert.True(mm.cantChangeToIntense);
         Assert.False(mm.simpleMusic);
-        GameObject street = Host.Find("Street");
-        Assert.Same(p.plazmaGroundSprite, street.GetComponent<SpriteRenderer>().sprite);
-        Assert.Equal(new Vector2(2.15f, 2.15f), street.GetComponent<BoxCollider2D>().size);
         Assert.True(Camera.main.GetComponent<Volume>().profile.TryGet(out WhiteBalance wb) && !wb.active);
         Assert.Same(p.plazmaDot, p.crossDot.GetComponent<UnityEngine.UI.Image>().sprite);
         Assert.Same(p.pbPainSounds, p.bodyScript.painNoises);
@@ -105,6 +102,8 @@ public class DebugTests : GameTest
         Assert.Same(p.pbAlienSounds, enemy.body.painNoises);
         Assert.Same(p.pbDoorStart, UnityEngine.Object.FindObjectOfType<DoorScript>().startSound);
         Assert.Contains(Host.Objects, g => g.name.StartsWith("TileShadow") && g.GetComponent<SpriteRenderer>().color.a > 0.5f);   // the untinted plazma shadows
+        Step(200);
+        Assert.True(p.bodyScript.transform.position.y > 0);   // still on the street
     }
 
     [Fact]
