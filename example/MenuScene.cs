@@ -127,7 +127,9 @@ public static partial class Scenes
         mm.rankText = Text("RankText", level);
         mm.startText = Text("StartText", level);
         mm.levelCharName = Text("LevelCharName", level);
-        MenuButton("EnterCharacterSelect", level, mm.EnterCharacterSelect, "Species");
+        // The new-species badge, on the way into the character select.
+        mm.newCharImg = Image("NewCharImg", MenuButton("EnterCharacterSelect", level, mm.EnterCharacterSelect, "Species").transform).gameObject;
+        mm.newCharImg.SetActive(false);
         MenuButton("LevelBack", level, mm.EnterTitle, "Back");
 
         MissionSelect missions = Obj("MissionSelect").AddComponent<MissionSelect>();
@@ -203,8 +205,6 @@ public static partial class Scenes
         mm.charKick = Text("CharKick", chars);
         mm.charSwim = Text("CharSwim", chars);
         mm.charUnlocked = Text("CharUnlocked", chars);
-        mm.newCharImg = Image("NewCharImg", chars).gameObject;
-        mm.newCharImg.SetActive(false);
         mm.advInfoTip = Text("AdvInfoTip", chars, "Press SPACE for advanced info").gameObject;
         mm.advInfoPanel = Image("AdvInfoPanel", chars).gameObject;
         mm.advInfoPanel.SetActive(false);

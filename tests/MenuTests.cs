@@ -104,11 +104,15 @@ public class MenuTests : GameTest
     public void CharacterSelectBrowsesSpeciesAndSavesAnUnlockedOne()
     {
         PlayerPrefs.SetInt("charUnlocked1", 1);
+        PlayerPrefs.SetInt("newChar", 1);   // the Shark unlocked in play
         Menu();
         Assert.Equal("2/9 species unlocked", Text("CharUnlocked"));
         Run("button EnterLevelSelect");
+        Step(60);
+        Assert.InRange(Host.Find("NewCharImg").transform.position.y, -1f, 1f);   // the badge, on screen by the Species button
         Run("button EnterCharacterSelect");
         Step();
+        Assert.Null(Host.Find("NewCharImg"));
         Assert.Equal("Human", Text("CharName"));
         Assert.Equal("Health: 100", Text("CharHealth"));
         Assert.Equal("Move speed: 100%", Text("CharMove"));
