@@ -25,6 +25,7 @@ public static class Program
             if (line == "quit" || line == "exit") break;
             if (line.Length == 0 || line.StartsWith("#")) continue;
             Console.WriteLine(Run(line));
+            if (Host.Quitting) break;
         }
     }
 
@@ -47,7 +48,7 @@ public static class Program
                     Host.Load(rest);
                     return "scene " + Host.ActiveScene;
                 case "step":
-                    Host.Step(w.Length > 1 ? int.Parse(w[1]) : 1);
+                    for (int i = w.Length > 1 ? int.Parse(w[1]) : 1; i > 0 && !Host.Quitting; i--) Host.Step();
                     return "scene " + Host.ActiveScene + ", time " + Time.time.ToString("0.00", CultureInfo.InvariantCulture);
                 case "hold":
                 case "release":

@@ -135,7 +135,7 @@ namespace UnityEngine
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) Host.Errors.Add(condition + "\n" + stackTrace);
             logMessageReceived?.Invoke(condition, stackTrace, type);
         }
-        public static void Quit() { Console.WriteLine("[Application.Quit]"); }
+        public static void Quit() { Console.WriteLine("[Application.Quit]"); Host.Quitting = true; }
         public static void OpenURL(string url) { Console.WriteLine("[Application.OpenURL] " + url); }
         internal static void ClearListeners() { logMessageReceived = null; }
     }

@@ -48,7 +48,11 @@ namespace UnityEngine
             Physics2D.gravity = new Vector2(0, -9.81f);
             Application.ClearListeners();
             Errors.Clear();
+            Quitting = false;
         }
+
+        /// <summary>Set by Application.Quit: a built game ends after the frame that called it.</summary>
+        public static bool Quitting { get; internal set; }
 
         public static void Load(string scene) { World.Load(scene); }
         public static string ActiveScene { get { return SceneManagement.SceneManager.GetActiveScene().name; } }

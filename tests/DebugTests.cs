@@ -134,7 +134,8 @@ public class DebugTests : GameTest
         Assert.InRange(from - Vector2.Distance(p.observer.position, p.bodyScript.transform.position), 2.5f, 3.5f);
         Assert.InRange(nm.intensity, 0.1f, 1f);
         p.observer.position = p.bodyScript.transform.position + Vector3.up * 1.1f;
-        Assert.Contains("[Application.Quit]", Console(() => Step(3)));
+        string said = Console(() => Run("step 3"));
+        Assert.Single(said.Split('\n'), l => l == "[Application.Quit]");   // the step ends with the frame that quit
     }
 
     [Fact]

@@ -50,9 +50,7 @@ public class MenuTests : GameTest
         Assert.False(Find<Toggle>("WindowedToggle").isOn);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<AchievementManager>());
 
-        string said = Console(() => { Run("button Discord"); Run("button ExitGame"); });
-        Assert.Contains("[Application.OpenURL] https://discord.gg/", said);
-        Assert.Contains("[Application.Quit]", said);
+        Assert.Contains("[Application.OpenURL] https://discord.gg/", Console(() => Run("button Discord")));
         Run("button ResetProgress");
         Step(2);
         Assert.Equal(0, PlayerPrefs.GetInt("progress"));
@@ -62,6 +60,13 @@ public class MenuTests : GameTest
         Step(5);
         Assert.True(SceneLoader.main.isLoading);
         Assert.True(SceneLoader.main.fadeImage.color.a > 0);
+    }
+
+    [Fact]
+    public void QuitEndsTheProgram()
+    {
+        System.Console.SetIn(new StringReader("load LevelSelect\nbutton ExitGame\nshow\n"));
+        Assert.EndsWith("[Application.Quit]\npressed ExitGame\n", Console(Program.Main));
     }
 
     [Fact]
