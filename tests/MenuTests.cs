@@ -50,9 +50,7 @@ public class MenuTests : GameTest
         Assert.False(Find<Toggle>("WindowedToggle").isOn);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<AchievementManager>());
 
-        string said = Console(() => { Run("button Discord"); Run("button ExitGame"); });
-        Assert.Contains("[Application.OpenURL] https://discord.gg/", said);
-        Assert.Contains("[Application.Quit]", said);
+        Assert.Contains("[Application.OpenURL] https://discord.gg/", Console(() => Run("button Discord")));
         Run("button ResetProgress");
         Step(2);
         Assert.Equal(0, PlayerPrefs.GetInt("progress"));
@@ -62,6 +60,13 @@ public class MenuTests : GameTest
         Step(5);
         Assert.True(SceneLoader.main.isLoading);
         Assert.True(SceneLoader.main.fadeImage.color.a > 0);
+    }
+
+    [Fact]
+    public void QuitEndsTheProgram()
+    {
+        System.Console.SetIn(new StringReader("load LevelSelect\nbutton ExitGame\nshow\n"));
+        Assert.EndsWith("[Application.Quit]\npressed ExitGame\n", Console(Program.Main));
     }
 
     [Fact]
@@ -104,11 +109,15 @@ public class MenuTests : GameTest
     public void CharacterSelectBrowsesSpeciesAndSavesAnUnlockedOne()
     {
         PlayerPrefs.SetInt("charUnlocked1", 1);
+        PlayerPrefs.SetInt("newChar", 1);   // the Shark unlocked in play
         Menu();
         Assert.Equal("2/9 species unlocked", Text("CharUnlocked"));
         Run("button EnterLevelSelect");
+        Step(60);
+        Assert.InRange(Host.Find("NewCharImg").transform.position.y, -1f, 1f);   // the badge, on screen by the Species button
         Run("button EnterCharacterSelect");
         Step();
+        Assert.Null(Host.Find("NewCharImg"));
         Assert.Equal("Human", Text("CharName"));
         Assert.Equal("Health: 100", Text("CharHealth"));
         Assert.Equal("Move speed: 100%", Text("CharMove"));
