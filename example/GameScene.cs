@@ -851,8 +851,8 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// "Mission1": a street 90 units long. The player starts at x 0. Behind, to the left: a
-    /// button (x -3) that opens a door (x -6), and a go-kart (x -9). Ahead: a crate (x 3), a
+    /// "Mission1": a street 90 units long, walled at both ends. The player starts at x 0. Behind,
+    /// to the left: a button (x -3) that opens a door (x -6), and a go-kart (x -9). Ahead: a crate (x 3), a
     /// knee-high ledge (x 8), a pool of water 3 deep that cuts the street (x 11 to 15) with a
     /// shark in it, two enemies (x 18 and 34), and at x 60 a zone that activates the
     /// SpecialTrigger that finishes the mission.
@@ -866,6 +866,7 @@ public static partial class Scenes
         Ground("Street", new Vector2(-2, -0.5f), new Vector2(26, 1));
         Ground("StreetFar", new Vector2(45, -0.5f), new Vector2(60, 1));
         Ground("WallLeft", new Vector2(-15.5f, 4), new Vector2(1, 10));
+        Ground("WallRight", new Vector2(75.5f, 4), new Vector2(1, 10));
         Ground("Ledge", new Vector2(8.5f, 0.5f), new Vector2(2, 1));
         // The pool between the two streets, 3 deep.
         Ground("PoolFloor", new Vector2(13, -3.5f), new Vector2(6, 1));
@@ -894,13 +895,16 @@ public static partial class Scenes
         EndZone(60, parts);
     }
 
-    /// <summary>The second mission: the street again, an ally behind the player (x -3) that a
-    /// MakeFollower marker makes follow the player, one enemy (x 12) and the end zone.</summary>
+    /// <summary>The second mission: a street 40 units long, walled at both ends, an ally behind
+    /// the player (x -3) that a MakeFollower marker makes follow the player, one enemy (x 12) and
+    /// the end zone.</summary>
     static void BuildMission2()
     {
         GameParts parts = GameBase(new Vector2(0, 0.8f), 2, 1);
         Add<UnityEngine.Experimental.Rendering.Universal.Light2D>("Global Light 2D");
         Ground("Street", new Vector2(15, -0.5f), new Vector2(40, 1));
+        Ground("WallLeft", new Vector2(-5.5f, 4), new Vector2(1, 10));
+        Ground("WallRight", new Vector2(35.5f, 4), new Vector2(1, 10));
         Enemy("Enemies/Enemy", new Vector2(-3, 0.8f)).GetComponentInChildren<BodyScript>().team = "goodguys";
         Place("Enemies/MakeFollower", new Vector2(-3, 0.8f));
         Enemy("Enemies/Enemy", new Vector2(12, 0.8f));

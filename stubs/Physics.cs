@@ -73,7 +73,7 @@ namespace UnityEngine
         float m_Mass = 1f;
         float m_GravityScale = 1f;
         bool m_IsKinematic;
-        bool m_Simulated = true;
+        bool m_Simulated = true, m_TurnedOn;
         RigidbodyConstraints2D m_Constraints = RigidbodyConstraints2D.None;
         RigidbodyInterpolation2D m_Interpolation = RigidbodyInterpolation2D.None;
 
@@ -83,7 +83,7 @@ namespace UnityEngine
         public float mass { get { return m_Mass; } set { m_Mass = value; } }
         public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
         public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
-        public bool simulated { get { return m_Simulated; } set { m_Simulated = value; } }
+        public bool simulated { get { return m_Simulated; } set { m_TurnedOn |= value && !m_Simulated; m_Simulated = value; } }
         public RigidbodyConstraints2D constraints { get { return m_Constraints; } set { m_Constraints = value; } }
         public RigidbodyInterpolation2D interpolation { get { return m_Interpolation; } set { m_Interpolation = value; } }
 
@@ -172,6 +172,9 @@ namespace UnityEngine
         /// <summary>How far the body has moved in this step, so far.</summary>
         internal Vector2 stepMove { get { return position - m_StepStart; } }
 
+        /// <summary>Whether simulated was turned on before this step and after the body's last one.</summary>
+        internal bool turnedOn { get; private set; }
+
         /// <summary>Simulated and not kinematic: moved by forces, gravity and contacts.</summary>
         internal bool isDynamic { get { return m_Simulated && !m_IsKinematic; } }
 
@@ -182,6 +185,8 @@ namespace UnityEngine
         internal void Step(float dt)
         {
             m_StepStart = position;
+            turnedOn = m_TurnedOn;
+            m_TurnedOn = false;
             Vector2 force = m_Force;
             float torque = m_Torque;
             m_Force = Vector2.zero;
@@ -788,7 +793,9 @@ namespace UnityEngine
         /// spinning circle on the ground rolls instead: its speed along the ground is its angular
         /// velocity times its radius. A pair is kept the first time it is found in a step, with its
         /// velocities from before. A pair whose bounds overlapped along one axis only before this
-        /// step's moves is separated along the other, the way they came together, however deep.
+        /// step's moves is separated along the other, the way they came together: out through the
+        /// face it came in by, however deep. A body turned on inside another (limbs carried in while
+        /// off) goes out by the face it would have come in by at the pair's speed from before.
         /// </summary>
         static void Separate(List<Contact> now, HashSet<ColliderPair> found, bool staticOnly)
         {
@@ -815,6 +822,22 @@ namespace UnityEngine
                     Vector2 normal = alongX ? new Vector2(cb.x >= ca.x ? 1f : -1f, 0f) : new Vector2(0f, cb.y >= ca.y ? 1f : -1f);
                     float depth = alongX ? ox : oy;
                     Vector2 va = Velocity(bodies[i]), vb = Velocity(bodies[j]);
+                    // Turned on inside: the face a meets first going back at its speed against b.
+                    Vector2 run = Vector2.zero;
+                    if (wasX && wasY && (bodies[i] != null && bodies[i].turnedOn || bodies[j] != null && bodies[j].turnedOn))
+                    {
+                        int k = now.FindIndex(c => c.a == live[i] && c.b == live[j]);
+                        run = k >= 0 ? -now[k].relativeVelocity : va - vb;
+                    }
+                    if (run != Vector2.zero)
+                    {
+                        Vector2 nx = new Vector2(run.x > 0f ? 1f : -1f, 0f), ny = new Vector2(0f, run.y > 0f ? 1f : -1f);
+                        float tx = run.x == 0f ? float.MaxValue : FaceDepth(mins[i], maxs[i], mins[j], maxs[j], nx) / Math.Abs(run.x);
+                        float ty = run.y == 0f ? float.MaxValue : FaceDepth(mins[i], maxs[i], mins[j], maxs[j], ny) / Math.Abs(run.y);
+                        normal = tx < ty ? nx : ny;
+                    }
+                    // What came in goes back out through the face it came in by, however deep.
+                    if (wasX != wasY || run != Vector2.zero) depth = FaceDepth(mins[i], maxs[i], mins[j], maxs[j], normal);
                     Vector2 point = new Vector2(
                         (Math.Max(mins[i].x, mins[j].x) + Math.Min(maxs[i].x, maxs[j].x)) * 0.5f,
                         (Math.Max(mins[i].y, mins[j].y) + Math.Min(maxs[i].y, maxs[j].y)) * 0.5f);
@@ -878,6 +901,12 @@ namespace UnityEngine
         static Vector2 Moved(Rigidbody2D rb) { return rb != null && rb.simulated ? rb.stepMove : Vector2.zero; }
 
         static float Overlap(float minA, float maxA, float minB, float maxB) { return Math.Min(maxA, maxB) - Math.Max(minA, minB); }
+
+        /// <summary>How far a goes back against the normal (from a to b) to leave b by the face of b it meets.</summary>
+        static float FaceDepth(Vector2 minA, Vector2 maxA, Vector2 minB, Vector2 maxB, Vector2 normal)
+        {
+            return normal.x > 0f ? maxA.x - minB.x : normal.x < 0f ? maxB.x - minA.x : normal.y > 0f ? maxA.y - minB.y : maxB.y - minA.y;
+        }
 
         /// <summary>
         /// How fast a spinning circle rolls along the ground below it, taken along the tangent

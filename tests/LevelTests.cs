@@ -291,14 +291,22 @@ public class LevelTests : GameTest
     {
         // A floor of one-unit tiles, as the editor places them, and the spawn 9.25 units above it:
         // the body goes limp on the way down and lands at over 20, in one step deeper than a limb
-        // is wide.
-        Play(Code(new Level { parts = Enumerable.Range(-3, 7).Select(x => P("Building/WhiteTile", x, -0.5f, size: Vector2.one)).Append(P("Misc/PlayerSpawn", 0, 9.25f)).ToArray() }));
+        // is wide. An enemy dropped from 20 dies of its landing.
+        Play(Code(new Level { parts = Enumerable.Range(-3, 13).Select(x => P("Building/WhiteTile", x, -0.5f, size: Vector2.one)).Append(P("Misc/PlayerSpawn", 0, 9.25f)).Append(P("Enemies/Enemy", 6, 20, team: "badguys")).ToArray() }));
         BodyScript body = PlayerScript.player.bodyScript;
+        BodyScript enemy = Object.FindObjectOfType<AIScript>().GetComponentInChildren<BodyScript>();
         Step(80);
         // The landing costs what the scripts deal; the body and torso rest on the tiles, not in them.
         Assert.InRange(body.health, 40, 70);
         Assert.True(body.transform.position.y > 0 && body.limbs[8].transform.position.y > 0);
         Assert.DoesNotContain(body.limbs, l => l.dismembered);
+        // The dead enemy lies on the tiles, no limb in them, and stays where it lies.
+        Step(100);
+        float x = enemy.transform.position.x;
+        Step(100);
+        Assert.False(enemy.isAlive);
+        Assert.DoesNotContain(enemy.limbs, l => l.transform.position.y < 0);
+        Assert.Equal(x, enemy.transform.position.x, 1);
     }
 
     [Fact]
