@@ -795,7 +795,8 @@ namespace UnityEngine
         /// velocities from before. A pair whose bounds overlapped along one axis only before this
         /// step's moves is separated along the other, the way they came together: out through the
         /// face it came in by, however deep. A body turned on inside another (limbs carried in while
-        /// off) goes out by the face it would have come in by at the pair's speed from before.
+        /// off), wholly within it along that axis, goes out by the face it would have come in by at
+        /// the pair's speed from before.
         /// </summary>
         static void Separate(List<Contact> now, HashSet<ColliderPair> found, bool staticOnly)
         {
@@ -822,9 +823,11 @@ namespace UnityEngine
                     Vector2 normal = alongX ? new Vector2(cb.x >= ca.x ? 1f : -1f, 0f) : new Vector2(0f, cb.y >= ca.y ? 1f : -1f);
                     float depth = alongX ? ox : oy;
                     Vector2 va = Velocity(bodies[i]), vb = Velocity(bodies[j]);
-                    // Turned on inside: the face a meets first going back at its speed against b.
+                    // Turned on wholly inside along that axis: the face a meets first going back at
+                    // its speed against b.
                     Vector2 run = Vector2.zero;
-                    if (wasX && wasY && (bodies[i] != null && bodies[i].turnedOn || bodies[j] != null && bodies[j].turnedOn))
+                    if (wasX && wasY && (bodies[i] != null && bodies[i].turnedOn || bodies[j] != null && bodies[j].turnedOn)
+                        && FaceDepth(mins[i], maxs[i], mins[j], maxs[j], normal) > depth + ContactOffset)
                     {
                         int k = now.FindIndex(c => c.a == live[i] && c.b == live[j]);
                         run = k >= 0 ? -now[k].relativeVelocity : va - vb;
