@@ -829,7 +829,8 @@ namespace UnityEngine
                     if (wasX && wasY && (bodies[i] != null && bodies[i].turnedOn || bodies[j] != null && bodies[j].turnedOn)
                         && FaceDepth(mins[i], maxs[i], mins[j], maxs[j], normal) > depth + ContactOffset)
                     {
-                        int k = now.FindIndex(c => c.a == live[i] && c.b == live[j]);
+                        Collider2D a = live[i], b = live[j];
+                        int k = now.FindIndex(c => c.a == a && c.b == b);
                         run = k >= 0 ? -now[k].relativeVelocity : va - vb;
                     }
                     if (run != Vector2.zero)
