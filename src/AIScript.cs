@@ -863,9 +863,9 @@ public class AIScript : MonoBehaviour
                 body.Jump();
                 body.upVector = 1;
             }
-            // Any follower less than a unit above the player drops off ledges, so the lower check
-            // below only runs when it is higher than that.
-            if (body.transform.position.y - p.transform.position.y > -1f)
+            // A follower more than a unit above the player drops off ledges; one from half a unit
+            // to a unit above it steers down.
+            if (body.transform.position.y - p.transform.position.y > 1f)
             {
                 body.DropLedge();
             }

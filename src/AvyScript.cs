@@ -52,7 +52,7 @@ public class AvyScript : MonoBehaviour
 			// Force is divided by 1 + 0.75 * jumps made, so the first air jump gets full force,
 			// the second 1/1.75 and the third 1/2.5.
 			body.rb.AddForce(Vector2.up * body.jumpForce / (jumpsMade * 0.75f + 1f), ForceMode2D.Impulse);
-			Sound.Play(Resources.Load<AudioClip>("Sounds/wingFlap"), base.transform.position, spatial: false, fromPlayer: true, base.transform, 1f / jumpsMade);
+			Sound.Play(Resources.Load<AudioClip>("Sounds/wingFlap"), base.transform.position, spatial: false, fromPlayer: true, base.transform, 1f / (jumpsMade + 1f));
 			jumpsMade += 1f;
 		}
 	}

@@ -1309,9 +1309,8 @@ public class BodyScript : MonoBehaviour
         headInWater = false;
         foreach (BoxCollider2D col in waterCols)
         {
-            // limbs[8] decides body submersion and the head decides breathing. The loop breaks on
-            // the first head hit, so a head-in-water collider listed before the body one still
-            // sets both, because the head check follows the body check in the same pass.
+            // limbs[8] decides body submersion and the head decides breathing. The loop breaks
+            // once both are found.
             if (col.OverlapPoint(limbs[8].transform.position))
             {
                 inWater = true;
@@ -1319,7 +1318,10 @@ public class BodyScript : MonoBehaviour
             if (col.OverlapPoint(headTransform.position))
             {
                 headInWater = true;
-                break;
+                if (inWater)
+                {
+                    break;
+                }
             }
         }
 
@@ -1899,8 +1901,7 @@ public class BodyScript : MonoBehaviour
             armsOffset.x = 0.05f;
             Arms.localPosition += armsOffset;
             Arms.localPosition -= Vector3.right * 0.085f;
-            // UpdateScale multiplies by the scale, so it is called with the current characterScale
-            // once, which then squares characterScale; for example, 1.5 becomes 2.25.
+            // The body is scaled once by its characterScale, which UpdateScale then keeps as it is.
             if (characterScale != 1)
             {
                 UpdateScale(characterScale, true);
@@ -2505,9 +2506,7 @@ public class BodyScript : MonoBehaviour
                                 enemyBody.stamina -= rb.mass * 2.35f * kickForce * retVal;
                                 enemyBody.DoGrunt();
                                 enemyBody.Damaged();
-                                // The shown damage number uses 1.35x mass while the actual health
-                                // loss uses 1.85x.
-                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.35f) * kickForce * retVal, enemyBody);
+                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.85f) * kickForce * retVal, enemyBody);
                             }
                             else if (col.collider.TryGetComponent<LimbScript>(out var enemyLimb))
                             {
@@ -2516,7 +2515,7 @@ public class BodyScript : MonoBehaviour
                                 enemyLimb.body.stamina -= rb.mass * 2.35f * kickForce * retVal;
                                 enemyLimb.body.DoGrunt();
                                 enemyLimb.body.Damaged();
-                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.35f) * kickForce * retVal, enemyLimb.body);
+                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.85f) * kickForce * retVal, enemyLimb.body);
                             }
                             else if (col.collider.TryGetComponent<CrateScript>(out var crt))
                             {
@@ -2779,7 +2778,8 @@ public class BodyScript : MonoBehaviour
 
     public void UpdateScale(float scale, bool awakeScale = false)
     {
-        // Scaling multiplies the current values, so repeated calls compound.
+        // Scaling multiplies the current values, so repeated calls compound. At wake-up the scale
+        // is characterScale itself, which is kept.
         rb.mass *= scale;
         coll.edgeRadius *= scale;
         baseWeight *= scale;
@@ -2788,7 +2788,10 @@ public class BodyScript : MonoBehaviour
             limb.rb.mass *= scale;
         }
         transform.localScale *= scale;
-        characterScale *= scale;
+        if (!awakeScale)
+        {
+            characterScale *= scale;
+        }
     }
 
     public void UpdateWaterCols()

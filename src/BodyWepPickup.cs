@@ -26,6 +26,7 @@ public class BodyWepPickup : MonoBehaviour
     bool pickingUp;
     float pickupTime;
     WeaponPreset pickupWep;
+    int pickupAmmo;
     GameObject pickupClone;
     Vector2 origPos;
     float origRot;
@@ -101,6 +102,7 @@ public class BodyWepPickup : MonoBehaviour
                 (!body.isPlayer && body.unarmed))
             {
                 pickupWep = curDrop.stats;
+                pickupAmmo = curDrop.ammoAmount;
 
                 // A bare sprite copy animates toward the hand because the real drop is consumed by
                 // PickupWeapon on the next lines.
@@ -117,7 +119,8 @@ public class BodyWepPickup : MonoBehaviour
                 origRot = curDrop.transform.eulerAngles.z;
                 curDrop.PickupWeapon(body);
                 // The slot stays empty until the animation ends, switching to unarmed if it was
-                // the active one, so the weapon cannot be used mid-pickup.
+                // the active one, so the weapon cannot be used mid-pickup. The drop's ammo is kept
+                // in pickupAmmo until then.
                 body.weapons[pickupWep.slot] = null;
                 body.weaponAmmos[pickupWep.slot] = 0;
                 if (body.currentWeapon == pickupWep.slot)
@@ -156,6 +159,7 @@ public class BodyWepPickup : MonoBehaviour
                 pickupTime = 0;
                 pickingUp = false;
                 body.weapons[pickupWep.slot] = pickupWep;
+                body.weaponAmmos[pickupWep.slot] = pickupAmmo;
                 body.ChangeWeapon(pickupWep.slot);
                 Destroy(pickupClone);
                 body.forcedCrouchTime = 0;

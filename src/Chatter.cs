@@ -154,6 +154,9 @@ public class Chatter : MonoBehaviour
     private void OnDestroy()
     {
         // The label lives on the shared canvas, not under this object, so it is removed here.
-        Destroy(text);
+        if (text)
+        {
+            Destroy(text.gameObject);
+        }
     }
 }

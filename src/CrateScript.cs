@@ -233,18 +233,21 @@ public class CrateScript : MonoBehaviour
                         //spot it!
                         if(Vector2.Distance(transform.position, col.transform.position) > 2.5f)
                         {
+                            bool seen = true;
                             foreach (RaycastHit2D hit in Physics2D.LinecastAll(transform.position, col.transform.position, LayerMask.GetMask(new string[] { "Ground" })))
                             {
-                                // The first Ground hit that is not the crate itself ends the whole
-                                // check for this pass, including the other bodies still unchecked.
+                                // A Ground hit that is not the crate itself hides it from this
+                                // body.
                                 if (hit.transform != transform)
                                 {
-                                    return;
+                                    seen = false;
                                 }
                             }
-                            ai.targetX = transform.position.x;
-                            ai.CustomLook(Vector2.zero, 4, transform);
-                            
+                            if (seen)
+                            {
+                                ai.targetX = transform.position.x;
+                                ai.CustomLook(Vector2.zero, 4, transform);
+                            }
                         }
                     }
                 }

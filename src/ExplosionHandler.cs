@@ -68,9 +68,8 @@ public class ExplosionHandler : MonoBehaviour
                                         }
                                 }
                             }
-                            // More than 7 limbs is tested, but index 8 is read, so a body with
-                            // exactly 8 limbs throws here.
-                            if (limb.body.limbs.Count > 7)
+                            // The smoke sits on limbs[8], so the body needs more than 8 limbs.
+                            if (limb.body.limbs.Count > 8)
                             {
                                 var smokeObj = Instantiate(Resources.Load<GameObject>($"Spawnables/SmokeBodyExplosion"), limb.body.limbs[8].transform);
                                 smokeObj.transform.localPosition = Vector3.zero;
@@ -107,7 +106,7 @@ public class ExplosionHandler : MonoBehaviour
                                     }
                                 }
                             }
-                            if (body.limbs.Count > 7)
+                            if (body.limbs.Count > 8)
                             {
                                 var smokeObj = Instantiate(Resources.Load<GameObject>($"Spawnables/SmokeBodyExplosion"), body.limbs[8].transform);
                                 smokeObj.transform.localPosition = Vector3.zero;

@@ -53,8 +53,9 @@ public class FireScript : MonoBehaviour
                 }
                 // Every collider in range is sent Damage, 1.2 per tick at a multiplier of 1.
                 coll.gameObject.SendMessage("Damage", origUpdateTime * 4f * damageMult, SendMessageOptions.DontRequireReceiver);
-                if (coll.TryGetComponent(out BodyScript body) && !body.isRobot && !body.fireImmune && body.fireImmunityTime < 0)
+                if (coll.TryGetComponent(out BodyScript body) && !body.isRobot && !hitBodies.Contains(body) && !body.fireImmune && body.fireImmunityTime < 0)
                 {
+                    hitBodies.Add(body);
                     // Health loss per tick is 0.3 × (regen + 3.5); with regen 0, that is 1.05 per
                     // tick.
                     body.health -= origUpdateTime * (body.healthRegen + 3.5f) * damageMult;

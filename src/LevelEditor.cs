@@ -914,16 +914,16 @@ public class LevelEditor : MonoBehaviour
                             {
                                 currentlySelected.GetComponent<SpriteRenderer>().size = new Vector2(currentlySelected.GetComponent<SpriteRenderer>().size.x, 0.5f);
                             }
-                            if (part.showSize)
-                            {
-                                sizeXField.text = part.GetComponent<SpriteRenderer>().size.x.ToString();
-                                sizeYField.text = part.GetComponent<SpriteRenderer>().size.y.ToString();
-                            }
                             // Parts with a fixed Y size get their height put back after the drag,
                             // so only width changes.
                             if (part.fixedYSize)
                             {
                                 currentlySelected.GetComponent<SpriteRenderer>().size = new Vector2(currentlySelected.GetComponent<SpriteRenderer>().size.x, originalSizeValue);
+                            }
+                            if (part.showSize)
+                            {
+                                sizeXField.text = part.GetComponent<SpriteRenderer>().size.x.ToString();
+                                sizeYField.text = part.GetComponent<SpriteRenderer>().size.y.ToString();
                             }
                         }
                     }

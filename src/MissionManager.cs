@@ -113,7 +113,7 @@ public class MissionManager : MonoBehaviour
 
                 if (curSeeTime > 3)
                 {
-                    blackImg.color = new Color(0, 0, 0, blackImg.color.a + Time.deltaTime*2);
+                    blackImg.color = new Color(0, 0, 0, blackImg.color.a + Time.unscaledDeltaTime*2);
                     if (blackImg.color.a >= 1)
                     {
                         curSeeTime = 0;
@@ -126,12 +126,12 @@ public class MissionManager : MonoBehaviour
                 }
                 else
                 {
-                    blackImg.color = new Color(0, 0, 0, blackImg.color.a - Time.deltaTime * 2);
+                    blackImg.color = new Color(0, 0, 0, blackImg.color.a - Time.unscaledDeltaTime * 2);
                 }
             }
             else if(finishTime > 0)
             {
-                blackImg.color = new Color(0, 0, 0, blackImg.color.a + Time.deltaTime * 2);
+                blackImg.color = new Color(0, 0, 0, blackImg.color.a + Time.unscaledDeltaTime * 2);
             }
 
             if (Input.GetKeyDown(KeyCode.Return))
@@ -263,7 +263,11 @@ public class MissionManager : MonoBehaviour
             // Kill share is scaled by a clamped weighted mix. For example, 18/20 kills gives 0.9.
             // With accuracy 0.6, headshots 0.2 and damage 0.75, the mix is 1.213, clamped to 1.
             // That gives perf 0.9, which is rank 3 (A).
+            // With no enemies the kill share is 1, as the headshot ratio is with no hits.
             float perf = (float)killAmount / (float)totalEnemyCount;
+            if (totalEnemyCount == 0){
+                perf = 1;
+            }
 
             perf *= Mathf.Clamp01(accuracyRatio* 0.86f + headShotRatio* 0.26f + damageRatio * 0.86f);
 

@@ -172,10 +172,10 @@ public class NewMusicManager : MonoBehaviour
         }
 
         // Layers fade in one after another. With 4 layers at intensity 0.6 the values are 2.4,
-        // 1.4, 0.4 and -0.6. AudioSource volume clamps these to 1, 1, 0.4 and 0 before scaling.
+        // 1.4, 0.4 and -0.6, clamped to 1, 1, 0.4 and 0 before scaling.
         for (int i = 0; i < layerAmount; i++)
         {
-            sources[i].volume = ((intensity * layerAmount) - i) * trackVol * desiredVolume;
+            sources[i].volume = Mathf.Clamp01((intensity * layerAmount) - i) * trackVol * desiredVolume;
         }
 
         syncCheckTime += Time.deltaTime;
@@ -224,7 +224,7 @@ public class NewMusicManager : MonoBehaviour
 
     /// <summary>
     /// Reorders the layers by the clip order of a random progression of the current track. Layers
-    /// whose clip isn't in it drop out of the list.
+    /// whose clip isn't in it are removed.
     /// </summary>
     public void ShuffleLayers()
     {
@@ -243,7 +243,15 @@ public class NewMusicManager : MonoBehaviour
                 }
             }
 
+            foreach (AudioSource source in sources)
+            {
+                if (!newSources.Contains(source))
+                {
+                    Destroy(source);
+                }
+            }
             sources = newSources;
+            layerAmount = sources.Count;
         }
     }
 

@@ -6,6 +6,7 @@ public class ObjectUnloader : MonoBehaviour
     private SpriteRenderer sprite;
     private CrateScript crate;
     private byte checkTimer;
+    private RigidbodyConstraints2D origConstraints;
     /// <summary>
     /// Both limits are compared to the squared distance, so they are squared radii. Beyond dist,
     /// the object stops simulating and drawing. Beyond distTwo, it is also frozen.
@@ -16,6 +17,10 @@ public class ObjectUnloader : MonoBehaviour
     private void Start()
     {
         rb = GetComponent<Rigidbody2D>();
+        if (rb)
+        {
+            origConstraints = rb.constraints;
+        }
         sprite = GetComponent<SpriteRenderer>();
         crate = GetComponent<CrateScript>();
         // A random start from 0 to 19 spreads the checks of many objects across frames. A start of
@@ -38,7 +43,7 @@ public class ObjectUnloader : MonoBehaviour
             }
             else if (rb.constraints == RigidbodyConstraints2D.FreezeAll)
             {
-                rb.constraints = RigidbodyConstraints2D.None;
+                rb.constraints = origConstraints;
                 rb.WakeUp();
             }
         }

@@ -356,6 +356,10 @@ public class VehicleBase : MonoBehaviour
                 gasPressed = false;
             }
         }
+        else
+        {
+            gasPressed = false;
+        }
 
         if (occupant)
         {

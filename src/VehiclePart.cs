@@ -64,10 +64,6 @@ public class VehiclePart : MonoBehaviour
                     Destroy(Instantiate(Resources.Load("Spawnables/SparkBig"), col.GetContact(0).point, Quaternion.identity), 3);
                 }
 
-                // Together with Damage below, this part loses the scaled damage twice while the
-                // vehicle loses it once.
-                health -= dmg * vehicle.impactDamageMult;
-
                 Damage(dmg * vehicle.impactDamageMult);
 
                 if (!isWheel && vehicle.occupant && dmg > 20)

@@ -483,7 +483,7 @@ public class WeaponScript : MonoBehaviour
 
 										if (b.controlState != BodyScript.RagdollState.FullControl) //if target is dead/knocked down
 										{
-											limb.rb.AddForceAtPosition(transform.right * stats.knockback * 1.65f, rc.point, ForceMode2D.Impulse);
+											limb.rb.AddForceAtPosition(transform.right * direction * stats.knockback * 1.65f, rc.point, ForceMode2D.Impulse);
 										}
 										if (b.isPlayer) //if target is the player (me)
 										{
@@ -605,7 +605,7 @@ public class WeaponScript : MonoBehaviour
 											}
 											if (limb.body.isPlayer)
 											{
-												CameraFollow.cam.AddOffset(new Vector2(Random.Range(-damage - critDamage, damage + critDamage) * 0.3f, Random.Range(-damage, damage + critDamage) * 0.3f));
+												CameraFollow.cam.AddOffset(new Vector2(Random.Range(-damage - critDamage, damage + critDamage) * 0.3f, Random.Range(-damage - critDamage, damage + critDamage) * 0.3f));
 												CameraFollow.cam.AddRot(Random.Range(-damage - critDamage, damage + critDamage) * 0.2f);
 												if (damage > 20f || limb.isCritical)
 												{
@@ -740,7 +740,7 @@ public class WeaponScript : MonoBehaviour
 		//splash that comes out of the wound without a bloodpool (like from the AR or sholder)
 		if (splash && !limb.body.isRobot)
 		{
-			Destroy(Instantiate(splash, tempobj.transform.position, Quaternion.FromToRotation(dir, Vector2.right)), 20f);
+			Destroy(Instantiate(splash, tempobj.transform.position, Quaternion.FromToRotation(Vector2.right, dir)), 20f);
 		}
 	}
 }

@@ -133,13 +133,27 @@ public class AITests : GameTest
         give.giveWeapon = true;
         AIScript bare = Place("Enemies/Enemy", 20.5f);
         Scenes.Place("Enemies/WeaponChanger", new Vector2(20.5f, 0.8f));
+        // A body placed at a character scale of 1.5 wakes up scaled by it once (this one unarmed).
+        BodyScript big = Place("Enemies/Enemy", 8f).GetComponentInChildren<BodyScript>();
+        Scenes.Place("Enemies/WeaponChanger", new Vector2(8f, 0.8f));
+        float mass = big.GetComponent<Rigidbody2D>().mass, height = big.transform.localScale.y;
+        big.characterScale = 1.5f;
         Step(3);
+        Assert.Equal(1.5f, big.characterScale);
+        Assert.Equal(height * 1.5f, big.transform.localScale.y, 4);
+        Assert.Equal(mass * 1.5f, big.rb.mass, 4);
         Assert.Contains(armed.weapon.stats.name, GameManager.main.allWeapons.Where(w => w.powerLevel >= armed.minPower && w.powerLevel <= armed.maxPower).Select(w => w.name));
         Assert.Equal("Rifle", rifle.weapon.stats.name);
         Assert.Equal(rifle.weapon.stats.magSize, rifle.weapon.ammo);
         Assert.True(bare.startUnarmed && bare.body.unarmed);
         Assert.All(bare.body.weapons, w => Assert.Null(w));
         Assert.Empty(Object.FindObjectsOfType<EnemyWeaponChanger>());
+
+        // An unarmed enemy picks up a gun lying by it, with the gun's magazine.
+        Scenes.Weapon("Weapons/Rifle", 25, big.transform.position);
+        Step(30);
+        Assert.Equal("Rifle", big.weapon.stats.name);
+        Assert.Equal(25, big.weapon.ammo);
 
         // Losing an arm is called out over the speaker.
         armed.body.GetComponentsInChildren<DismemberManager>().First(d => d.name == "FrontUpperArm").currentDamage = 1000;
@@ -185,5 +199,10 @@ public class AITests : GameTest
         Step(3);
         Run("release Mouse0");
         Assert.True(follower.weapon.ammo < ammo);
+
+        // One that stands above the player steers down.
+        follower.body.transform.position = PlayerScript.player.bodyScript.transform.position + new Vector3(2, 0.75f);
+        Step();
+        Assert.Equal(-1, follower.body.upVector);
     }
 }

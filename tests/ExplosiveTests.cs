@@ -76,14 +76,14 @@ public class ExplosiveTests : GameTest
         Assert.True(chassis.transform.position.x > x + 0.5f);
 
         // Running into the body hurts it by the impact (2.5 times what the kart loses; the
-        // chassis loses it twice), and the driver stays in.
+        // chassis loses the same), and the driver stays in.
         Step(6);
         Assert.True(pennant.GetComponent<Rigidbody2D>().velocity.x > 1);
         Assert.True(pennant.position.x > pennantX + 0.5f);
         Run("release D");
         float impact = 500 - kart.health;
         Assert.True(impact > 6);
-        Assert.Equal(300 - 2 * impact, chassis.health, 1);
+        Assert.Equal(300 - impact, chassis.health, 1);
         Assert.InRange(enemy.health, enemyHealth - 2.5f * impact - 1, enemyHealth - 2.5f * impact + 1);
         Assert.NotEqual(BodyScript.RagdollState.FullControl, enemy.controlState);
         Assert.Same(body, kart.occupant);
@@ -96,8 +96,8 @@ public class ExplosiveTests : GameTest
         Assert.Null(kart.occupant);
         Assert.False(body.inVehicle);
 
-        // Dropped upside down onto the street it crashes (sparks, the chassis losing twice what
-        // the kart does); then hits sent as Damage take it below -100: it blows up, every part
+        // Dropped upside down onto the street it crashes (sparks, the chassis losing what the
+        // kart does); then hits sent as Damage take it below -100: it blows up, every part
         // broken and darkened, and its wreck left burning.
         float kartHealth = kart.health, chassisHealth = chassis.health;
         kart.transform.rotation = Quaternion.Euler(0, 0, 180);
@@ -106,7 +106,7 @@ public class ExplosiveTests : GameTest
         Assert.True(Count("SparkBig(Clone)") >= 1);
         impact = kartHealth - kart.health;
         Assert.True(impact > 6);
-        Assert.Equal(chassisHealth - 2 * impact, chassis.health, 1);
+        Assert.Equal(chassisHealth - impact, chassis.health, 1);
         chassis.SendMessage("Damage", 300f);
         Step();
         Assert.Equal(0, Count("VehicleExplosion(Clone)"));

@@ -365,6 +365,8 @@ public class LevelTests : GameTest
     [Fact]
     public void TheBackgroundFollowsTheCameraAndFarObjectsSleep()
     {
+        // The crate prefab keeps its rotation frozen; a crate that wakes gets that back.
+        Resources.Load<GameObject>("Obstacles/Crate").GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezeRotation;
         Play(Code(new Level
         {
             hasBackground = true,
@@ -402,5 +404,6 @@ public class LevelTests : GameTest
         foreach (CrateScript c in crates) c.GetComponent<ObjectUnloader>().CheckDistance();
         Assert.Equal((false, false, false, true), awake(crates[0]));
         Assert.Equal((true, true, true, false), awake(crates[1]));
+        Assert.Equal(RigidbodyConstraints2D.FreezeRotation, crates[1].GetComponent<Rigidbody2D>().constraints);
     }
 }

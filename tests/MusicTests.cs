@@ -13,6 +13,7 @@ public class MusicTests : GameTest
         Run("load LevelSelect");
         Step(2);
         if (!simpleMusic) Run("set SimpleMusicToggle off");
+        if (!simpleMusic) Run("set MusicVolSlider 0.3");
         Run("load Mission1");
         Step(3);
     }
@@ -104,12 +105,14 @@ public class MusicTests : GameTest
         Assert.Equal(stems, layers.Select(s => s.clip.name).OrderBy(n => n));
         Assert.All(layers, s => Assert.True(s.isPlaying && s.loop && s.volume == 0));
 
-        // An enemy that sees the player raises the intensity, and the layers come in one by one.
+        // An enemy that sees the player raises the intensity, and the layers come in one by one,
+        // each at most at the music volume (0.3).
         AIScript ai = Spot();
         Step(30);
         float i = nm.intensity;
-        Assert.InRange(i, 0.2f, 0.6f);
-        for (int k = 0; k < 3; k++) Assert.Equal(Mathf.Clamp01((i * 3 - k) * 0.7f), layers[k].volume, 3);
+        Assert.InRange(i, 0.34f, 0.6f);
+        for (int k = 0; k < 3; k++) Assert.Equal(Mathf.Clamp01(i * 3 - k) * 0.3f, layers[k].volume, 3);
+        Assert.Equal(0.3f, layers[0].volume, 3);
         Assert.True(layers[0].volume > layers[2].volume);
 
         // The SkipSong key (K) starts another song, with new sources.
@@ -119,7 +122,11 @@ public class MusicTests : GameTest
         Assert.Equal(3, skipped.Length);
         Assert.Empty(skipped.Intersect(layers));
 
-        // Once no one is after the player and the music falls silent, the layers are shuffled.
+        // Once no one is after the player and the music falls silent, the layers are shuffled to
+        // a progression of the track; one with fewer layers drops the others.
+        AudioSource[] three = nm.GetComponents<AudioSource>();
+        foreach (ProcTrack track in nm.combatTracks)
+            track.progressions = new[] { new Progression { Clips = new[] { three[0].clip, three[1].clip } } };
         ai.body.Death();
         Step(2);
         nm.intensity = 0.001f;
@@ -128,6 +135,6 @@ public class MusicTests : GameTest
         Assert.Equal(0, nm.intensity);
         Assert.All(nm.GetComponents<AudioSource>(), s => Assert.Equal(0, s.volume));
         Step(5);
-        Assert.Equal(3, nm.GetComponents<AudioSource>().Length);
+        Assert.Equal(new[] { three[0], three[1] }, nm.GetComponents<AudioSource>());
     }
 }
