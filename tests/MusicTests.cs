@@ -12,8 +12,11 @@ public class MusicTests : GameTest
     {
         Run("load LevelSelect");
         Step(2);
-        if (!simpleMusic) Run("set SimpleMusicToggle off");
-        if (!simpleMusic) Run("set MusicVolSlider 0.3");
+        if (!simpleMusic)
+        {
+            Run("set SimpleMusicToggle off");
+            Run("set MusicVolSlider 0.3");
+        }
         Run("load Mission1");
         Step(3);
     }
