@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Weapons, damage and gore (jobs 10 and 11): the blood splash the weapon presets spray from a
+/// Weapons, damage and gore: the blood splash the weapon presets spray from a
 /// wound, and what the mission holds for the weapons near the player's start: weapons lying on the
 /// street and a hay bale that burns.
 /// </summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Explosives, crates, vehicles and drones (job 14): the prefabs that explosions, breaking barrels,
+/// Explosives, crates, vehicles and drones: the prefabs that explosions, breaking barrels,
 /// wrecked vehicles and dying drones spawn, the explosive barrel, the kart's pennant, and the
 /// explosives yard that the mission "Mission1" holds.
 /// </summary>

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Damage, gore and death in the mission scene (job 11): severed limbs, blood, death and
+/// <summary>Damage, gore and death in the mission scene: severed limbs, blood, death and
 /// swapping into another body.</summary>
 public class DamageTests : GameTest
 {

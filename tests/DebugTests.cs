@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using Xunit;
 
-/// <summary>Job 19: debug mode after End+Space and its keys, and the konami and observer key
+/// <summary>Debug mode after End+Space and its keys, and the konami and observer key
 /// sequences as the scene sets them, in "Mission1". (RightShift+Space in the menu is in MenuTests.)</summary>
 public class DebugTests : GameTest
 {

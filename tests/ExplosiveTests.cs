@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Explosives, crates, vehicles and drones in the mission scene (job 14).</summary>
+/// <summary>Explosives, crates, vehicles and drones in the mission scene.</summary>
 public class ExplosiveTests : GameTest
 {
     static BodyScript EnemyNear(float x)

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The main menu ("LevelSelect"): jobs 2 to 5, the RightShift+Space secret, and the rules they rest on.</summary>
+/// <summary>The main menu ("LevelSelect"): settings, key rebinding, character select and mission select, the RightShift+Space secret, and the rules they rest on.</summary>
 public class MenuTests : GameTest
 {
     static void Menu()

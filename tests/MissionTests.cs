@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The mission scene "Mission1" (job 6): the enemy counter, the timer, and the finish
+/// <summary>The mission scene "Mission1": the enemy counter, the timer, and the finish
 /// through the SpecialTrigger at the end of the level.</summary>
 public class MissionTests : GameTest
 {

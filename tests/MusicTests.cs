@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 17: the simple music (MusicManager) and the layered one (NewMusicManager) in
+/// <summary>The simple music (MusicManager) and the layered one (NewMusicManager) in
 /// "Mission1". (The level editor's music is in EditorTests.)</summary>
 public class MusicTests : GameTest
 {

@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 18: the achievements window, the error overlay and the FPS text, kept across
+/// <summary>The achievements window, the error overlay and the FPS text, kept across
 /// scenes from the menu into "Mission1".</summary>
 public class OverlayTests : GameTest
 {

@@ -7,7 +7,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using Xunit;
 
-/// <summary>Job 16: the pause menu and the in-game settings, in "Mission1" as the menu starts it.</summary>
+/// <summary>The pause menu and the in-game settings, in "Mission1" as the menu starts it.</summary>
 public class PauseTests : GameTest
 {
     /// <summary>The menu writes the default settings; then the mission loads (Awake has run, Start

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The player in the mission scene (job 9): moving on the bound keys, and the rules the
+/// <summary>The player in the mission scene: moving on the bound keys, and the rules the
 /// actions rest on.</summary>
 public class PlayerTests : GameTest
 {

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Weapons in the mission scene (job 10): firing and hits, ammo and reload, handling.</summary>
+/// <summary>Weapons in the mission scene: firing and hits, ammo and reload, handling.</summary>
 public class WeaponTests : GameTest
 {
     /// <summary>Level to the left, at the door: a shot there hits no one and, level, does not
