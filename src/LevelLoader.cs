@@ -119,97 +119,97 @@ public class LevelLoader : MonoBehaviour {
         obj.GetComponent<AIScript>().moveIdle = (item.activId > 0);
       }
       if (obj.GetComponentInChildren<DoorScript>()){
-        var scrp = obj.GetComponentInChildren<DoorScript>();
-        scrp.GetComponent<SpriteRenderer>().size = item.size;
-        scrp.speed = item.activId;
-        scrp.id = item.id;
-        scrp.point2.transform.position = item.force;
+        var door = obj.GetComponentInChildren<DoorScript>();
+        door.GetComponent<SpriteRenderer>().size = item.size;
+        door.speed = item.activId;
+        door.id = item.id;
+        door.point2.transform.position = item.force;
       }
       if (obj.GetComponent<MovingBelt>()){
         obj.GetComponent<MovingBelt>().speed = item.force;
       }
-      if (obj.TryGetComponent<ButtonScript>(out ButtonScript scrp1)){
-        scrp1.id = item.id;
-        scrp1.activateOnce = (item.activId > 0);
+      if (obj.TryGetComponent<ButtonScript>(out ButtonScript button)){
+        button.id = item.id;
+        button.activateOnce = (item.activId > 0);
       }
-      if (obj.TryGetComponent<ActivateZoneScript>(out ActivateZoneScript scrp2)){
-        scrp2.id = item.id;
-        scrp2.activateOnce = true;
-        scrp2.team = item.team;
+      if (obj.TryGetComponent<ActivateZoneScript>(out ActivateZoneScript activateZone)){
+        activateZone.id = item.id;
+        activateZone.activateOnce = true;
+        activateZone.team = item.team;
         obj.GetComponent<BoxCollider2D>().size = item.size;
       }
-      if (obj.TryGetComponent<TeleportZone>(out TeleportZone scrp3)){
-        scrp3.id = item.id;
-        scrp3.teleportPoint.position = item.force;
-        scrp3.GetComponent<BoxCollider2D>().size = item.size;
+      if (obj.TryGetComponent<TeleportZone>(out TeleportZone teleportZone)){
+        teleportZone.id = item.id;
+        teleportZone.teleportPoint.position = item.force;
+        teleportZone.GetComponent<BoxCollider2D>().size = item.size;
       }
       if (obj.CompareTag("Zone")){
         obj.transform.localScale = item.size;
       }
-      if (obj.TryGetComponent<PushZoneScript>(out PushZoneScript scrp4)){
-        scrp4.force = item.force;
+      if (obj.TryGetComponent<PushZoneScript>(out PushZoneScript pushZone)){
+        pushZone.force = item.force;
         obj.GetComponent<BoxCollider2D>().size = item.size;
       }
-      if (obj.TryGetComponent<KillZone>(out KillZone scrp5)){
+      if (obj.TryGetComponent<KillZone>(out KillZone killZone)){
         obj.GetComponent<BoxCollider2D>().size = item.size;
-        scrp5.gibHead = (item.id > 0);
+        killZone.gibHead = (item.id > 0);
       }
-      if (obj.TryGetComponent<TimedTrigger>(out TimedTrigger scrp6)){
-        scrp6.cycleTime = item.force.x;
-        scrp6.id = item.id;
-        scrp6.targetId = item.activId;
+      if (obj.TryGetComponent<TimedTrigger>(out TimedTrigger timedTrigger)){
+        timedTrigger.cycleTime = item.force.x;
+        timedTrigger.id = item.id;
+        timedTrigger.targetId = item.activId;
       }
-      if (obj.TryGetComponent<GravityTrigger>(out GravityTrigger scrp7)){
-        scrp7.id = item.id;
-        scrp7.gravity = item.force;
+      if (obj.TryGetComponent<GravityTrigger>(out GravityTrigger gravityTrigger)){
+        gravityTrigger.id = item.id;
+        gravityTrigger.gravity = item.force;
       }
-      if (obj.TryGetComponent<DelayedTrigger>(out DelayedTrigger scrp8)){
-        scrp8.id = item.id;
-        scrp8.targetId = item.activId;
-        scrp8.desiredDelay = item.force.x;
+      if (obj.TryGetComponent<DelayedTrigger>(out DelayedTrigger delayedTrigger)){
+        delayedTrigger.id = item.id;
+        delayedTrigger.targetId = item.activId;
+        delayedTrigger.desiredDelay = item.force.x;
       }
-      if (obj.TryGetComponent<SpecialTrigger>(out SpecialTrigger scrp9)){
-        scrp9.id = item.id;
-        scrp9.number = item.force.x;
-        scrp9.action = item.activId;
-        scrp9.text = item.team;
+      if (obj.TryGetComponent<SpecialTrigger>(out SpecialTrigger specialTrigger)){
+        specialTrigger.id = item.id;
+        specialTrigger.number = item.force.x;
+        specialTrigger.action = item.activId;
+        specialTrigger.text = item.team;
       }
-      if (obj.TryGetComponent<DoorPosChanger>(out DoorPosChanger scp10)){
-        scp10.id = item.id;
-        scp10.targetId = item.activId;
-        scp10.pos = item.force;
+      if (obj.TryGetComponent<DoorPosChanger>(out DoorPosChanger doorPosChanger)){
+        doorPosChanger.id = item.id;
+        doorPosChanger.targetId = item.activId;
+        doorPosChanger.pos = item.force;
       }
-      if (obj.TryGetComponent<CrateScript>(out CrateScript scrp11)){
+      if (obj.TryGetComponent<CrateScript>(out CrateScript crate)){
         if (item.id > 0){
-          scrp11.health = 9999999;
+          crate.health = 9999999;
         }
         if (item.activId > 0){
-          scrp11.GetComponent<Rigidbody2D>().isKinematic = true;
+          crate.GetComponent<Rigidbody2D>().isKinematic = true;
         }
       }
-      if (obj.TryGetComponent<GroundPoint>(out GroundPoint scrp12)){
-        scrp12.id = item.id;
+      if (obj.TryGetComponent<GroundPoint>(out GroundPoint groundPoint)){
+        groundPoint.id = item.id;
       }
-      if (obj.TryGetComponent<WaterScript>(out WaterScript scrp13)){
+      if (obj.TryGetComponent<WaterScript>(out WaterScript water)){
         // The buoyancy surface sits at half the sprite height, i.e. the top edge of a centred
         // sprite.
-        scrp13.GetComponent<BuoyancyEffector2D>().surfaceLevel = obj.GetComponent<SpriteRenderer>().size.y * 0.5f;
-        scrp13.damagePerSecond = item.id;
+        water.GetComponent<BuoyancyEffector2D>().surfaceLevel = obj.GetComponent<SpriteRenderer>().size.y * 0.5f;
+        water.damagePerSecond = item.id;
       }
-      if (obj.TryGetComponent<MiniCrateSpawner>(out MiniCrateSpawner scrp14)){
-        scrp14.spawnCool = item.force.x;
+      if (obj.TryGetComponent<MiniCrateSpawner>(out MiniCrateSpawner crateSpawner)){
+        crateSpawner.spawnCool = item.force.x;
       }
-      if (obj.TryGetComponent<DroneScript>(out DroneScript scrp15)){
-        scrp15.team = item.team;
+      if (obj.TryGetComponent<DroneScript>(out DroneScript drone)){
+        drone.team = item.team;
       }
-      if (obj.TryGetComponent<WeatherChanger>(out WeatherChanger scrp16)){
-        scrp16.id = item.id;
-        scrp16.value = item.force.x;
-        scrp16.type = item.activId;
+      if (obj.TryGetComponent<WeatherChanger>(out WeatherChanger weatherChanger)){
+        weatherChanger.id = item.id;
+        weatherChanger.value = item.force.x;
+        weatherChanger.type = item.activId;
       }
-      if (obj.TryGetComponent<EnemyWeaponChanger>(out EnemyWeaponChanger scrp17)){
-        scrp17.wepName = item.team;
-        scrp17.giveWeapon = (item.id > 0);
+      if (obj.TryGetComponent<EnemyWeaponChanger>(out EnemyWeaponChanger weaponChanger)){
+        weaponChanger.wepName = item.team;
+        weaponChanger.giveWeapon = (item.id > 0);
       }
       if (obj.GetComponentInChildren<TextMeshPro>()){
         obj.GetComponentInChildren<TextMeshPro>().text = item.team;
