@@ -247,7 +247,7 @@ public class GameManager : MonoBehaviour
     }
 
     public void DamageNumber(Vector2 pos, float number, BodyScript body) {
-        var boole = false;
+        var found = false;
         // There is one floating number per body. New damage adds to the existing number, moves it
         // to the hit and resets its timer, instead of spawning another.
         foreach (DamageNumber num in damageNumbers) {
@@ -265,12 +265,12 @@ public class GameManager : MonoBehaviour
                         num.GetComponent<TextMeshPro>().color = GameManager.main.playerDmgGradient.Evaluate(num.value * 0.01f);
                     }
                     num.time = 1.1f;
-                    boole = true;
+                    found = true;
                     break;
                 }
             }
         }
-        if (!boole) {
+        if (!found) {
             GameObject text = Instantiate(Resources.Load("Spawnables/DamageNumber"), pos, Quaternion.identity) as GameObject;
             text.GetComponent<TextMeshPro>().text = Mathf.Round(number).ToString();
             if (!body.isPlayer) {
@@ -385,16 +385,16 @@ public class GameManager : MonoBehaviour
             ais.AddRange(GameObject.FindObjectsOfType<AIScript>());
             foreach (AIScript ai in ais) {
                 GameObject gm = ai.gameObject;
-                bool b;
+                bool active;
                 if (!ai.body.isPlayer) {
                     Vector3 disp = ai.body.transform.position - Camera.main.transform.position;
                     // sqrMagnitude is compared directly, so ResourceManager.maxDistance is a
                     // squared distance. A limit of 30 units needs a value of 900.
-                    b = (disp.sqrMagnitude < ResourceManager.maxDistance);
+                    active = (disp.sqrMagnitude < ResourceManager.maxDistance);
                 } else {
-                    b = true;
+                    active = true;
                 }
-                gm.SetActive(b);
+                gm.SetActive(active);
             }
         }
         if (ais.Count > 0) {
@@ -410,14 +410,14 @@ public class GameManager : MonoBehaviour
                 if (aiIndex < ais.Count) {
                     if (ais[aiIndex]) {
                         GameObject gm = ais[aiIndex].gameObject;
-                        bool b;
+                        bool active;
                         if (!ais[aiIndex].body.isPlayer) {
                             var disp = ais[aiIndex].body.transform.position - Camera.main.transform.position;
-                            b = (disp.sqrMagnitude < ResourceManager.maxDistance);
+                            active = (disp.sqrMagnitude < ResourceManager.maxDistance);
                         } else {
-                            b = true;
+                            active = true;
                         }
-                        gm.SetActive(b);
+                        gm.SetActive(active);
                     } else {
                         // A destroyed AI is dropped here. The entry after it slides into this
                         // index and gets skipped until the next pass.
@@ -440,8 +440,7 @@ public class GameManager : MonoBehaviour
             if (!PlayerScript.player.bodyScript.isAlive && !MissionManager.main || !PlayerScript.player.bodyScript.isAlive && !MissionManager.main.finished)
             {
                 if (Input.GetMouseButtonDown(0)) {
-                    var myLimb = Physics2D.OverlapCircleAll(Camera.main.ScreenToWorldPoint(Input.mousePosition), 1);
-                    foreach (Collider2D col in myLimb) {
+                    foreach (Collider2D col in Physics2D.OverlapCircleAll(Camera.main.ScreenToWorldPoint(Input.mousePosition), 1)) {
                         LimbScript limb = null;
                         if (col.TryGetComponent<LimbScript>(out limb)) {
                             if (limb.body != PlayerScript.player.bodyScript) {
@@ -476,7 +475,7 @@ public class GameManager : MonoBehaviour
                         }
                     }
                 }
-                var mayka = true;
+                var canRegrow = true;
                 // Regrowing is offered only when no living swappable body or limb is inside a box
                 // the size of the camera view. If one is there, the player must take it over
                 // instead.
@@ -485,29 +484,29 @@ public class GameManager : MonoBehaviour
                     LimbScript limb = null;
                     if (col.TryGetComponent<BodyScript>(out body)) {
                         if (body.swappable && body.isAlive) {
-                            mayka = false;
+                            canRegrow = false;
                             break;
                         }
                     }
                     if (col.TryGetComponent<LimbScript>(out limb)) {
                         if (limb.body.swappable && limb.body.isAlive) {
-                            mayka = false;
+                            canRegrow = false;
                             break;
                         }
                     }
                 }
-                PlayerScript.player.reformText.SetActive(mayka);
-                // A single & evaluates both sides. The result is the same as &&, because mayka is
+                PlayerScript.player.reformText.SetActive(canRegrow);
+                // A single & evaluates both sides. The result is the same as &&, because canRegrow is
                 // a plain local.
-                if (Input.GetKeyDown(KeyCode.R) & mayka) {
-                    GameObject thingy = Instantiate(Resources.Load("Enemies/Abomination"), PlayerScript.player.bodyScript.mainTorso.transform.position, Quaternion.identity) as GameObject;
-                    thingy.GetComponentInChildren<BodyScript>().WakeUp();
+                if (Input.GetKeyDown(KeyCode.R) & canRegrow) {
+                    GameObject abomination = Instantiate(Resources.Load("Enemies/Abomination"), PlayerScript.player.bodyScript.mainTorso.transform.position, Quaternion.identity) as GameObject;
+                    abomination.GetComponentInChildren<BodyScript>().WakeUp();
                     Destroy(Instantiate(Resources.Load("Spawnables/BloodSplashBleed"), PlayerScript.player.bodyScript.mainTorso.transform.position, Quaternion.identity), 30);
-                    BodyScript thing = thingy.GetComponentInChildren<BodyScript>();
+                    BodyScript abominationBody = abomination.GetComponentInChildren<BodyScript>();
                     swapAmount--;
                     // The new body is woken first so that SwitchDelayed can take it over, wound it
                     // and make it bleed.
-                    StartCoroutine("SwitchDelayed", thing);
+                    StartCoroutine("SwitchDelayed", abominationBody);
                 }
 
             }
@@ -675,11 +674,11 @@ public class GameManager : MonoBehaviour
         scarf.transform.localPosition = Vector3.zero;
         scarf.transform.localRotation = Quaternion.identity;
         scarf.transform.localScale = Vector3.one;
-        SharkEnemy shek;
-        if (limb.body.TryGetComponent<SharkEnemy>(out shek)) {
+        SharkEnemy shark;
+        if (limb.body.TryGetComponent<SharkEnemy>(out shark)) {
             // A shark keeps the swap regen as its base value, so its own regen logic returns to
             // that value.
-            shek.origHealthRegen = limb.body.regenOnSwap;
+            shark.origHealthRegen = limb.body.regenOnSwap;
         }
         // Characters unlock only outside levels that allow going back to the editor. The unlock
         // message appears only the first time a given swapUnlockIndex is saved.
@@ -694,8 +693,8 @@ public class GameManager : MonoBehaviour
         // intensity. Every later swap confuses alerted non-goodguys AIs for the 4 seconds the tip
         // stays up.
         if (!firstSwap) {
-            GameObject thing = Instantiate(swapTip, limb.body.transform.position + Vector3.up * 1.75f, Quaternion.identity);
-            thing.GetComponent<TextMeshPro>().text = limb.body.afterSwapTip;
+            GameObject tip = Instantiate(swapTip, limb.body.transform.position + Vector3.up * 1.75f, Quaternion.identity);
+            tip.GetComponent<TextMeshPro>().text = limb.body.afterSwapTip;
             foreach (AIScript ai in GameObject.FindObjectsOfType<AIScript>()) {
                 if (ai.alerted) {
                     if (ai.body.team != "goodguys") {
@@ -703,7 +702,7 @@ public class GameManager : MonoBehaviour
                     }
                 }
             }
-            Destroy(thing, 4);
+            Destroy(tip, 4);
             NewMusicManager.main.intensity = 1;
         }
         firstSwap = false;
