@@ -310,33 +310,33 @@ public class LevelEditor : MonoBehaviour
             // share x = 0, indices 2 and 3 share x = 121.
             for (int i = 0; i < v.Value.Count; i++)
             {
-                var obj = Instantiate(spawnButtonPrefab, menu.transform);
+                var spawnButton = Instantiate(spawnButtonPrefab, menu.transform);
                 if (i % 2 == 0)
                 {
-                    obj.GetComponent<RectTransform>().anchoredPosition = Vector2.zero + Vector2.right * trans;
+                    spawnButton.GetComponent<RectTransform>().anchoredPosition = Vector2.zero + Vector2.right * trans;
                 }
                 else
                 {
-                    obj.GetComponent<RectTransform>().anchoredPosition = Vector2.down * 102f + Vector2.right * trans;
+                    spawnButton.GetComponent<RectTransform>().anchoredPosition = Vector2.down * 102f + Vector2.right * trans;
                     trans += 121f;
                 }
-                obj.GetComponent<SpawnIcon>().spawnString = "Editor/" + v.Value[i].GetComponent<LevelPartGame>().part.path;
-                obj.GetComponent<SpawnIcon>().descrption = v.Value[i].GetComponent<LevelPartGame>().description;
-                obj.GetComponent<TextMeshProUGUI>().text = v.Value[i].GetComponent<LevelPartGame>().fullName;
-                obj.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(obj.GetComponent<SpawnIcon>().Clicked));
-                var image = obj.transform.GetChild(1).GetComponent<Image>();
+                spawnButton.GetComponent<SpawnIcon>().spawnString = "Editor/" + v.Value[i].GetComponent<LevelPartGame>().part.path;
+                spawnButton.GetComponent<SpawnIcon>().descrption = v.Value[i].GetComponent<LevelPartGame>().description;
+                spawnButton.GetComponent<TextMeshProUGUI>().text = v.Value[i].GetComponent<LevelPartGame>().fullName;
+                spawnButton.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(spawnButton.GetComponent<SpawnIcon>().Clicked));
+                var image = spawnButton.transform.GetChild(1).GetComponent<Image>();
                 image.sprite = v.Value[i].GetComponent<SpriteRenderer>().sprite;
                 image.color = v.Value[i].GetComponent<SpriteRenderer>().color;
                 // The icon is fitted into a 64 by 64 box keeping the texture aspect; a 128 by 64
                 // texture gives 64 by 32.
                 if (image.sprite.texture.width >= image.sprite.texture.height)
                 {
-                    float val = (float)image.sprite.texture.height / (float)image.sprite.texture.width;
-                    image.rectTransform.sizeDelta = new Vector2(64f, val * 64f);
+                    float ratio = (float)image.sprite.texture.height / (float)image.sprite.texture.width;
+                    image.rectTransform.sizeDelta = new Vector2(64f, ratio * 64f);
                 } else
                 {
-                    float val = (float)image.sprite.texture.width / (float)image.sprite.texture.height;
-                    image.rectTransform.sizeDelta = new Vector2(val * 64f, 64f);
+                    float ratio = (float)image.sprite.texture.width / (float)image.sprite.texture.height;
+                    image.rectTransform.sizeDelta = new Vector2(ratio * 64f, 64f);
                 }
             }
         }
@@ -989,10 +989,10 @@ public class LevelEditor : MonoBehaviour
             // load can succeed with fewer parts than the string holds.
             foreach (var part in level.parts)
             {
-                var obj = Resources.Load<GameObject>("Editor/" + part.path);
-                if (obj)
+                var prefab = Resources.Load<GameObject>("Editor/" + part.path);
+                if (prefab)
                 {
-                    var newObj = Instantiate(obj, (Vector3)part.pos, Quaternion.Euler(0f, 0f, part.rot));
+                    var newObj = Instantiate(prefab, part.pos, Quaternion.Euler(0f, 0f, part.rot));
                     newObj.transform.SetParent(this.transform);
                     if (newObj.TryGetComponent(out SpriteRenderer sr))
                     {
