@@ -31,7 +31,7 @@ public class DoorScript : MonoBehaviour
     if (this.followingFirstPoint)
     {
       // The arrival radius grows with speed, e.g. speed 4 gives 0.2 units.
-      if ((double) (this.point1.position - this.transform.position).magnitude < (double) this.speed * 0.05000000074505806)
+      if ((this.point1.position - this.transform.position).magnitude < this.speed * 0.05f)
       {
         if (this.hasStopped)
           return;
@@ -53,7 +53,7 @@ public class DoorScript : MonoBehaviour
         return;
       }
     }
-    else if ((double) (this.point2.position - this.transform.position).magnitude < (double) this.speed * 0.05000000074505806)
+    else if ((this.point2.position - this.transform.position).magnitude < this.speed * 0.05f)
     {
       if (this.hasStopped)
         return;
