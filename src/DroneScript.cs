@@ -35,42 +35,42 @@ public class DroneScript : MonoBehaviour
     this.checkTime -= Time.deltaTime;
     // Targets are rechecked once a second. The last matching collider in the overlap wins. Limbs
     // count only if their body is alive; body colliders count without that check.
-    if ((double) this.checkTime <= 0.0)
+    if (this.checkTime <= 0f)
     {
       this.checkTime = 1f;
-      this.target = (BodyScript) null;
+      this.target = null;
       foreach (Collider2D collider2D in Physics2D.OverlapCircleAll((Vector2) this.transform.position, this.sightRange))
       {
-        if ((bool) (UnityEngine.Object) collider2D.GetComponent<BodyScript>() && collider2D.GetComponent<BodyScript>().team != this.team)
+        if (collider2D.GetComponent<BodyScript>() && collider2D.GetComponent<BodyScript>().team != this.team)
           this.target = collider2D.GetComponent<BodyScript>();
-        else if ((bool) (UnityEngine.Object) collider2D.GetComponent<LimbScript>() && collider2D.GetComponent<LimbScript>().body.isAlive && collider2D.GetComponent<LimbScript>().body.team != this.team)
+        else if (collider2D.GetComponent<LimbScript>() && collider2D.GetComponent<LimbScript>().body.isAlive && collider2D.GetComponent<LimbScript>().body.team != this.team)
           this.target = collider2D.GetComponent<LimbScript>().body;
       }
     }
     // Maps the 0–360 euler angle to −180..180 so tilt compares with its sign.
     float z = this.transform.eulerAngles.z;
-    if ((double) z > 180.0)
+    if (z > 180f)
       z -= 360f;
     // Leans against horizontal motion toward an angle of −vx × 2.5, e.g. vx 4 aims for −10°. Spin
     // is damped by 2% each step.
-    if ((double) -this.rb.velocity.x * 2.5 < (double) z)
+    if (-this.rb.velocity.x * 2.5f < z)
       this.rb.AddTorque(-this.forceMult);
     else
       this.rb.AddTorque(this.forceMult);
     this.rb.angularVelocity *= 0.98f;
     Vector2 force;
-    if ((bool) (UnityEngine.Object) this.target)
+    if (this.target)
     {
       // The horizontal aim swings ±7 units around the target's x with the sine. The push is always
       // full force, left or right.
-      force = (double) this.transform.position.x <= (double) this.target.transform.position.x + (double) Mathf.Sin(this.sine) * 7.0 ? Vector2.right * this.forceMult * this.rb.mass : Vector2.left * this.forceMult * this.rb.mass;
+      force = this.transform.position.x <= this.target.transform.position.x + Mathf.Sin(this.sine) * 7f ? Vector2.right * this.forceMult * this.rb.mass : Vector2.left * this.forceMult * this.rb.mass;
       // Lift adds up in stages: 1.7× below target + 0.9 + sine, another 1× below target + sine,
       // and another 1× when falling faster than 5.
-      if ((double) this.transform.position.y < (double) this.target.transform.position.y + 0.89999997615814209 + (double) Mathf.Sin(this.sine))
+      if (this.transform.position.y < this.target.transform.position.y + 0.9f + Mathf.Sin(this.sine))
         force += Vector2.up * this.rb.mass * this.forceMult * 1.7f;
-      if ((double) this.transform.position.y < (double) this.target.transform.position.y + (double) Mathf.Sin(this.sine))
+      if (this.transform.position.y < this.target.transform.position.y + Mathf.Sin(this.sine))
         force += Vector2.up * this.rb.mass * this.forceMult * 1f;
-      if ((double) this.rb.velocity.y < -5.0)
+      if (this.rb.velocity.y < -5f)
         force += Vector2.up * this.rb.mass * this.forceMult * 1f;
     }
     else
@@ -85,25 +85,25 @@ public class DroneScript : MonoBehaviour
   {
     // Impact strength is the relative speed times the |cosine| to the contact normal, so glancing
     // hits count little. E.g. 10 at 60° gives 5.
-    float num = Mathf.Abs(col.relativeVelocity.magnitude * Mathf.Abs(Vector3.Dot((Vector3) col.relativeVelocity.normalized, (Vector3) col.GetContact(0).normal)));
-    BodyScript component;
+    float impactStrength = Mathf.Abs(col.relativeVelocity.magnitude * Mathf.Abs(Vector3.Dot(col.relativeVelocity.normalized, col.GetContact(0).normal)));
+    BodyScript body;
     // A body with no control hit harder than 6 is shoved into half control, and the drone takes no
     // damage.
-    if (col.gameObject.TryGetComponent<BodyScript>(out component) && component.controlState == BodyScript.RagdollState.NoControl)
+    if (col.gameObject.TryGetComponent<BodyScript>(out body) && body.controlState == BodyScript.RagdollState.NoControl)
     {
-      if ((double) num <= 6.0)
+      if (impactStrength <= 6f)
         return;
-      component.lastMoveDir = Vector2.Lerp(component.lastMoveDir, this.rb.velocity, 0.5f);
-      component.shockTime = 1f;
-      component.EnterHalfControl();
+      body.lastMoveDir = Vector2.Lerp(body.lastMoveDir, this.rb.velocity, 0.5f);
+      body.shockTime = 1f;
+      body.EnterHalfControl();
       Sound.Play(this.hitSound, (Vector2) this.transform.position, false, true);
     }
     else
     {
-      if (!(bool) (UnityEngine.Object) col.gameObject.GetComponent<LimbScript>() && (double) num > 5.0)
+      if (!col.gameObject.GetComponent<LimbScript>() && impactStrength > 5f)
       {
         // Lowers health without running the death handling, which only Damage performs.
-        this.health -= num * 0.8f;
+        this.health -= impactStrength * 0.8f;
         Sound.Play(this.impactSound, (Vector2) this.transform.position, false, true);
       }
     }
@@ -116,7 +116,7 @@ public class DroneScript : MonoBehaviour
   public void Damage(float dmg)
   {
     this.health -= dmg;
-    if ((double) this.health >= 0.0)
+    if (this.health >= 0f)
       return;
     this.GetComponent<SpriteRenderer>().sprite = this.deadSprite;
     foreach (GameObject gameObject in this.deactiveOnDeath)
@@ -124,6 +124,6 @@ public class DroneScript : MonoBehaviour
     this.source.Stop();
     Sound.Play(this.breakSound, (Vector2) this.transform.position, false, true);
     UnityEngine.Object.Destroy(UnityEngine.Object.Instantiate(Resources.Load("Spawnables/Shock"), this.transform), 20f);
-    UnityEngine.Object.Destroy((UnityEngine.Object) this);
+    UnityEngine.Object.Destroy(this);
   }
 }
