@@ -312,15 +312,15 @@ public class WeaponScript : MonoBehaviour
                             }
 							// Ground between the gun's pivot and the muzzle moves the ray start to
 							// the wall hit, so a barrel poking through a wall cannot fire past it.
-							RaycastHit2D temprc2 = Physics2D.Linecast(transform.TransformPoint(0f, stats.barrelPosition.y, 0f), transform.TransformPoint(stats.barrelPosition), LayerMask.GetMask("Ground"));
-							Vector2 tempvec = transform.TransformPoint(stats.barrelPosition);
-							if (temprc2) //prevents shooting thru wall with gun barrel.
+							RaycastHit2D wallHit = Physics2D.Linecast(transform.TransformPoint(0f, stats.barrelPosition.y, 0f), transform.TransformPoint(stats.barrelPosition), LayerMask.GetMask("Ground"));
+							Vector2 rayStart = transform.TransformPoint(stats.barrelPosition);
+							if (wallHit) //prevents shooting thru wall with gun barrel.
 							{
-								tempvec = temprc2.point;
+								rayStart = wallHit.point;
 							}
 							// RaycastAll hits are walked in order of distance, which penetration
 							// depends on.
-							RaycastHit2D[] hits = Physics2D.RaycastAll(tempvec, (transform.right * direction + transform.up * (stats.bulletSpread * Random.Range(-1f, 1f))).normalized, stats.range, LayerMask.GetMask("Entity", "EntityStand", "Ground", "Default","Water"));
+							RaycastHit2D[] hits = Physics2D.RaycastAll(rayStart, (transform.right * direction + transform.up * (stats.bulletSpread * Random.Range(-1f, 1f))).normalized, stats.range, LayerMask.GetMask("Entity", "EntityStand", "Ground", "Default","Water"));
 							bool hitEnemy = false;
 							bool doMissCheck = true;
 							foreach (RaycastHit2D rc in hits)
@@ -719,28 +719,28 @@ public class WeaponScript : MonoBehaviour
 	public void DoWound(LimbScript limb, Vector2 hitpoint, Vector2 dir, GameObject splash = null)
 	{
 		//this is the bullet wound
-		GameObject tempobj = new GameObject("gunshotwound", typeof(SpriteRenderer));
-		tempobj.GetComponent<SpriteRenderer>().sprite = stats.woundSprites[Random.Range(0, stats.woundSprites.Count)];
-		tempobj.GetComponent<SpriteRenderer>().sortingLayerName = limb.GetComponent<SpriteRenderer>().sortingLayerName;
-		tempobj.GetComponent<SpriteRenderer>().sortingOrder = limb.GetComponent<SpriteRenderer>().sortingOrder + 1;
-		tempobj.GetComponent<SpriteRenderer>().color = new Color(limb.body.bloodColor.r, limb.body.bloodColor.g, limb.body.bloodColor.b, 0.9f);
-		tempobj.GetComponent<SpriteRenderer>().material = Resources.Load<Material>("BaseSpriteMaterial");
-		tempobj.transform.eulerAngles = new Vector3(0f, 0f, Random.Range(0f, 360f));
+		GameObject wound = new GameObject("gunshotwound", typeof(SpriteRenderer));
+		wound.GetComponent<SpriteRenderer>().sprite = stats.woundSprites[Random.Range(0, stats.woundSprites.Count)];
+		wound.GetComponent<SpriteRenderer>().sortingLayerName = limb.GetComponent<SpriteRenderer>().sortingLayerName;
+		wound.GetComponent<SpriteRenderer>().sortingOrder = limb.GetComponent<SpriteRenderer>().sortingOrder + 1;
+		wound.GetComponent<SpriteRenderer>().color = new Color(limb.body.bloodColor.r, limb.body.bloodColor.g, limb.body.bloodColor.b, 0.9f);
+		wound.GetComponent<SpriteRenderer>().material = Resources.Load<Material>("BaseSpriteMaterial");
+		wound.transform.eulerAngles = new Vector3(0f, 0f, Random.Range(0f, 360f));
 		if (limb.isCritical)
 		{
 			// Critical limbs allow the wound closer to the hit point, 0.1 to 0.9 of the way to the
 			// limb centre instead of 0.4 to 0.9.
-			tempobj.transform.position = Vector2.Lerp(hitpoint, limb.transform.position, Random.Range(0.1f, 0.9f));
+			wound.transform.position = Vector2.Lerp(hitpoint, limb.transform.position, Random.Range(0.1f, 0.9f));
 		}
 		else
 		{
-			tempobj.transform.position = Vector2.Lerp(hitpoint, limb.transform.position, Random.Range(0.4f, 0.9f));
+			wound.transform.position = Vector2.Lerp(hitpoint, limb.transform.position, Random.Range(0.4f, 0.9f));
 		}
-		tempobj.transform.SetParent(limb.transform);
+		wound.transform.SetParent(limb.transform);
 		//splash that comes out of the wound without a bloodpool (like from the AR or sholder)
 		if (splash && !limb.body.isRobot)
 		{
-			Destroy(Instantiate(splash, tempobj.transform.position, Quaternion.FromToRotation(Vector2.right, dir)), 20f);
+			Destroy(Instantiate(splash, wound.transform.position, Quaternion.FromToRotation(Vector2.right, dir)), 20f);
 		}
 	}
 }
