@@ -358,7 +358,7 @@ public class AIScript : MonoBehaviour
                 {
                     // The target's multiplier scales how fast it raises suspicion, for stealthy or
                     // loud targets.
-                    float m = targetBody.susnessMult;
+                    float targetMult = targetBody.susnessMult;
                     if (!closeToPlayer)
                     {
                         if (targetBody && lineOfSight)
@@ -370,11 +370,11 @@ public class AIScript : MonoBehaviour
                                 {
                                     if (SeesX(targetBody.transform.position.x))
                                     {
-                                        susness += Time.deltaTime * susnessMult * 1.7f * m;
+                                        susness += Time.deltaTime * susnessMult * 1.7f * targetMult;
                                     }
                                     else
                                     {
-                                        susness += Time.deltaTime * susnessMult * 0.65f * m;
+                                        susness += Time.deltaTime * susnessMult * 0.65f * targetMult;
                                         // Past 0.7 a sound from behind makes it turn round; the
                                         // small targetX offset keeps it from walking off.
                                         if (susness > 0.7f)
@@ -399,7 +399,7 @@ public class AIScript : MonoBehaviour
                                 {
                                     if (SeesX(targetBody.transform.position.x))
                                     {
-                                        susness += Time.deltaTime * susnessMult * 0.8f * m;
+                                        susness += Time.deltaTime * susnessMult * 0.8f * targetMult;
                                     }
                                 }
                             }
@@ -426,14 +426,14 @@ public class AIScript : MonoBehaviour
                                     // Seen close up and in front, suspicion rises about 3 times as
                                     // fast as the base rate, so full alert comes in about a third
                                     // of a second at susnessMult 1.
-                                    susness += Time.deltaTime * susnessMult * 3 * m;
+                                    susness += Time.deltaTime * susnessMult * 3 * targetMult;
                                 }
                                 else
                                 {
                                     susness += Time.deltaTime * susnessMult;
                                     if (susness > 0.5f)
                                     {
-                                        targetX = body.transform.position.x - (0.1f * m);
+                                        targetX = body.transform.position.x - (0.1f * targetMult);
                                     }
                                 }
                             }
@@ -441,11 +441,11 @@ public class AIScript : MonoBehaviour
                             {
                                 if (SeesX(targetBody.transform.position.x))
                                 {
-                                    susness += Time.deltaTime * susnessMult * 2 * m;
+                                    susness += Time.deltaTime * susnessMult * 2 * targetMult;
                                 }
                                 else
                                 {
-                                    susness += Time.deltaTime * susnessMult * 0.7f * m;
+                                    susness += Time.deltaTime * susnessMult * 0.7f * targetMult;
                                     if (susness > 0.7f)
                                     {
                                         // An unalerted enemy turns round but resets suspicion, so
@@ -520,16 +520,16 @@ public class AIScript : MonoBehaviour
                 // facing left turn it into the arm's local rotation. Example: a target level to
                 // the right gives 90 - 90 = 0.
                 float rotZ = Mathf.Atan2(difVec.x, -difVec.y) * Mathf.Rad2Deg;
-                float adderrr = 0;
+                float facingOffset = 0;
                 if (!body.isRight)
                 {
-                    adderrr = 180f;
+                    facingOffset = 180f;
                 }
                 // Before first shot time has run out, or 2 s after losing sight, the gun is held
                 // at a 45° rest pose.
                 if (firstShotTime < 0 && timeSinceLastSeen < 2)
                 {
-                    body.armRotation = rotZ - 90 + Mathf.Sin(Time.time * 5f) * aimDeviation + adderrr;
+                    body.armRotation = rotZ - 90 + Mathf.Sin(Time.time * 5f) * aimDeviation + facingOffset;
                 }
                 else
                 {
@@ -745,14 +745,14 @@ public class AIScript : MonoBehaviour
                         }
                         else
                         {
-                            Vector2 r = customLookPos - (Vector2)body.Arms.position;
-                            float rotZ = Mathf.Atan2(r.x, -r.y) * Mathf.Rad2Deg;
-                            float adderr = 0;
+                            Vector2 difVec = customLookPos - (Vector2)body.Arms.position;
+                            float rotZ = Mathf.Atan2(difVec.x, -difVec.y) * Mathf.Rad2Deg;
+                            float facingOffset = 0;
                             if (!body.isRight)
                             {
-                                adderr = 180f;
+                                facingOffset = 180f;
                             }
-                            body.armRotation = rotZ - 90 + adderr;
+                            body.armRotation = rotZ - 90 + facingOffset;
                         }
                     }
                     if (moveIdle)
@@ -882,14 +882,14 @@ public class AIScript : MonoBehaviour
                 body.SwitchDir(false);
             }
             body.targetLookPos = p.targetLookPos;
-            Vector2 d = body.targetLookPos - (Vector2)body.Arms.position;
-            float r = Mathf.Atan2(d.x, -d.y) * Mathf.Rad2Deg;
-            float ad = 0;
+            Vector2 difVec = body.targetLookPos - (Vector2)body.Arms.position;
+            float rotZ = Mathf.Atan2(difVec.x, -difVec.y) * Mathf.Rad2Deg;
+            float facingOffset = 0;
             if (!body.isRight)
             {
-                ad = 180f;
+                facingOffset = 180f;
             }
-            body.armRotation = r - 90 + ad;
+            body.armRotation = rotZ - 90 + facingOffset;
             if (Input.GetMouseButton(0))
             {
                 weapon.Shoot();
