@@ -976,11 +976,11 @@ public class PlayerScript : MonoBehaviour
             // Atan2(x, -y) measures the angle from straight down. The -90 turns it so 0 points
             // right, and adding 180 mirrors the aim when the body faces left.
             float targ = Mathf.Atan2(aimVector.x, -aimVector.y) * Mathf.Rad2Deg;
-            float imb = 0;
+            float facingOffset = 0;
             if(!bodyScript.isRight) {
-                imb = 180;
+                facingOffset = 180;
             }
-            bodyScript.armRotation = targ + imb - 90;
+            bodyScript.armRotation = targ + facingOffset - 90;
         }
 
         // Facing follows the cursor's side of the body only while the game is not paused.
