@@ -27,46 +27,46 @@ public class CustJoint : MonoBehaviour
     this.rb.mass = 100f;
     // Offset is captured once, at Start, so the follow point keeps its starting spot relative to
     // transConnect.
-    this.origOffset = (Vector2) this.transConnect.InverseTransformPoint(this.transform.position);
-    this.oldPos = (Vector2) this.transConnect.TransformPoint((Vector3) this.origOffset);
-    Joint2D[] components1 = this.transform.GetChild(0).GetComponents<Joint2D>();
-    for (int index = 0; index < components1.Length; ++index)
-      components1[index].connectedBody = this.rb;
-    HingeJoint2D[] components2 = this.transform.GetChild(0).GetComponents<HingeJoint2D>();
-    for (int index = 0; index < components2.Length; ++index)
-      components2[index].connectedAnchor = (Vector2) this.transform.InverseTransformPoint(this.transform.GetChild(0).TransformPoint((Vector3) components2[index].anchor));
-    SpringJoint2D[] components3 = this.transform.GetChild(0).GetComponents<SpringJoint2D>();
-    for (int index = 0; index < components3.Length; ++index)
-      components3[index].connectedAnchor = (Vector2) this.transform.InverseTransformPoint(this.transform.GetChild(0).TransformPoint((Vector3) components3[index].anchor));
-    foreach (Rigidbody2D componentsInChild in this.transform.GetComponentsInChildren<Rigidbody2D>())
-      componentsInChild.interpolation = RigidbodyInterpolation2D.Interpolate;
+    this.origOffset = this.transConnect.InverseTransformPoint(this.transform.position);
+    this.oldPos = this.transConnect.TransformPoint(this.origOffset);
+    Joint2D[] childJoints = this.transform.GetChild(0).GetComponents<Joint2D>();
+    for (int index = 0; index < childJoints.Length; ++index)
+      childJoints[index].connectedBody = this.rb;
+    HingeJoint2D[] childHinges = this.transform.GetChild(0).GetComponents<HingeJoint2D>();
+    for (int index = 0; index < childHinges.Length; ++index)
+      childHinges[index].connectedAnchor = this.transform.InverseTransformPoint(this.transform.GetChild(0).TransformPoint(childHinges[index].anchor));
+    SpringJoint2D[] childSprings = this.transform.GetChild(0).GetComponents<SpringJoint2D>();
+    for (int index = 0; index < childSprings.Length; ++index)
+      childSprings[index].connectedAnchor = this.transform.InverseTransformPoint(this.transform.GetChild(0).TransformPoint(childSprings[index].anchor));
+    foreach (Rigidbody2D childRb in this.transform.GetComponentsInChildren<Rigidbody2D>())
+      childRb.interpolation = RigidbodyInterpolation2D.Interpolate;
     this.currentX = 1f;
-    this.joints.AddRange((IEnumerable<Joint2D>) this.transform.GetComponentsInChildren<Joint2D>());
-    this.connectRb = (Rigidbody2D) this.transConnect.GetComponentInParent<BodyScript>().GetComponent<Rigidbody2D>();
+    this.joints.AddRange(this.transform.GetComponentsInChildren<Joint2D>());
+    this.connectRb = this.transConnect.GetComponentInParent<BodyScript>().GetComponent<Rigidbody2D>();
   }
 
   private void FixedUpdate()
   {
     // How far the follow point moved since the last step; it is only stored in tdf.
-    Vector2 vector2 = (Vector2) this.transConnect.TransformPoint((Vector3) this.origOffset) - this.oldPos;
-    this.oldPos = (Vector2) this.transConnect.TransformPoint((Vector3) this.origOffset);
+    Vector2 followDelta = (Vector2) this.transConnect.TransformPoint(this.origOffset) - this.oldPos;
+    this.oldPos = this.transConnect.TransformPoint(this.origOffset);
     // The gap is closed at updateSpeed × 1.3 per second, on top of the parent's velocity. E.g. a
     // 0.1 gap with updateSpeed 10 adds 1.3 units/s.
-    this.rb.velocity = (Vector2) ((this.transConnect.TransformPoint((Vector3) this.origOffset) - this.transform.position) * (this.updateSpeed * 1.3f)) + this.connectRb.velocity;
+    this.rb.velocity = (Vector2) ((this.transConnect.TransformPoint(this.origOffset) - this.transform.position) * (this.updateSpeed * 1.3f)) + this.connectRb.velocity;
     // A negative x scale on scaleObj means the body is flipped, so the target angle is turned
     // 180°.
-    if ((double) this.scaleObj.localScale.x > 0.0)
+    if (this.scaleObj.localScale.x > 0f)
       this.rb.MoveRotation(Mathf.LerpAngle(this.transform.eulerAngles.z, this.transConnect.transform.eulerAngles.z, 4f * Time.fixedDeltaTime));
     else
       this.rb.MoveRotation(Mathf.LerpAngle(this.transform.eulerAngles.z, this.transConnect.transform.eulerAngles.z - 180f, 4f * Time.fixedDeltaTime));
     // Keeps the stored rotation within ±360 across repeated lerps.
-    if ((double) this.rb.rotation > 360.0)
+    if (this.rb.rotation > 360f)
       this.rb.rotation -= 360f;
-    if ((double) this.rb.rotation < -360.0)
+    if (this.rb.rotation < -360f)
       this.rb.rotation += 360f;
     // Needs at least one Joint2D under this object. The y scale of the first joint's object
     // mirrors the facing.
-    this.joints[0].transform.localScale = (Vector3) new Vector2(1f, this.scaleObj.localScale.x);
-    this.tdf = vector2;
+    this.joints[0].transform.localScale = new Vector2(1f, this.scaleObj.localScale.x);
+    this.tdf = followDelta;
   }
 }
