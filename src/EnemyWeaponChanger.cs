@@ -12,46 +12,46 @@ public class EnemyWeaponChanger : MonoBehaviour
 
   private void Start()
   {
-    foreach (Collider2D collider2D in Physics2D.OverlapCircleAll((Vector2) this.transform.position, 0.2f))
+    foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(this.transform.position, 0.2f))
     {
-      BodyScript component;
-      if ((bool) (UnityEngine.Object) collider2D && collider2D.TryGetComponent<BodyScript>(out component))
+      BodyScript body;
+      if (collider2D && collider2D.TryGetComponent<BodyScript>(out body))
       {
         if (this.giveWeapon)
         {
           WeaponPreset weaponByName = LevelLoader.GetWeaponByName(this.wepName);
           // A name that isn't found leaves the body untouched.
-          if ((bool) (UnityEngine.Object) weaponByName)
+          if (weaponByName)
           {
             // All slots are cleared first, so the body ends up with only this weapon and a full
             // magazine.
-            for (int index = 0; index < component.weapons.Count; ++index)
+            for (int index = 0; index < body.weapons.Count; ++index)
             {
-              component.weapons[index] = (WeaponPreset) null;
-              component.weaponAmmos[index] = 0;
+              body.weapons[index] = null;
+              body.weaponAmmos[index] = 0;
             }
-            component.weapons[weaponByName.slot] = weaponByName;
-            component.weaponAmmos[weaponByName.slot] = weaponByName.magSize;
-            component.ChangeWeapon(weaponByName.slot);
+            body.weapons[weaponByName.slot] = weaponByName;
+            body.weaponAmmos[weaponByName.slot] = weaponByName.magSize;
+            body.ChangeWeapon(weaponByName.slot);
             // Turns off randomizeWeaponOnStart so the given weapon is kept.
-            if ((bool) (UnityEngine.Object) component.GetComponentInParent<AIScript>())
-              component.GetComponentInParent<AIScript>().randomizeWeaponOnStart = false;
+            if (body.GetComponentInParent<AIScript>())
+              body.GetComponentInParent<AIScript>().randomizeWeaponOnStart = false;
           }
         }
         else
         {
           // The no-weapon branch empties every slot and leaves the body unarmed.
-          if ((bool) (UnityEngine.Object) component.GetComponentInParent<AIScript>())
-            component.GetComponentInParent<AIScript>().startUnarmed = true;
-          for (int index = 0; index < component.weapons.Count; ++index)
+          if (body.GetComponentInParent<AIScript>())
+            body.GetComponentInParent<AIScript>().startUnarmed = true;
+          for (int index = 0; index < body.weapons.Count; ++index)
           {
-            component.weapons[index] = (WeaponPreset) null;
-            component.weaponAmmos[index] = 0;
+            body.weapons[index] = null;
+            body.weaponAmmos[index] = 0;
           }
-          component.ChangeToUnarmed();
+          body.ChangeToUnarmed();
         }
       }
     }
-    UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+    UnityEngine.Object.Destroy(this.gameObject);
   }
 }
