@@ -24,12 +24,12 @@ public class DismemberManager : MonoBehaviour
   private void Update()
   {
     this.currentDamage -= Time.deltaTime * this.damageFall;
-    if ((double) this.currentDamage < 0.0)
+    if (this.currentDamage < 0f)
       this.currentDamage = 0.0f;
     // Strictly greater, so damage exactly equal to damageReq does not sever.
-    if ((double) this.currentDamage <= (double) this.damageReq)
+    if (this.currentDamage <= this.damageReq)
       return;
-    if ((bool) (UnityEngine.Object) this.body.headTransform.GetComponent<Chatter>())
+    if (this.body.headTransform.GetComponent<Chatter>())
       this.body.headTransform.GetComponent<Chatter>().Dismembered();
     if (this.GetComponent<LimbScript>().limbType == (int)LimbScript.LimbType.Leg)
     {
@@ -48,8 +48,8 @@ public class DismemberManager : MonoBehaviour
     }
     foreach (LimbScript dismemberLimb in this.dismemberLimbs)
       dismemberLimb.dismembered = true;
-    foreach (UnityEngine.Object dismemberJoint in this.dismemberJoint)
-      UnityEngine.Object.Destroy(dismemberJoint);
+    foreach (Joint2D joint in this.dismemberJoint)
+      UnityEngine.Object.Destroy(joint);
     // Index-matched, so dismemberSprites must be at least as long as dismemberRender.
     for (int index = 0; index < this.dismemberRender.Length; ++index)
       this.dismemberRender[index].sprite = this.dismemberSprites[index];
@@ -58,9 +58,9 @@ public class DismemberManager : MonoBehaviour
     if (!this.body.isRobot)
     {
       // The integer Range excludes its upper bound, so this picks dismember1 to dismember3.
-      Sound.Play(Resources.Load<AudioClip>("Sounds/dismember" + UnityEngine.Random.Range(1, 4).ToString()), (Vector2) this.transform.position);
-      Sound.Play(Resources.Load<AudioClip>("Sounds/bloodDrip"), (Vector2) this.transform.position, false, false, this.body.transform);
-      UnityEngine.Object.Destroy((UnityEngine.Object) UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Spawnables/BloodSplashGoreBleed"), this.transform.position, Quaternion.identity, this.transform), 10f);
+      Sound.Play(Resources.Load<AudioClip>("Sounds/dismember" + UnityEngine.Random.Range(1, 4).ToString()), this.transform.position);
+      Sound.Play(Resources.Load<AudioClip>("Sounds/bloodDrip"), this.transform.position, false, false, this.body.transform);
+      UnityEngine.Object.Destroy(UnityEngine.Object.Instantiate<GameObject>(Resources.Load<GameObject>("Spawnables/BloodSplashGoreBleed"), this.transform.position, Quaternion.identity, this.transform), 10f);
       if (this.lethal)
       {
         if (this.doDeHead)
@@ -69,7 +69,7 @@ public class DismemberManager : MonoBehaviour
           for (int index = 0; index < UnityEngine.Random.Range(1, 3); ++index)
             ((GameObject) UnityEngine.Object.Instantiate(Resources.Load("Spawnables/EyeGib"), this.transform.position, Quaternion.identity)).GetComponent<ParticleSystem>().textureSheetAnimation.SetSprite(0, ResourceManager.main.characterEyes[this.body.goreId]);
           // About a 10% chance of an intact brain gib; otherwise the destroyed one.
-          if ((double) UnityEngine.Random.Range(0.0f, 1f) >= 0.8999999761581421)
+          if (UnityEngine.Random.Range(0.0f, 1f) >= 0.9f)
             UnityEngine.Object.Instantiate(Resources.Load("Spawnables/BrainGib"), this.transform.position, Quaternion.identity);
           else
             UnityEngine.Object.Instantiate(Resources.Load("Spawnables/BrainDestroyGib"), this.transform.position, Quaternion.identity);
@@ -79,20 +79,20 @@ public class DismemberManager : MonoBehaviour
       }
     }
     else
-      Sound.Play(Resources.Load<AudioClip>("Sounds/robotDismember"), (Vector2) this.transform.position);
+      Sound.Play(Resources.Load<AudioClip>("Sounds/robotDismember"), this.transform.position);
     this.body.DropFur();
     GameObject goreChunk = (GameObject) UnityEngine.Object.Instantiate(Resources.Load("Spawnables/GoreChunk"), this.transform.position, Quaternion.identity);
-    ParticleSystem.MainModule main1 = goreChunk.GetComponent<ParticleSystem>().main;
-    main1.startColor = (ParticleSystem.MinMaxGradient) this.body.bloodColor;
+    ParticleSystem.MainModule goreMain = goreChunk.GetComponent<ParticleSystem>().main;
+    goreMain.startColor = this.body.bloodColor;
     // The gore chunk is removed after 120 s.
-    UnityEngine.Object.Destroy((UnityEngine.Object) goreChunk, 120f);
+    UnityEngine.Object.Destroy(goreChunk, 120f);
     // Camera shake and the screen splat happen only for non-robot bodies within 4 units of the
     // camera.
-    if (!this.GetComponent<LimbScript>().body.isRobot && (bool) (UnityEngine.Object) CameraFollow.cam && (double) CameraFollow.cam.DistanceFromCam((Vector2) this.transform.position) < 4.0)
+    if (!this.GetComponent<LimbScript>().body.isRobot && CameraFollow.cam && CameraFollow.cam.DistanceFromCam(this.transform.position) < 4f)
     {
       CameraFollow.cam.AddRot(UnityEngine.Random.Range(-2.5f, 2.5f));
       CameraFollow.cam.AddOffset(new Vector2(UnityEngine.Random.Range(-0.5f, 0.5f), UnityEngine.Random.Range(-0.5f, 0.5f)));
-      CameraFollow.cam.CreateBloodSplat((Vector2) this.transform.position, this.body.bloodColor);
+      CameraFollow.cam.CreateBloodSplat(this.transform.position, this.body.bloodColor);
     }
     if (this.doDeHead)
       this.body.deHeaded = true;
@@ -101,6 +101,6 @@ public class DismemberManager : MonoBehaviour
     else
       this.body.EnterHalfControl();
     // Removes only this component, so Update can't sever the limb a second time.
-    UnityEngine.Object.Destroy((UnityEngine.Object) this);
+    UnityEngine.Object.Destroy(this);
   }
 }
