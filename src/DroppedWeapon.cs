@@ -17,18 +17,18 @@ public class DroppedWeapon : MonoBehaviour
   {
     // The icon is a separate child, so Update can keep it upright 0.6 above the weapon while the
     // weapon spins.
-    GameObject gameObject = new GameObject("myAmmo", new Type[1]
+    GameObject ammoIcon = new GameObject("myAmmo", new Type[1]
     {
       typeof (SpriteRenderer)
     });
-    gameObject.transform.SetParent(this.transform);
-    this.ammoSprite = gameObject.GetComponent<SpriteRenderer>();
+    ammoIcon.transform.SetParent(this.transform);
+    this.ammoSprite = ammoIcon.GetComponent<SpriteRenderer>();
     this.ammoSprite.sortingLayerName = "Foreground";
     this.ammoSprite.sortingOrder = 99999;
     // Without stats or a player, the icon stays blank until ChangeWeapon sets it.
-    if ((bool) (UnityEngine.Object) this.stats && (bool) (UnityEngine.Object) PlayerScript.player)
+    if (this.stats && PlayerScript.player)
       this.ammoSprite.sprite = PlayerScript.player.ammoImages[this.stats.ammoType];
-    ((Renderer) this.ammoSprite).material = Resources.Load<Material>("SpriteUnlitMat");
+    this.ammoSprite.material = Resources.Load<Material>("SpriteUnlitMat");
   }
 
   private void Start()
@@ -45,13 +45,13 @@ public class DroppedWeapon : MonoBehaviour
     this.ammoSprite.transform.position = this.transform.position + Vector3.up * 0.6f;
     this.ammoSprite.transform.rotation = Quaternion.identity;
     // PingPong over 0.3 is above 0.15 for half of each 0.6 s cycle: 0.3 s shown, 0.3 s hidden.
-    if (this.ammoAmount > 0 && (double) Mathf.PingPong(Time.time, 0.3f) > 0.15000000596046448)
+    if (this.ammoAmount > 0 && Mathf.PingPong(Time.time, 0.3f) > 0.15f)
     {
-      ((Renderer) this.ammoSprite).enabled = true;
+      this.ammoSprite.enabled = true;
     }
     else
     {
-      ((Renderer) this.ammoSprite).enabled = false;
+      this.ammoSprite.enabled = false;
     }
   }
 
@@ -61,20 +61,20 @@ public class DroppedWeapon : MonoBehaviour
   /// </summary>
   public void ChangeWeapon(WeaponPreset stat, int ammo)
   {
-    if ((UnityEngine.Object) stat != (UnityEngine.Object) null)
+    if (stat != null)
     {
       this.ammoAmount = ammo;
       this.stats = stat;
-      SpriteRenderer component = this.GetComponent<SpriteRenderer>();
-      component.sprite = this.stats.sprite;
+      SpriteRenderer weaponSprite = this.GetComponent<SpriteRenderer>();
+      weaponSprite.sprite = this.stats.sprite;
       // The collider takes its size from the full texture in world units. E.g. 64×16 px at 32 ppu
       // gives 2×0.5.
-      this.GetComponent<BoxCollider2D>().size = new Vector2((float) component.sprite.texture.width / component.sprite.pixelsPerUnit, (float) component.sprite.texture.height / component.sprite.pixelsPerUnit);
-      if ((bool) (UnityEngine.Object) PlayerScript.player)
+      this.GetComponent<BoxCollider2D>().size = new Vector2((float) weaponSprite.sprite.texture.width / weaponSprite.sprite.pixelsPerUnit, (float) weaponSprite.sprite.texture.height / weaponSprite.sprite.pixelsPerUnit);
+      if (PlayerScript.player)
         this.ammoSprite.sprite = PlayerScript.player.ammoImages[this.stats.ammoType];
     }
     else
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+      UnityEngine.Object.Destroy(this.gameObject);
   }
 
   /// <summary>
@@ -102,29 +102,29 @@ public class DroppedWeapon : MonoBehaviour
     {
       this.transform.position = body.weapon.transform.position;
       this.transform.rotation = body.weapon.transform.rotation;
-      Rigidbody2D component = this.GetComponent<Rigidbody2D>();
+      Rigidbody2D rb = this.GetComponent<Rigidbody2D>();
       if (body.isRight)
       {
-        component.velocity = (Vector2) (body.weapon.transform.right * 6f);
-        this.transform.localScale = (Vector3) new Vector2(1f, 1f);
+        rb.velocity = body.weapon.transform.right * 6f;
+        this.transform.localScale = new Vector2(1f, 1f);
       }
       else
       {
-        component.velocity = (Vector2) (-body.weapon.transform.right * 6f);
-        this.transform.localScale = (Vector3) new Vector2(-1f, 1f);
+        rb.velocity = -body.weapon.transform.right * 6f;
+        this.transform.localScale = new Vector2(-1f, 1f);
       }
-      component.angularVelocity = UnityEngine.Random.Range(-50f, 50f);
+      rb.angularVelocity = UnityEngine.Random.Range(-50f, 50f);
     }
     else if (body.isRight)
     {
       this.transform.position = body.mainTorso.transform.position - body.mainTorso.transform.right * 0.3f;
-      this.transform.localScale = (Vector3) new Vector2(1f, 1f);
+      this.transform.localScale = new Vector2(1f, 1f);
       this.transform.eulerAngles = body.mainTorso.transform.eulerAngles - new Vector3(0.0f, 0.0f, 90f);
     }
     else
     {
       this.transform.position = body.mainTorso.transform.position + body.mainTorso.transform.right * 0.3f;
-      this.transform.localScale = (Vector3) new Vector2(-1f, 1f);
+      this.transform.localScale = new Vector2(-1f, 1f);
       this.transform.eulerAngles = body.mainTorso.transform.eulerAngles + new Vector3(0.0f, 0.0f, 90f);
     }
     if (!body.isPlayer)
@@ -136,11 +136,11 @@ public class DroppedWeapon : MonoBehaviour
   private void OnCollisionEnter2D(Collision2D collision)
   {
     // Plays at most every 0.25 s, and only for impacts faster than 2.
-    if ((double) this.soundcool >= 0.0 || (double) collision.relativeVelocity.magnitude <= 2.0)
+    if (this.soundcool >= 0f || collision.relativeVelocity.magnitude <= 2f)
       return;
     this.soundcool = 0.25f;
     // Picks gundrop1 to gundrop8; the upper bound is excluded.
-    Sound.Play(Resources.Load<AudioClip>("Sounds/gundrop" + UnityEngine.Random.Range(1, 9).ToString()), (Vector2) this.transform.position, false, true);
+    Sound.Play(Resources.Load<AudioClip>("Sounds/gundrop" + UnityEngine.Random.Range(1, 9).ToString()), this.transform.position, false, true);
   }
 
   /// <summary>
@@ -149,20 +149,20 @@ public class DroppedWeapon : MonoBehaviour
   /// </summary>
   public void AmmoGet(BodyScript body)
   {
-    if ((double) this.pickupCool >= 0.0)
+    if (this.pickupCool >= 0f)
       return;
     if (body.weapons.Contains(this.stats))
     {
-      ((Renderer) this.ammoSprite).enabled = false;
+      this.ammoSprite.enabled = false;
       if (this.ammoAmount > 0)
       {
         // The body's ammo pool is indexed by ammoType. An empty weapon is still consumed.
         body.ammoAmount[this.stats.ammoType] += this.ammoAmount;
-        Sound.Play(Resources.Load<AudioClip>("Sounds/SmgReload1"), (Vector2) this.transform.position);
+        Sound.Play(Resources.Load<AudioClip>("Sounds/SmgReload1"), this.transform.position);
       }
       body.OnAmmoChanged.Invoke();
       // Destroy is deferred to the end of the frame, so the lines after it still run.
-      UnityEngine.Object.Destroy((UnityEngine.Object) this);
+      UnityEngine.Object.Destroy(this);
       this.gameObject.AddComponent<WepDestroyer>();
       this.GetComponent<SpriteRenderer>().sprite = this.stats.magExtractedSprite;
     }
@@ -172,7 +172,7 @@ public class DroppedWeapon : MonoBehaviour
         return;
       body.ammoAmount[this.stats.ammoType] += this.ammoAmount;
       this.ammoAmount = 0;
-      Sound.Play(Resources.Load<AudioClip>("Sounds/SmgReload1"), (Vector2) this.transform.position);
+      Sound.Play(Resources.Load<AudioClip>("Sounds/SmgReload1"), this.transform.position);
       if (body.isPlayer)
       {
         PlayerScript.player.BodyWeaponChanged();
