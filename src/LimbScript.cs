@@ -23,16 +23,16 @@ public class LimbScript : MonoBehaviour
     public bool animated = true;
     void Awake() {
         rb = GetComponent<Rigidbody2D>();
-        if(transformToFollow.TryGetComponent<SpriteRenderer>(out SpriteRenderer mpr) == true) {
-            mpr.enabled = false;
+        if(transformToFollow.TryGetComponent<SpriteRenderer>(out SpriteRenderer followSprite) == true) {
+            followSprite.enabled = false;
         }
-        if (increaseHingeLimitsBy360 == true && TryGetComponent<HingeJoint2D>(out HingeJoint2D note) == true) {
-            JointAngleLimits2D asgn = note.limits;
+        if (increaseHingeLimitsBy360 == true && TryGetComponent<HingeJoint2D>(out HingeJoint2D hinge) == true) {
+            JointAngleLimits2D limits = hinge.limits;
             // Moving both limits down by 360 keeps the allowed range the same size while changing
             // the angle range it is measured in.
-            asgn.max -= 360;
-            asgn.min -= 360;
-            note.limits = asgn;
+            limits.max -= 360;
+            limits.min -= 360;
+            hinge.limits = limits;
         }
         passer = GetComponent<DismemberPasser>();
         hingeJoint = GetComponent<HingeJoint2D>();
@@ -77,7 +77,7 @@ public class LimbScript : MonoBehaviour
         // lerp factors depend on deltaTime or are fixed per frame.
         if (dismembered == false && Time.timeScale > 0.05f && animated == true && Application.isFocused == true) {
             if (body.controlState == BodyScript.RagdollState.FullControl || (body.controlState == BodyScript.RagdollState.HalfControl && stopOnHalfControl == false)) {
-                if (limbType != 1) {
+                if (limbType != (int)LimbType.Arm) {
                     if (this == body.limbs[0] || this == body.limbs[9] || this == body.limbs[12]) {
                         float bonusAroundExtraDegree = body.legAirRot;
                         //We use hinge joints since they are good at wrapping around other bodies, such as legs wrapping around a bent torso.
@@ -187,15 +187,15 @@ public class LimbScript : MonoBehaviour
         // Wall blood is skipped while the shared blood cooldown is at 1 or above.
         if (ResourceManager.main.bloodCooldown >= 1) return;
         if (body.isInWater == true || body.isRobot == true) return;
-        bool noGrav = false;
+        bool insideWall = false;
         // Blood is placed only when the limb's position lies inside some wall box; null entries
         // from removed walls are skipped.
         foreach (BoxCollider2D coll in GameManager.wallColls) {
             if (coll != null && coll.OverlapPoint(transform.position)) {
-                noGrav = true;
+                insideWall = true;
             }
         }
-        if (noGrav == true) {
+        if (insideWall == true) {
             List<Sprite> availableBloodSprites = new List<Sprite>();
             // Loads the sprites on every call; if the folder is empty, Random.Range(0, 0) returns
             // 0 and indexing the empty list throws.
