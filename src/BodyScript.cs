@@ -550,10 +550,10 @@ public class BodyScript : MonoBehaviour
                 gunTransform.localEulerAngles = new Vector3(0f, 0f, Mathf.LerpAngle(gunTransform.localEulerAngles.z, gunAnimTransform.localEulerAngles.z, weapon.animFollowMult));
                 currentRecoil = Mathf.Lerp(currentRecoil, 0f, weapon.stats.recoilRevovery * Time.deltaTime);
 
-                float val = 1f;
+                float facing = 1f;
                 if (!isRight)
                 {
-                    val = -1f;
+                    facing = -1f;
                 }
 
                 float timeMod = 1f;
@@ -563,7 +563,7 @@ public class BodyScript : MonoBehaviour
                 }
                 if (!unarmed)
                 {
-                    Arms.eulerAngles = new Vector3(0f, 0f, Mathf.LerpAngle(Arms.eulerAngles.z, armRotation + (currentRecoil * val), aimSpeedMult * weapon.stats.aimSpeed * Time.deltaTime * timeMod));
+                    Arms.eulerAngles = new Vector3(0f, 0f, Mathf.LerpAngle(Arms.eulerAngles.z, armRotation + (currentRecoil * facing), aimSpeedMult * weapon.stats.aimSpeed * Time.deltaTime * timeMod));
                 }
                 else
                 {
@@ -812,19 +812,19 @@ public class BodyScript : MonoBehaviour
 
                 foreach (Collider2D col in Physics2D.OverlapCircleAll(transform.position, 15, LayerMask.GetMask("Default")))
                 {
-                    if (col.TryGetComponent(out BodyScript cols))
+                    if (col.TryGetComponent(out BodyScript nearBody))
                     {
                         // This expects every non-player BodyScript found to have a parent; AI with
                         // a clear line of sight that is not already fighting are alerted and
                         // turned to look.
-                        if (!cols.isPlayer && cols.transform.parent.TryGetComponent(out AIScript boddy))
+                        if (!nearBody.isPlayer && nearBody.transform.parent.TryGetComponent(out AIScript ai))
                         {
-                            if (!boddy.isFighting)
+                            if (!ai.isFighting)
                             {
-                                if (!Physics2D.Linecast(transform.position, boddy.body.headTransform.position, LayerMask.GetMask("Ground")))
+                                if (!Physics2D.Linecast(transform.position, ai.body.headTransform.position, LayerMask.GetMask("Ground")))
                                 {
-                                    boddy.alerted = true;
-                                    boddy.CustomLook(transform.position, 2f, transform);
+                                    ai.alerted = true;
+                                    ai.CustomLook(transform.position, 2f, transform);
                                 }
                             }
                         }
@@ -1023,13 +1023,13 @@ public class BodyScript : MonoBehaviour
                 {
                     foreach (Collider2D col in Physics2D.OverlapCircleAll(transform.position, 2f, LayerMask.GetMask("Ground")))
                     {
-                        if (col.TryGetComponent(out VehiclePart comp))
+                        if (col.TryGetComponent(out VehiclePart part))
                         {
-                            if (comp.vehicle.health > 0)
+                            if (part.vehicle.health > 0)
                             {
-                                if (!comp.vehicle.engineDisabled)
+                                if (!part.vehicle.engineDisabled)
                                 {
-                                    comp.vehicle.EnterVehicle(this);
+                                    part.vehicle.EnterVehicle(this);
                                     break;
                                 }
                             }
@@ -1361,8 +1361,8 @@ public class BodyScript : MonoBehaviour
                 if (oxygen < 20)
                 {
                     string noise = "Sounds/gasp";
-                    int num = Random.Range(1, 4);
-                    Sound.Play(Resources.Load<AudioClip>(noise + num.ToString()), headTransform.position, false, false, headTransform, 0.5f, gaspPitch);
+                    int gaspNumber = Random.Range(1, 4);
+                    Sound.Play(Resources.Load<AudioClip>(noise + gaspNumber.ToString()), headTransform.position, false, false, headTransform, 0.5f, gaspPitch);
                 }
 
             }
@@ -1398,14 +1398,14 @@ public class BodyScript : MonoBehaviour
         if (IsConsc() && isInWater)
         {
 
-            float dirth = 0f;
+            float swimX = 0f;
             if (CurrentState == EntityState.MoveRight)
             {
-                dirth = 1f;
+                swimX = 1f;
             } 
             else if (CurrentState == EntityState.MoveLeft)
             {
-                dirth = -1f;
+                swimX = -1f;
             }
 
 
@@ -1420,7 +1420,7 @@ public class BodyScript : MonoBehaviour
 
 
 
-            swimDir = Vector2.Lerp(swimDir, new Vector2(dirth, upVector), 5f * Time.fixedDeltaTime).normalized;
+            swimDir = Vector2.Lerp(swimDir, new Vector2(swimX, upVector), 5f * Time.fixedDeltaTime).normalized;
 
             // Angular speed above 500 degrees per second is zeroed on every limb to stop swim
             // torques from spinning the ragdoll.
@@ -1616,28 +1616,28 @@ public class BodyScript : MonoBehaviour
         //Laser render
         if (wepLaserLine)
         {
-            float retVal = 1f;
+            float facing = 1f;
             if (!isRight)
             {
-                retVal = -1f;
+                facing = -1f;
             }
-            RaycastHit2D[] hit = Physics2D.RaycastAll(wepLaser.transform.position, wepLaserLine.transform.right * retVal, Mathf.Infinity, LayerMask.GetMask("Entity", "EntityStand", "Ground", "Default"));
+            RaycastHit2D[] hits = Physics2D.RaycastAll(wepLaser.transform.position, wepLaserLine.transform.right * facing, Mathf.Infinity, LayerMask.GetMask("Entity", "EntityStand", "Ground", "Default"));
 
-            foreach (RaycastHit2D one in hit)
+            foreach (RaycastHit2D hit in hits)
             {
-                if (one.collider != coll && !one.collider.gameObject.CompareTag("Zone"))
+                if (hit.collider != coll && !hit.collider.gameObject.CompareTag("Zone"))
                 {
                     // The hit distance is divided by a scale factor so the line, a child of the
                     // scaled weapon, still ends at the hit point; at characterScale 2 the divisor
                     // is 1.45.
-                    wepLaserLine.SetPosition(1, new Vector2(one.distance / (1 + (characterScale - 1) * 0.45f), 0));
+                    wepLaserLine.SetPosition(1, new Vector2(hit.distance / (1 + (characterScale - 1) * 0.45f), 0));
                     break;
                 }
             }
 
             // With no hits at all the laser is drawn 999 units long. With hits that are all
             // ignored, the line keeps its previous end point.
-            if (hit.Length == 0)
+            if (hits.Length == 0)
             {
                 wepLaserLine.SetPosition(1, new Vector2(999, 0));
             }
@@ -1820,18 +1820,18 @@ public class BodyScript : MonoBehaviour
             // Limbs found in children are appended to the serialized list, so any limbs assigned
             // in the inspector come before them and the fixed indices (0 head, 1, 7, 8, 9 to 13)
             // assume the scene's hierarchy order.
-            LimbScript[] limbss = GetComponentsInChildren<LimbScript>();
+            LimbScript[] childLimbs = GetComponentsInChildren<LimbScript>();
 
-            foreach (LimbScript limb in limbss)
+            foreach (LimbScript limb in childLimbs)
             {
                 limbs.Add(limb);
             }
 
             baseWeight = rb.mass;
 
-            if (BodyAnimator.TryGetComponent<SpriteRenderer>(out var lol))
+            if (BodyAnimator.TryGetComponent<SpriteRenderer>(out var animatorSprite))
             {
-                lol.enabled = false;
+                animatorSprite.enabled = false;
             }
 
             weapon = gunTransform.GetComponent<WeaponScript>();
@@ -2271,11 +2271,11 @@ public class BodyScript : MonoBehaviour
             weapon.CancelReload();
             if (!isPlayer)
             {
-                if ((bool)ScreenFXManager.main)
+                if (ScreenFXManager.main)
                 {
                     ScreenFXManager.main.OnKill(GameManager.main.IsOnscreen(transform.position));
                 }
-                if ((bool)MissionManager.main && !wasAlly)
+                if (MissionManager.main && !wasAlly)
                 {
                     MissionManager.main.EnemyKilled();
                     // The kill counter only counts non-allies while a mission manager exists.
@@ -2325,10 +2325,10 @@ public class BodyScript : MonoBehaviour
         if (!grounded && controlState == RagdollState.FullControl)
         {
             
-            float retViIn = 1.7f;
+            float kickPower = 1.7f;
             if (temporarySlowdown > 0.1f)
             {
-                retViIn = 0.35f;
+                kickPower = 0.35f;
             }
             
             if (unarmed)
@@ -2336,10 +2336,10 @@ public class BodyScript : MonoBehaviour
                 ArmsAnimator.Play("UnarmedKick");
             }
 
-            float retVal = 1f;
+            float facing = 1f;
             if (!isRight)
             {
-                retVal = -1f;
+                facing = -1f;
             }
             if (isPlayer)
             {
@@ -2350,7 +2350,7 @@ public class BodyScript : MonoBehaviour
                 Sound.Play(Resources.Load<AudioClip>("Sounds/Kick"), transform.position);
             }
 
-            Vector2 place = transform.position + transform.right * GetFullColliderSize().x * retVal + (Vector3)((Vector2)transform.right * rb.velocity * 0.12f);
+            Vector2 place = transform.position + transform.right * GetFullColliderSize().x * facing + (Vector3)((Vector2)transform.right * rb.velocity * 0.12f);
             Vector2 directionKick = Vector2.Lerp(transform.right, targetLookPos + Vector2.down - (Vector2)transform.position, 0.5f);
             directionKick.y = 0;
             place.y = transform.position.y;
@@ -2367,7 +2367,7 @@ public class BodyScript : MonoBehaviour
                         Sound.Play(Resources.Load<AudioClip>("Sounds/Hit"), transform.position);
                         if (col.GetComponent<Rigidbody2D>())
                         {
-                            col.GetComponent<Rigidbody2D>().AddForce(((transform.right * rb.mass * 4f * retVal) + (transform.up * rb.mass * 2f)) * retViIn * kickForceKnockback, ForceMode2D.Impulse);
+                            col.GetComponent<Rigidbody2D>().AddForce(((transform.right * rb.mass * 4f * facing) + (transform.up * rb.mass * 2f)) * kickPower * kickForceKnockback, ForceMode2D.Impulse);
                         }
                         if (col.TryGetComponent<BodyScript>(out var enemyBody))
                         {
@@ -2380,27 +2380,27 @@ public class BodyScript : MonoBehaviour
                             // Kick damage scales with this body's mass: mass 10 with kickForce 1
                             // deals 18.5 health and 23.5 stamina on the ground; air kicks apply a
                             // 1.7x multiplier.
-                            enemyBody.health -= (rb.mass * 1.85f) * kickForce * retViIn;
-                            enemyBody.stamina -= (rb.mass * 2.35f) * kickForce * retViIn;
+                            enemyBody.health -= (rb.mass * 1.85f) * kickForce * kickPower;
+                            enemyBody.stamina -= (rb.mass * 2.35f) * kickForce * kickPower;
                             enemyBody.DoGrunt();
                             enemyBody.Damaged();
                             Sound.Play(Resources.Load<AudioClip>("Sounds/boneCrunch"), transform.position);
-                            GameManager.main.DamageNumber(col.transform.position, (rb.mass * 1.85f) * kickForce * retViIn, enemyBody);
+                            GameManager.main.DamageNumber(col.transform.position, (rb.mass * 1.85f) * kickForce * kickPower, enemyBody);
                         }
                         else if (col.TryGetComponent<LimbScript>(out var enemyLimb))
                         {
                             enemyLimb.body.shockTime = 1f;
-                            enemyLimb.body.health -= (rb.mass * 1.85f) * kickForce * retViIn;
-                            enemyLimb.body.stamina -= (rb.mass * 2.35f) * kickForce * retViIn;
+                            enemyLimb.body.health -= (rb.mass * 1.85f) * kickForce * kickPower;
+                            enemyLimb.body.stamina -= (rb.mass * 2.35f) * kickForce * kickPower;
                             enemyLimb.body.DoGrunt();
                             enemyLimb.body.Damaged();
                             Sound.Play(Resources.Load<AudioClip>("Sounds/boneCrunch"), transform.position);
-                            GameManager.main.DamageNumber(col.transform.position, (rb.mass * 1.85f) * kickForce * retViIn, enemyLimb.body);
+                            GameManager.main.DamageNumber(col.transform.position, (rb.mass * 1.85f) * kickForce * kickPower, enemyLimb.body);
 
                         }
                         else if (col.TryGetComponent<CrateScript>(out var crt))
                         {
-                            crt.Damage(rb.mass * 1.85f * kickForce * retViIn);
+                            crt.Damage(rb.mass * 1.85f * kickForce * kickPower);
                             Sound.Play(crt.crateHit, crt.transform.position);
                         }
                         break;
@@ -2414,25 +2414,25 @@ public class BodyScript : MonoBehaviour
     {
         if (!isClimbing && CanMove() && kickCooldown < 0 && flipTime < 0.1f)
         {
-            float retVal = 1f;
+            float kickPower = 1f;
             // Air kicks after at least 0.35 s aloft hit 1.4x harder; slowdown caps any kick at
             // 0.35x.
             if (!grounded && airCoef > 0.35f)
             {
-                retVal = 1.4f;
+                kickPower = 1.4f;
             }
 
             if (temporarySlowdown > 0.1f)
             {
-                retVal = 0.35f;
+                kickPower = 0.35f;
             }
 
             kickCooldown = 0.6f;
 
-            float retViIn = 1f;
+            float facing = 1f;
             if (!isRight)
             {
-                retViIn = -1f;
+                facing = -1f;
             }
 
             if (unarmed)
@@ -2440,7 +2440,7 @@ public class BodyScript : MonoBehaviour
                 ArmsAnimator.Play("UnarmedKick");
             }
 
-            Vector2 place = transform.position - Vector3.up * (GetFullColliderSize().y * 0.4f) + transform.right * GetFullColliderSize().x * 0.8f * retViIn + (Vector3)((Vector2)transform.right * rb.velocity * 0.12f);
+            Vector2 place = transform.position - Vector3.up * (GetFullColliderSize().y * 0.4f) + transform.right * GetFullColliderSize().x * 0.8f * facing + (Vector3)((Vector2)transform.right * rb.velocity * 0.12f);
             Vector2 directionKick = Vector2.Lerp(transform.right, targetLookPos + Vector2.down - (Vector2)transform.position, 0.5f);
 
             if (!grounded)
@@ -2492,7 +2492,7 @@ public class BodyScript : MonoBehaviour
                             Sound.Play(Resources.Load<AudioClip>("Sounds/Hit"), transform.position);
                             if (col.rigidbody)
                             {
-                                col.rigidbody.AddForce(((transform.right * rb.mass * 4f * retViIn) + (transform.up * rb.mass * 2f)) * retVal * kickForceKnockback, ForceMode2D.Impulse);
+                                col.rigidbody.AddForce(((transform.right * rb.mass * 4f * facing) + (transform.up * rb.mass * 2f)) * kickPower * kickForceKnockback, ForceMode2D.Impulse);
                             }
                             if (col.collider.TryGetComponent<BodyScript>(out var enemyBody))
                             {
@@ -2502,24 +2502,24 @@ public class BodyScript : MonoBehaviour
                                 }
                                 enemyBody.shockTime = 1f;
                                 enemyBody.EnterHalfControl();
-                                enemyBody.health -= rb.mass * 1.85f * kickForce * retVal;
-                                enemyBody.stamina -= rb.mass * 2.35f * kickForce * retVal;
+                                enemyBody.health -= rb.mass * 1.85f * kickForce * kickPower;
+                                enemyBody.stamina -= rb.mass * 2.35f * kickForce * kickPower;
                                 enemyBody.DoGrunt();
                                 enemyBody.Damaged();
-                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.85f) * kickForce * retVal, enemyBody);
+                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.85f) * kickForce * kickPower, enemyBody);
                             }
                             else if (col.collider.TryGetComponent<LimbScript>(out var enemyLimb))
                             {
                                 enemyLimb.body.shockTime = 1f;
-                                enemyLimb.body.health -= rb.mass * 1.85f * kickForce * retVal;
-                                enemyLimb.body.stamina -= rb.mass * 2.35f * kickForce * retVal;
+                                enemyLimb.body.health -= rb.mass * 1.85f * kickForce * kickPower;
+                                enemyLimb.body.stamina -= rb.mass * 2.35f * kickForce * kickPower;
                                 enemyLimb.body.DoGrunt();
                                 enemyLimb.body.Damaged();
-                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.85f) * kickForce * retVal, enemyLimb.body);
+                                GameManager.main.DamageNumber(col.point, (rb.mass * 1.85f) * kickForce * kickPower, enemyLimb.body);
                             }
                             else if (col.collider.TryGetComponent<CrateScript>(out var crt))
                             {
-                                crt.Damage(rb.mass * 1.85f * kickForce * retVal);
+                                crt.Damage(rb.mass * 1.85f * kickForce * kickPower);
                                 Sound.Play(crt.crateHit, crt.transform.position);
                             }
                             break;
@@ -2886,15 +2886,15 @@ public class BodyScript : MonoBehaviour
         {
             if (!isClimbing && CanMove() && jumpCool > 0.25f && kickCooldown <= 0)
             {
-                float val = 1f;
+                float facing = 1f;
                 if (!isRight)
                 {
-                    val = -1;
+                    facing = -1;
                 }
                 // A ledge is grabbed when the ray at centre height hits ground ahead and the one
                 // 0.4 collider-heights higher is clear.
-                RaycastHit2D hitHigh = Physics2D.Raycast(transform.position, Vector2.right * val, GetFullColliderSize().x, LayerMask.GetMask("Ground"));
-                RaycastHit2D hit = Physics2D.Raycast((Vector2)transform.position + Vector2.up * coll.size.y * 0.4f, Vector2.right * val, GetFullColliderSize().x, LayerMask.GetMask("Ground"));
+                RaycastHit2D hitHigh = Physics2D.Raycast(transform.position, Vector2.right * facing, GetFullColliderSize().x, LayerMask.GetMask("Ground"));
+                RaycastHit2D hit = Physics2D.Raycast((Vector2)transform.position + Vector2.up * coll.size.y * 0.4f, Vector2.right * facing, GetFullColliderSize().x, LayerMask.GetMask("Ground"));
                 if (!hit && hitHigh && !hitHigh.transform.CompareTag("NoGrab"))
                 {
                     standAnimForce = 0.22f;
@@ -2953,12 +2953,12 @@ public class BodyScript : MonoBehaviour
         {
             OnTryJump.Invoke();
             //Jump
-            float retVal = 1f;
+            float jumpPower = 1f;
             //Halve jump if temporary slowdown is active
 
             if (temporarySlowdown > 0f)
             {
-                retVal = 0.5f;
+                jumpPower = 0.5f;
             }
             if (!isClimbing)
             {
@@ -2967,17 +2967,17 @@ public class BodyScript : MonoBehaviour
                     if (rollTime > 0.1f && jumpCool > 0.3f)
                     {
                         //Frontflip
-                        float retViNum = 1;
+                        float facing = 1;
                         if (!isRight)
                         {
-                            retViNum = -1;
+                            facing = -1;
                         }
 
                         // Jumping in the last 0.114 s of a roll window does a frontflip; jumping
                         // earlier trips the body.
                         if (rollTime < 0.214f)
                         {
-                            rb.AddForce(Vector2.up * jumpForce * 1.1f * characterScale + Vector2.right * retViNum * jumpForce * characterScale, ForceMode2D.Impulse);
+                            rb.AddForce(Vector2.up * jumpForce * 1.1f * characterScale + Vector2.right * facing * jumpForce * characterScale, ForceMode2D.Impulse);
                             DoStepSound();
                             jumpCool = 0;
                             rollTime = 0;
@@ -2996,7 +2996,7 @@ public class BodyScript : MonoBehaviour
                             // roll cancelled too early: tumble forward
                             shockTime = 0.5f;
                             EnterHalfControl();
-                            rb.AddForce(Vector2.right * retViNum * jumpForce * 0.1f * characterScale, ForceMode2D.Impulse);
+                            rb.AddForce(Vector2.right * facing * jumpForce * 0.1f * characterScale, ForceMode2D.Impulse);
                             rollTime = 0;
 
                             if (isPlayer)
@@ -3007,7 +3007,7 @@ public class BodyScript : MonoBehaviour
                     }
                     else if (jumpCool > 0.3f)
                     {
-                        rb.AddForce(Vector2.up * jumpForce * retVal * characterScale, ForceMode2D.Impulse);
+                        rb.AddForce(Vector2.up * jumpForce * jumpPower * characterScale, ForceMode2D.Impulse);
                         // Lerp clamps its t to 0..1, so legs kick back 15 degrees when standing or
                         // moving left, and up to 15 forward at speeds of 1 or more.
                         legAirRot -= 15 * Mathf.Lerp(-1, 1, actualVelocity());
@@ -3024,7 +3024,7 @@ public class BodyScript : MonoBehaviour
                 {
                     if (jumpCool > 0.25f && coyoteTime >= 0)
                     {
-                        rb.AddForce(Vector2.up * jumpForce * retVal * characterScale, ForceMode2D.Impulse);
+                        rb.AddForce(Vector2.up * jumpForce * jumpPower * characterScale, ForceMode2D.Impulse);
                         legAirRot -= 15 * Mathf.Lerp(-1, 1, actualVelocity());
                         DoStepSound();
                         jumpCool = 0;
@@ -3066,7 +3066,7 @@ public class BodyScript : MonoBehaviour
             else
             {
                 //Jump off of edge
-                rb.AddForce(Vector2.up * jumpForce * retVal * characterScale, ForceMode2D.Impulse);
+                rb.AddForce(Vector2.up * jumpForce * jumpPower * characterScale, ForceMode2D.Impulse);
                 StopClimbing();
                 DoStepSound();
                 if (isPlayer)
