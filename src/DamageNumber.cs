@@ -19,8 +19,8 @@ public class DamageNumber : MonoBehaviour
     this.transform.position = this.transform.position + Vector3.up * this.vel * Time.deltaTime;
     this.vel = Mathf.Lerp(this.vel, 0.0f, Time.deltaTime * 5f);
     this.time -= Time.deltaTime;
-    if ((double) this.time >= 0.0)
+    if (this.time >= 0.0f)
       return;
-    UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+    UnityEngine.Object.Destroy(this.gameObject);
   }
 }

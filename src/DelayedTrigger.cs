@@ -13,12 +13,12 @@ public class DelayedTrigger : MonoBehaviour
     if (!this.counting)
       return;
     this.curDelay -= Time.deltaTime;
-    if ((double) this.curDelay >= 0.0)
+    if (this.curDelay >= 0.0f)
       return;
     this.counting = false;
     // This fires once per activation, sending targetId to every object tagged "Activateable".
     foreach (GameObject gameObject in GameObject.FindGameObjectsWithTag("Activateable"))
-      gameObject.SendMessage("Activate", (object) this.targetId, SendMessageOptions.DontRequireReceiver);
+      gameObject.SendMessage("Activate", this.targetId, SendMessageOptions.DontRequireReceiver);
   }
 
   /// <summary>
