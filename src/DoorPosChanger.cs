@@ -18,7 +18,7 @@ public class DoorPosChanger : MonoBehaviour
     foreach (DoorScript doorScript in UnityEngine.Object.FindObjectsOfType<DoorScript>())
     {
       if (doorScript.id == this.targetId)
-        doorScript.point2.position = (Vector3) this.pos;
+        doorScript.point2.position = this.pos;
     }
   }
 }

@@ -13,8 +13,8 @@ public class Pointtext : MonoBehaviour
 		vel -= Time.deltaTime * 0.5f;
 		if (vel < 0f)
 		{
-			Object.Destroy((Object)(object)base.gameObject);
+			Object.Destroy(base.gameObject);
 		}
-		((Component)this).GetComponent<RectTransform>().anchoredPosition = (Vector2)Camera.main.WorldToScreenPoint((Vector3)realPos);
+		base.GetComponent<RectTransform>().anchoredPosition = (Vector2)Camera.main.WorldToScreenPoint(realPos);
 	}
 }

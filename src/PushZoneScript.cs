@@ -8,7 +8,7 @@ public class PushZoneScript : MonoBehaviour
 	private void OnTriggerStay2D(Collider2D collision)
 	{
 		// Ragdoll bodies get fifteen times the zone force; any other rigidbody gets the raw force.
-		if ((Object)(object)((Component)collision).GetComponent<BodyScript>())
+		if (collision.GetComponent<BodyScript>())
 		{
 			collision.attachedRigidbody.AddForce(force * 15f);
 		}

@@ -9,7 +9,7 @@ public class RbMoveToObj : MonoBehaviour
 
 	private void Awake()
 	{
-		rb = ((Component)this).GetComponent<Rigidbody2D>();
+		rb = this.GetComponent<Rigidbody2D>();
 		// Kinematic, so velocity is set directly each step and no other force or collision pushes
 		// it.
 		rb.isKinematic = true;
@@ -19,6 +19,6 @@ public class RbMoveToObj : MonoBehaviour
 	{
 		// Velocity is proportional to distance, so it slows as it nears the target; with speed 1
 		// and a gap of 4 units it moves at 4 units per second.
-		rb.velocity = (Vector2)((TransformToMoveTo.position - ((Component)this).transform.position) * movetoSpeed);
+		rb.velocity = (Vector2)((TransformToMoveTo.position - this.transform.position) * movetoSpeed);
 	}
 }
