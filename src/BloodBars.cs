@@ -34,10 +34,9 @@ public class BloodBars : MonoBehaviour
         {
             curOpacity = 0.6f;
         }
-        Image[] array = bloodImg;
-        foreach (Image obj in array)
+        foreach (Image image in bloodImg)
         {
-            obj.color = new Color(1f, 1f, 1f, curOpacity);
+            image.color = new Color(1f, 1f, 1f, curOpacity);
         }
     }
 }

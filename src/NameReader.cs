@@ -29,10 +29,10 @@ public class NameReader : MonoBehaviour
             source = source.Substring(source.LastIndexOf("[" + species + "]"));
             // The last section runs to the end of the file.
             source = source.Substring(0, source.IndexOf("[", 1) > 0 ? source.IndexOf("[", 1) : source.Length);
-            string[] array = source.Split('\n');
+            string[] lines = source.Split('\n');
             // Index 0 is the header and the last element is what precedes the next "[". For
             // example, "[ELF]\nAra\nBen\n" splits to 4 parts, so only Ara or Ben is picked.
-            return array[UnityEngine.Random.Range(1, array.Length - 1)];
+            return lines[UnityEngine.Random.Range(1, lines.Length - 1)];
         }
         catch
         {
