@@ -15,20 +15,20 @@ public class SantaHatScript : MonoBehaviour
 
 	private void Start()
 	{
-		rb = ((Component)this).GetComponent<Rigidbody2D>();
+		rb = this.GetComponent<Rigidbody2D>();
 		// The hat only stays when the current month matches and seasonal hats are switched on;
 		// otherwise it is removed.
 		if (DateTime.Now.Month == month && PlayerPrefs.GetInt("seasonalHats") == 1)
 		{
-			((Renderer)((Component)this).GetComponent<SpriteRenderer>()).enabled = true;
-			if (((Component)this).transform.childCount > 0)
+			this.GetComponent<SpriteRenderer>().enabled = true;
+			if (this.transform.childCount > 0)
 			{
-				((Renderer)((Component)((Component)this).transform.GetChild(0)).GetComponent<SpriteRenderer>()).enabled = true;
+				this.transform.GetChild(0).GetComponent<SpriteRenderer>().enabled = true;
 			}
 		}
 		else
 		{
-			Object.Destroy((Object)(object)((Component)this).gameObject);
+			Object.Destroy(this.gameObject);
 		}
 	}
 
@@ -39,7 +39,7 @@ public class SantaHatScript : MonoBehaviour
 			return;
 		}
 		// Counts as upside down when its up vector points more than slightly downward.
-		if (Vector2.Dot((Vector2)((Component)this).transform.up, Vector2.up) < -0.1f)
+		if (Vector2.Dot((Vector2)this.transform.up, Vector2.up) < -0.1f)
 		{
 			framesUpsideDown++;
 			// It must stay flipped for more than 15 physics steps before falling, and frames
@@ -47,12 +47,12 @@ public class SantaHatScript : MonoBehaviour
 			if (framesUpsideDown > 15)
 			{
 				rb.simulated = true;
-				((Behaviour)((Component)this).GetComponent<Collider2D>()).enabled = true;
-				((Component)this).transform.SetParent(null, true);
+				this.GetComponent<Collider2D>().enabled = true;
+				this.transform.SetParent(null, true);
 				// Removing the script stops this check repeating while the object lives on for 10
 				// seconds.
-				Object.Destroy((Object)this);
-				Object.Destroy((Object)((Component)this).gameObject, 10f);
+				Object.Destroy(this);
+				Object.Destroy(this.gameObject, 10f);
 			}
 		}
 		else

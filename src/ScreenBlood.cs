@@ -13,13 +13,13 @@ public class ScreenBlood : MonoBehaviour
 
 	private void Start()
 	{
-		sprite = ((Component)this).GetComponent<SpriteRenderer>();
+		sprite = this.GetComponent<SpriteRenderer>();
 		// The orientation is random: each axis flips with even odds, at any rotation, with each
 		// axis scaled by 0.75 to 1.25.
 		sprite.flipX = Random.Range(0f, 1f) > 0.5f;
 		sprite.flipY = Random.Range(0f, 1f) > 0.5f;
 		sprite.sprite = startSprites[Random.Range(0, startSprites.Length)];
-		((Component)this).transform.eulerAngles = new Vector3(0f, 0f, Random.Range(0f, 360f));
+		this.transform.eulerAngles = new Vector3(0f, 0f, Random.Range(0f, 360f));
 		// The stain stays fully shown for 1 to 2 seconds before fading.
 		timeUntilStartDissapear = Random.Range(1f, 2f);
 		if (randomizeTransparency)
@@ -30,7 +30,7 @@ public class ScreenBlood : MonoBehaviour
 		{
 			transparency = 1f;
 		}
-		((Component)this).transform.localScale = (Vector3)new Vector2(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f));
+		this.transform.localScale = new Vector2(Random.Range(0.75f, 1.25f), Random.Range(0.75f, 1.25f));
 	}
 
 	private void Update()
@@ -44,7 +44,7 @@ public class ScreenBlood : MonoBehaviour
 			transparency -= Time.deltaTime * 0.25f;
 			if (transparency <= 0f)
 			{
-				Object.Destroy((Object)(object)((Component)this).gameObject);
+				Object.Destroy(this.gameObject);
 			}
 		}
 	}
