@@ -26,22 +26,21 @@ public class RocketProjectile : MonoBehaviour
 
 	private void Update()
 	{
-		Transform transform = ((Component)this).transform;
-		transform.position += ((Component)this).transform.right * moveSpeed * Time.deltaTime;
+		this.transform.position += this.transform.right * moveSpeed * Time.deltaTime;
 		moveSpeed += moveSpeedSpeedUp * Time.deltaTime;
 		// Hits are found by overlap each frame, not by physics contacts, so a fast rocket can pass
 		// a thin collider between frames.
-		Collider2D hit = Physics2D.OverlapCircle((Vector2)((Component)this).transform.position, 0.25f);
+		Collider2D hit = Physics2D.OverlapCircle((Vector2)this.transform.position, 0.25f);
 		// Ignores triggers and the firing body's own collider.
-		if ((Object)(object)hit != (Object)null && !hit.isTrigger && ((Object)(object)origBody == (Object)null || (Object)(object)hit != (Object)(object)origBody.coll))
+		if (hit != null && !hit.isTrigger && (origBody == null || hit != origBody.coll))
 		{
 			bool hitOwnLimb = false;
-			if ((Object)(object)origBody != (Object)null)
+			if (origBody != null)
 			{
 				LimbScript[] limbs = origBody.limbs.ToArray();
 				foreach (LimbScript limb in limbs)
 				{
-					if ((Object)(object)((Component)limb).GetComponent<Collider2D>() == (Object)(object)hit)
+					if (limb.GetComponent<Collider2D>() == hit)
 					{
 						hitOwnLimb = true;
 						break;
@@ -50,16 +49,16 @@ public class RocketProjectile : MonoBehaviour
 			}
 			if (!hitOwnLimb)
 			{
-				((Component)this).GetComponent<ParticleSystem>().Stop();
-				((Component)this).GetComponent<AudioSource>().Stop();
+				this.GetComponent<ParticleSystem>().Stop();
+				this.GetComponent<AudioSource>().Stop();
 				// The blast is placed one frame's movement back along the path, so it lands
 				// outside the surface it just entered.
-				ExplosionHandler.CreateExplosion(null, (Vector2)(((Component)this).transform.position - ((Component)this).transform.right * moveSpeed * Time.deltaTime), range, force, damage, fireAmount, sound);
+				ExplosionHandler.CreateExplosion(null, (Vector2)(this.transform.position - this.transform.right * moveSpeed * Time.deltaTime), range, force, damage, fireAmount, sound);
 				// This component is removed at once so the explosion runs only once, while the
 				// object stays half a second for the trail and sound to finish.
-				Object.Destroy((Object)(object)this);
-				Object.Destroy((Object)(object)((Component)this).gameObject, 0.5f);
-				Object.Destroy((Object)(object)Object.Instantiate<GameObject>(objOnDestroy, ((Component)this).transform.position, Quaternion.identity), 60f);
+				Object.Destroy(this);
+				Object.Destroy(this.gameObject, 0.5f);
+				Object.Destroy(Object.Instantiate<GameObject>(objOnDestroy, this.transform.position, Quaternion.identity), 60f);
 			}
 		}
 	}
