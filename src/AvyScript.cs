@@ -36,7 +36,7 @@ public class AvyScript : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		if (body.controlState == BodyScript.RagdollState.NoControl && body.rb.velocity.y < (float)(-body.minFallSpeedDamage + 5))
+		if (body.controlState == BodyScript.RagdollState.NoControl && body.rb.velocity.y < -body.minFallSpeedDamage + 5)
 		{
 			// While fully ragdolled, fall speed is eased toward 5 below the fall-damage speed, so
 			// long drops level off short of that threshold.
