@@ -32,11 +32,11 @@ public class ObjectUnloader : MonoBehaviour
     public void CheckDistance()
     {
         float sqrDist = ((Vector2)transform.position - (Vector2)Camera.main.transform.position).sqrMagnitude;
-        bool isTrue = sqrDist < dist;
+        bool isNear = sqrDist < dist;
 
         if (rb)
         {
-            rb.simulated = isTrue;
+            rb.simulated = isNear;
             if (sqrDist > distTwo)
             {
                 rb.constraints = RigidbodyConstraints2D.FreezeAll;
@@ -48,18 +48,18 @@ public class ObjectUnloader : MonoBehaviour
             }
         }
 
-        sprite.enabled = isTrue;
+        sprite.enabled = isNear;
 
         if (crate)
         {
-            crate.enabled = isTrue;
+            crate.enabled = isNear;
         }
     }
 
     private void Update()
     {
         checkTimer -= 1;
-        if (checkTimer == (byte)0)
+        if (checkTimer == 0)
         {
             // After the first check, the distance is rechecked every 30 frames.
             checkTimer = 30;
