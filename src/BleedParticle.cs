@@ -44,29 +44,29 @@ public class BleedParticle : MonoBehaviour
             if (Vector2.Distance(collisionEvents[0].intersection, lastPos) > 0.1f)
             {
                 Sprite[] bloodGroundprites = ResourceManager.main.bloodGroundprites;
-                GameObject gameObject = new GameObject("BloodDrop", typeof(SpriteRenderer));
-                gameObject.transform.position = collisionEvents[0].intersection;
+                GameObject decal = new GameObject("BloodDrop", typeof(SpriteRenderer));
+                decal.transform.position = collisionEvents[0].intersection;
                 lastPos = collisionEvents[0].intersection;
-                gameObject.transform.rotation = Quaternion.LookRotation(Vector3.forward, collisionEvents[0].normal);
+                decal.transform.rotation = Quaternion.LookRotation(Vector3.forward, collisionEvents[0].normal);
                 // Parents the decal to the struck object so it moves with it, then keeps only the
                 // Z rotation so it lies flat along the surface normal.
-                gameObject.transform.SetParent(other.transform);
-                gameObject.transform.eulerAngles = new Vector3(0f, 0f, gameObject.transform.eulerAngles.z);
-                gameObject.GetComponent<SpriteRenderer>().sprite = bloodGroundprites[Random.Range(0, bloodGroundprites.Length)];
-                gameObject.GetComponent<SpriteRenderer>().sortingLayerName = "Foreground";
-                gameObject.transform.localScale = new Vector2(Random.Range(0.4f, 0.6f), Random.Range(0.4f, 0.6f));
-                if (other.TryGetComponent<SpriteRenderer>(out var component))
+                decal.transform.SetParent(other.transform);
+                decal.transform.eulerAngles = new Vector3(0f, 0f, decal.transform.eulerAngles.z);
+                decal.GetComponent<SpriteRenderer>().sprite = bloodGroundprites[Random.Range(0, bloodGroundprites.Length)];
+                decal.GetComponent<SpriteRenderer>().sortingLayerName = "Foreground";
+                decal.transform.localScale = new Vector2(Random.Range(0.4f, 0.6f), Random.Range(0.4f, 0.6f));
+                if (other.TryGetComponent<SpriteRenderer>(out var otherSprite))
                 {
                     // Draws just above the struck sprite; objects with no sprite get a fixed order
                     // of 500.
-                    gameObject.GetComponent<SpriteRenderer>().sortingOrder = component.sortingOrder + 1;
+                    decal.GetComponent<SpriteRenderer>().sortingOrder = otherSprite.sortingOrder + 1;
                 }
                 else
                 {
-                    gameObject.GetComponent<SpriteRenderer>().sortingOrder = 500;
+                    decal.GetComponent<SpriteRenderer>().sortingOrder = 500;
                 }
-                gameObject.GetComponent<SpriteRenderer>().color = new Color(color.r, color.g, color.b, 0.7f);
-                gameObject.GetComponent<SpriteRenderer>().material = ResourceManager.main.baseSpriteMaterial;
+                decal.GetComponent<SpriteRenderer>().color = new Color(color.r, color.g, color.b, 0.7f);
+                decal.GetComponent<SpriteRenderer>().material = ResourceManager.main.baseSpriteMaterial;
             }
         }
     }
