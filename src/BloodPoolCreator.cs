@@ -19,11 +19,11 @@ public class BloodPoolCreator : MonoBehaviour
 	private void Start()
 	{
 		timeLeft = 30f;
-		BodyScript componentInParent = base.transform.GetComponentInParent<BodyScript>();
-		if ((bool)componentInParent)
+		BodyScript body = base.transform.GetComponentInParent<BodyScript>();
+		if (body)
 		{
 			// Without a BodyScript parent, the colour stays at its default of clear black.
-			color = componentInParent.bloodColor;
+			color = body.bloodColor;
 		}
 		CreateNewPool();
 	}
@@ -33,9 +33,7 @@ public class BloodPoolCreator : MonoBehaviour
 		targetScale = Random.Range(0.8f, 1.2f);
 		// Only the first ground hit within 5 units below gets a pool; with no hit, no pool is made
 		// and a new one is tried every frame.
-		RaycastHit2D[] array = Physics2D.RaycastAll(base.transform.position, Vector2.down, 5f, LayerMask.GetMask("Ground"));
-		RaycastHit2D[] array2 = array;
-		foreach (RaycastHit2D raycastHit2D in array2)
+		foreach (RaycastHit2D raycastHit2D in Physics2D.RaycastAll(base.transform.position, Vector2.down, 5f, LayerMask.GetMask("Ground")))
 		{
 			bloodPool = (Instantiate(Resources.Load("Spawnables/BloodPool"), raycastHit2D.point, Quaternion.identity) as GameObject).transform;
 			// Starts at zero width and widens toward targetScale in Update.
