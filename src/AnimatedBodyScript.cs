@@ -54,21 +54,21 @@ public class AnimatedBodyScript : MonoBehaviour
 	public void DropMag()
 	{
 		// Weapons without a magSprite drop nothing.
-		if ((bool)body.weapon.stats.magSprite)
+		if (body.weapon.stats.magSprite)
 		{
-			GameObject obj = Object.Instantiate(Resources.Load<GameObject>("Spawnables/DropMag"), body.weapon.transform.TransformPoint(body.weapon.stats.magPosition), body.weapon.transform.rotation);
+			GameObject mag = Object.Instantiate(Resources.Load<GameObject>("Spawnables/DropMag"), body.weapon.transform.TransformPoint(body.weapon.stats.magPosition), body.weapon.transform.rotation);
 			if (!body.isRight)
 			{
 				// Mirrors the dropped magazine to match a body facing left.
-				obj.transform.localScale = new Vector2(-1f, 1f);
+				mag.transform.localScale = new Vector2(-1f, 1f);
 			}
-			obj.GetComponent<Rigidbody2D>().velocity = body.lastMoveDir;
-			obj.GetComponent<Rigidbody2D>().angularVelocity = Random.Range(-25f, 25f);
-			obj.GetComponent<SpriteRenderer>().sprite = body.weapon.stats.magSprite;
+			mag.GetComponent<Rigidbody2D>().velocity = body.lastMoveDir;
+			mag.GetComponent<Rigidbody2D>().angularVelocity = Random.Range(-25f, 25f);
+			mag.GetComponent<SpriteRenderer>().sprite = body.weapon.stats.magSprite;
 			// Collider size in world units is texture pixels divided by pixels per unit; for
 			// example, a 32x16 texture at 100 PPU gives 0.32x0.16.
-			obj.GetComponent<BoxCollider2D>().size = new Vector2(obj.GetComponent<SpriteRenderer>().sprite.texture.width / obj.GetComponent<SpriteRenderer>().sprite.pixelsPerUnit, obj.GetComponent<SpriteRenderer>().sprite.texture.height / obj.GetComponent<SpriteRenderer>().sprite.pixelsPerUnit);
-			Object.Destroy(obj, 30f);
+			mag.GetComponent<BoxCollider2D>().size = new Vector2(mag.GetComponent<SpriteRenderer>().sprite.texture.width / mag.GetComponent<SpriteRenderer>().sprite.pixelsPerUnit, mag.GetComponent<SpriteRenderer>().sprite.texture.height / mag.GetComponent<SpriteRenderer>().sprite.pixelsPerUnit);
+			Object.Destroy(mag, 30f);
 		}
 	}
 
