@@ -65,14 +65,13 @@ public class AnglerScript : MonoBehaviour
             if (crouchingFor > 0.25f)
             {
                 crouchingFor = 0f;
-                Collider2D[] array = Physics2D.OverlapCircleAll(body.transform.position, 1f);
-                foreach (Collider2D collider2D in array)
+                foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(body.transform.position, 1f))
                 {
-                    if (collider2D.TryGetComponent<LimbScript>(out var component) && !component.body.IsConsc() && !component.body.isRobot)
+                    if (collider2D.TryGetComponent<LimbScript>(out var limb) && !limb.body.IsConsc() && !limb.body.isRobot)
                     {
                         facial.specialSpriteTime = 0.3f;
                         // Only the first matching limb in the 1-unit circle is eaten per search.
-                        StartCoroutine("Eat", component.body);
+                        StartCoroutine("Eat", limb.body);
                         break;
                     }
                 }
