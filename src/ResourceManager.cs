@@ -55,7 +55,7 @@ public class ResourceManager : MonoBehaviour
 		interpolation = PlayerPrefs.GetInt("interp") > 0;
 		// Creates the persistent scene loader the first time only; later scenes reuse the one that
 		// survived loading.
-		if ((Object)(object)SceneLoader.main == (Object)null)
+		if (SceneLoader.main == null)
 		{
 			Object.Instantiate<GameObject>(Resources.Load<GameObject>("Base/SceneLoader"), Vector2.zero, Quaternion.identity);
 		}
