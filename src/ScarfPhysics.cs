@@ -34,13 +34,13 @@ public class ScarfPhysics : MonoBehaviour
 		pointRenderer.positionCount = pointAmount;
 		for (int i = 0; i < points.Length; i++)
 		{
-			points[i] = (Vector2)((Component)this).transform.position;
+			points[i] = (Vector2)this.transform.position;
 		}
 	}
 
 	private void Update()
 	{
-		if ((Object)(object)refbody != (Object)null)
+		if (refbody != null)
 		{
 			refSize = refbody.characterScale;
 		}
@@ -63,7 +63,7 @@ public class ScarfPhysics : MonoBehaviour
 				float step = 1f / updateRate;
 				Vector2 previousPoint = points[i];
 				// Gravity is skipped while the body is in water.
-				if ((Object)(object)refbody == (Object)null || !refbody.isInWater)
+				if (refbody == null || !refbody.isInWater)
 				{
 					velocities[i] += Physics2D.gravity * step;
 				}
@@ -71,7 +71,7 @@ public class ScarfPhysics : MonoBehaviour
 				{
 					velocities[i] = Vector2.ClampMagnitude(velocities[i], maxVelocity);
 				}
-				Vector2 anchor = ((i != 0) ? points[i - 1] : (Vector2)((Component)this).transform.position);
+				Vector2 anchor = ((i != 0) ? points[i - 1] : (Vector2)this.transform.position);
 				// Only a link stretched past the scaled maximum length is pulled back, by a spring
 				// clamped to a 10-unit pull plus a position correction.
 				if (Vector2.Distance(points[i], anchor) > maxDistance * refSize)
@@ -97,14 +97,14 @@ public class ScarfPhysics : MonoBehaviour
 				// The first two points skip ground collision and stay near the anchor.
 				if (groundCollide && i > 1)
 				{
-					RaycastHit2D hit = Physics2D.Linecast(previousPoint, points[i], LayerMask.GetMask(new string[1] { "Ground" }));
+					RaycastHit2D hit = Physics2D.Linecast(previousPoint, points[i], LayerMask.GetMask("Ground"));
 					// Only static ground counts, so moving rigidbodies never catch the scarf.
-					if (hit && (Object)(object)hit.rigidbody == (Object)null)
+					if (hit && hit.rigidbody == null)
 					{
-						velocities[i] = (Vector2)(Vector3.Reflect((Vector3)(points[i] - previousPoint).normalized, (Vector3)hit.normal) * 0.7f);
+						velocities[i] = (Vector2)(Vector3.Reflect((points[i] - previousPoint).normalized, hit.normal) * 0.7f);
 						// The point is placed back on the surface, lifted 0.02 units along the
 						// normal so the next cast starts clear of it.
-						points[i] = (Vector2)Vector3.ProjectOnPlane((Vector3)(points[i] - hit.point), (Vector3)hit.normal) + hit.point + hit.normal * 0.02f;
+						points[i] = (Vector2)Vector3.ProjectOnPlane(points[i] - hit.point, hit.normal) + hit.point + hit.normal * 0.02f;
 					}
 				}
 				// A link stretched over 3 scaled units means a teleport, so the whole chain is
@@ -113,10 +113,10 @@ public class ScarfPhysics : MonoBehaviour
 				{
 					for (int j = 0; j < pointAmount; j++)
 					{
-						points[j] = (Vector2)((Component)this).transform.position;
+						points[j] = (Vector2)this.transform.position;
 					}
 				}
-				pointRenderer.SetPosition(i, (Vector3)points[i]);
+				pointRenderer.SetPosition(i, points[i]);
 			}
 		}
 	}
