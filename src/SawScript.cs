@@ -22,13 +22,13 @@ public class SawScript : MonoBehaviour
 
 	public AudioClip activeSound;
 
-	private AudioSource s1;
+	private AudioSource idleSource;
 
-	private AudioSource s2;
+	private AudioSource activeSource;
 
 	private float sawingtime;
 
-	private ParticleSystem p;
+	private ParticleSystem sparks;
 
 	public bool doSplat = true;
 
@@ -36,7 +36,7 @@ public class SawScript : MonoBehaviour
 
 	private void Update()
 	{
-		((Component)this).transform.eulerAngles += new Vector3(0f, 0f, rotSpeed * Time.deltaTime);
+		this.transform.eulerAngles += new Vector3(0f, 0f, rotSpeed * Time.deltaTime);
 		// Cooldown keeps counting down without limit, so a first contact always passes.
 		cool -= Time.deltaTime;
 		if (doSawSound)
@@ -46,27 +46,27 @@ public class SawScript : MonoBehaviour
 			sawingtime -= Time.deltaTime;
 			if (sawingtime > 0f)
 			{
-				if (!s2.isPlaying)
+				if (!activeSource.isPlaying)
 				{
-					s2.Play();
+					activeSource.Play();
 				}
 				// Crossfades the idle loop to 0 and the active loop to 0.75 at a rate of 15 per
 				// second.
-				s2.volume = Mathf.Lerp(s2.volume, 0.75f, Time.deltaTime * 15f);
-				s1.volume = Mathf.Lerp(s1.volume, 0f, Time.deltaTime * 15f);
-				if (!p.isPlaying)
+				activeSource.volume = Mathf.Lerp(activeSource.volume, 0.75f, Time.deltaTime * 15f);
+				idleSource.volume = Mathf.Lerp(idleSource.volume, 0f, Time.deltaTime * 15f);
+				if (!sparks.isPlaying)
 				{
-					p.Play();
+					sparks.Play();
 				}
-				((Component)p).transform.position = (Vector3)lastPos;
+				sparks.transform.position = lastPos;
 			}
 			else
 			{
-				s2.volume = Mathf.Lerp(s2.volume, 0f, Time.deltaTime * 15f);
-				s1.volume = Mathf.Lerp(s1.volume, 0.5f, Time.deltaTime * 15f);
-				if (p.isPlaying)
+				activeSource.volume = Mathf.Lerp(activeSource.volume, 0f, Time.deltaTime * 15f);
+				idleSource.volume = Mathf.Lerp(idleSource.volume, 0.5f, Time.deltaTime * 15f);
+				if (sparks.isPlaying)
 				{
-					p.Stop();
+					sparks.Stop();
 				}
 			}
 		}
@@ -78,29 +78,29 @@ public class SawScript : MonoBehaviour
 		// under the same flag.
 		if (doSawSound)
 		{
-			s1 = ((Component)this).gameObject.AddComponent<AudioSource>();
-			s1.outputAudioMixerGroup = ResourceManager.main.mixer;
-			s1.dopplerLevel = 0f;
-			s1.clip = idleSound;
-			s1.volume = 0.5f;
-			s1.spatialBlend = 1f;
-			s1.minDistance = 1f;
-			s1.maxDistance = 11f;
-			s1.rolloffMode = AudioRolloffMode.Linear;
-			s1.loop = true;
-			s1.Play();
-			s2 = ((Component)this).gameObject.AddComponent<AudioSource>();
-			s2.outputAudioMixerGroup = ResourceManager.main.mixer;
-			s2.dopplerLevel = 0f;
-			s2.clip = activeSound;
-			s2.volume = 0f;
-			s2.spatialBlend = 1f;
-			s2.minDistance = 1f;
-			s2.maxDistance = 11f;
-			s2.rolloffMode = AudioRolloffMode.Linear;
-			s2.loop = true;
+			idleSource = this.gameObject.AddComponent<AudioSource>();
+			idleSource.outputAudioMixerGroup = ResourceManager.main.mixer;
+			idleSource.dopplerLevel = 0f;
+			idleSource.clip = idleSound;
+			idleSource.volume = 0.5f;
+			idleSource.spatialBlend = 1f;
+			idleSource.minDistance = 1f;
+			idleSource.maxDistance = 11f;
+			idleSource.rolloffMode = AudioRolloffMode.Linear;
+			idleSource.loop = true;
+			idleSource.Play();
+			activeSource = this.gameObject.AddComponent<AudioSource>();
+			activeSource.outputAudioMixerGroup = ResourceManager.main.mixer;
+			activeSource.dopplerLevel = 0f;
+			activeSource.clip = activeSound;
+			activeSource.volume = 0f;
+			activeSource.spatialBlend = 1f;
+			activeSource.minDistance = 1f;
+			activeSource.maxDistance = 11f;
+			activeSource.rolloffMode = AudioRolloffMode.Linear;
+			activeSource.loop = true;
 			// Expects the spark particle system on the first child.
-			p = ((Component)((Component)this).transform.GetChild(0)).GetComponent<ParticleSystem>();
+			sparks = this.transform.GetChild(0).GetComponent<ParticleSystem>();
 		}
 	}
 
@@ -112,14 +112,14 @@ public class SawScript : MonoBehaviour
 		{
 			cool = 0.3f;
 			BodyScript body = collision.gameObject.GetComponent<BodyScript>();
-			if ((Object)(object)body != (Object)null)
+			if (body != null)
 			{
 				// A hit on the body root is routed to the limb closest to the first contact point.
 				DoHit(body.GetClosestLimb(collision.GetContact(0).point));
 				return;
 			}
 			LimbScript limb = collision.gameObject.GetComponent<LimbScript>();
-			if ((Object)(object)limb != (Object)null)
+			if (limb != null)
 			{
 				DoHit(limb);
 			}
@@ -148,25 +148,23 @@ public class SawScript : MonoBehaviour
 			limb.body.EnterHalfControl();
 		}
 		limb.body.shockTime += shockTime;
-		Rigidbody2D rb = limb.rb;
-		ForceMode2D mode = ForceMode2D.Impulse;
 		// The impulse pushes the limb straight away from the saw centre.
-		rb.AddForce((Vector2)((((Component)limb).transform.position - ((Component)this).transform.position).normalized * knockBack), mode);
+		limb.rb.AddForce((Vector2)((limb.transform.position - this.transform.position).normalized * knockBack), ForceMode2D.Impulse);
 		limb.body.health -= damage;
 		limb.body.stamina -= damage;
 		if (doSplat)
 		{
-			limb.DoWallDrop((Vector2)(((Component)limb).transform.position - ((Component)this).transform.position).normalized);
+			limb.DoWallDrop((Vector2)(limb.transform.position - this.transform.position).normalized);
 			limb.BloodDrop();
 		}
 		limb.body.Damaged(isCrit: false);
 		limb.body.DropFur();
-		Sound.Play(hitSound, (Vector2)((Component)this).transform.position);
-		if (!dontDealLimbDamage && (Object)(object)limb.passer != (Object)null)
+		Sound.Play(hitSound, (Vector2)this.transform.position);
+		if (!dontDealLimbDamage && limb.passer != null)
 		{
 			// The dismember counter gets 1.25 times the damage, so a 20 damage hit adds 25.
 			limb.passer.relevantDismember.currentDamage += damage * 1.25f;
 		}
-		GameManager.main.DamageNumber((Vector2)((Component)limb).transform.position, damage, limb.body);
+		GameManager.main.DamageNumber((Vector2)limb.transform.position, damage, limb.body);
 	}
 }
