@@ -139,13 +139,13 @@ public class Chatter : MonoBehaviour
     }
 
     bool saidSpotLine;
-    public void Say(string textt, int prior, float time)
+    public void Say(string line, int prior, float time)
     {
         // A new line replaces the current one only if it ranks higher or the current one has
         // expired.
         if (prior > curPriority || curShowTime < 0)
         {
-            text.text = textt;
+            text.text = line;
             curShowTime = time;
             curPriority = prior;
         }
