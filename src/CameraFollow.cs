@@ -134,9 +134,9 @@ public class CameraFollow : MonoBehaviour
     {
         if (ScreenFXManager.main.fullStopTime <= 0)
         {
-            GameObject gameObject = Instantiate(Resources.Load("Spawnables/ScreenBlood"), pos, Quaternion.identity) as GameObject;
-            gameObject.transform.SetParent(transform);
-            gameObject.GetComponent<SpriteRenderer>().color = color;
+            GameObject splat = Instantiate(Resources.Load("Spawnables/ScreenBlood"), pos, Quaternion.identity) as GameObject;
+            splat.transform.SetParent(transform);
+            splat.GetComponent<SpriteRenderer>().color = color;
         }
     }
     public void CreateScreenCrack()
@@ -145,9 +145,9 @@ public class CameraFollow : MonoBehaviour
         {
             if (!MissionManager.main || !MissionManager.main.finished)
             {
-                GameObject gameObject = Instantiate(Resources.Load("Spawnables/ScreenCrack"), Camera.main.ScreenToWorldPoint(new Vector2(Random.Range(0f, Screen.width), Random.Range(0f, Screen.height))), Quaternion.identity) as GameObject;
-                gameObject.transform.SetParent(transform);
-                gameObject.transform.position = (Vector2)gameObject.transform.position;
+                GameObject crack = Instantiate(Resources.Load("Spawnables/ScreenCrack"), Camera.main.ScreenToWorldPoint(new Vector2(Random.Range(0f, Screen.width), Random.Range(0f, Screen.height))), Quaternion.identity) as GameObject;
+                crack.transform.SetParent(transform);
+                crack.transform.position = (Vector2)crack.transform.position;
                 Sound.Play(screenCrackSound, Vector2.zero, true, true);
             }
         }
