@@ -59,22 +59,22 @@ public class SceneLoader : MonoBehaviour
 	private void Start()
 	{
 		// Kept across scenes; the resource manager spawns it only when no instance exists.
-		Object.DontDestroyOnLoad((Object)(object)((Component)this).gameObject);
-		origIconY = ((Graphic)iconImage).rectTransform.anchoredPosition.y;
+		Object.DontDestroyOnLoad(this.gameObject);
+		origIconY = iconImage.rectTransform.anchoredPosition.y;
 	}
 
 	private void Update()
 	{
 		if (!isLoading)
 		{
-			float num = Time.unscaledDeltaTime;
+			float frameTime = Time.unscaledDeltaTime;
 			// Frame time is capped at 0.1 s so a long frame after loading does not remove the fade
 			// at once.
-			if (num > 0.1f)
+			if (frameTime > 0.1f)
 			{
-				num = 0.1f;
+				frameTime = 0.1f;
 			}
-			fadeAmount -= num;
+			fadeAmount -= frameTime;
 			progressImage.fillAmount = Mathf.Lerp(progressImage.fillAmount, 1f, 8f * Time.unscaledDeltaTime);
 		}
 		else
@@ -83,10 +83,10 @@ public class SceneLoader : MonoBehaviour
 			fadeAmount += Time.unscaledDeltaTime * 2.25f;
 		}
 		fadeAmount = Mathf.Clamp01(fadeAmount);
-		((Graphic)fadeImage).color = new Color(0f, 0f, 0f, fadeAmount);
-		((Graphic)iconImage).color = new Color(1f, 1f, 1f, fadeAmount);
-		((Graphic)progressImage).color = new Color(1f, 1f, 1f, fadeAmount);
-		((Graphic)loadingTip).color = new Color(1f, 1f, 1f, tipOpacity);
+		fadeImage.color = new Color(0f, 0f, 0f, fadeAmount);
+		iconImage.color = new Color(1f, 1f, 1f, fadeAmount);
+		progressImage.color = new Color(1f, 1f, 1f, fadeAmount);
+		loadingTip.color = new Color(1f, 1f, 1f, tipOpacity);
 		// The tip fades at 0.25 per second but never drops below the screen fade, so it stays
 		// while the screen is dark.
 		tipOpacity -= Time.deltaTime * 0.25f;
@@ -95,7 +95,7 @@ public class SceneLoader : MonoBehaviour
 			tipOpacity = fadeAmount;
 		}
 		chapterShowTime -= Time.unscaledDeltaTime;
-		((Graphic)chapterText).color = new Color(1f, 1f, 1f, chapterShowTime * 0.5f);
+		chapterText.color = new Color(1f, 1f, 1f, chapterShowTime * 0.5f);
 	}
 
 	private void LateUpdate()
@@ -110,7 +110,7 @@ public class SceneLoader : MonoBehaviour
 		// Calls made during a load are ignored.
 		if (!isLoading)
 		{
-			((MonoBehaviour)this).StartCoroutine("Load", (object)scene);
+			this.StartCoroutine("Load", scene);
 		}
 	}
 
@@ -125,8 +125,8 @@ public class SceneLoader : MonoBehaviour
 		{
 			iconImage.sprite = rozaWink;
 		}
-		((Graphic)iconImage).SetNativeSize();
-		((TMP_Text)loadingTip).text = loadingTips[Random.Range(0, loadingTips.Length)];
+		iconImage.SetNativeSize();
+		loadingTip.text = loadingTips[Random.Range(0, loadingTips.Length)];
 		progressImage.fillAmount = 0f;
 		// The scene switch waits until the screen is fully black.
 		while (fadeAmount < 1f)
@@ -147,33 +147,33 @@ public class SceneLoader : MonoBehaviour
 			SpriteRenderer[] spriteRenderers = Object.FindObjectsOfType<SpriteRenderer>(true);
 			foreach (SpriteRenderer spriteRenderer in spriteRenderers)
 			{
-				((Renderer)spriteRenderer).material = rozaMaterial;
+				spriteRenderer.material = rozaMaterial;
 			}
 			Image[] images = Object.FindObjectsOfType<Image>(true);
 			foreach (Image image in images)
 			{
 				// These named images and the error text keep their own material and font.
-				if (((Object)image).name != "Monitor1" && ((Object)image).name != "Monitor2")
+				if (image.name != "Monitor1" && image.name != "Monitor2")
 				{
-					((Graphic)image).material = rozaUnlit;
+					image.material = rozaUnlit;
 				}
 			}
 			TextMeshProUGUI[] uiTexts = Object.FindObjectsOfType<TextMeshProUGUI>(true);
 			foreach (TextMeshProUGUI uiText in uiTexts)
 			{
-				if (((Object)uiText).name != "ErrorText")
+				if (uiText.name != "ErrorText")
 				{
-					((TMP_Text)uiText).font = rozaFontAsset;
+					uiText.font = rozaFontAsset;
 				}
 			}
 			TextMeshPro[] worldTexts = Object.FindObjectsOfType<TextMeshPro>(true);
 			foreach (TextMeshPro worldText in worldTexts)
 			{
-				((TMP_Text)worldText).font = rozaFontAsset;
+				worldText.font = rozaFontAsset;
 			}
 		}
 		// Chapter titles show only in mission scenes with no level loader present.
-		if ((Object)(object)Object.FindObjectOfType<MissionManager>() != (Object)null && (Object)(object)Object.FindObjectOfType<LevelLoader>() == (Object)null)
+		if (Object.FindObjectOfType<MissionManager>() != null && Object.FindObjectOfType<LevelLoader>() == null)
 		{
 			MissionManager missionManager = Object.FindObjectOfType<MissionManager>();
 			// Progress up to 10 is chapter 1 and up to 20 is chapter 2; each title shows once
@@ -182,7 +182,7 @@ public class SceneLoader : MonoBehaviour
 			{
 				if (lastChapter != 0)
 				{
-					((TMP_Text)chapterText).text = "// CHAPTER 1 //\n// BADLANDS //";
+					chapterText.text = "// CHAPTER 1 //\n// BADLANDS //";
 					lastChapter = 0;
 					chapterShowTime = 6f;
 				}
@@ -191,14 +191,14 @@ public class SceneLoader : MonoBehaviour
 			{
 				if (lastChapter != 1)
 				{
-					((TMP_Text)chapterText).text = "// CHAPTER 2 //\n// FROSTBURN //";
+					chapterText.text = "// CHAPTER 2 //\n// FROSTBURN //";
 					lastChapter = 1;
 					chapterShowTime = 6f;
 				}
 			}
 			else
 			{
-				((TMP_Text)chapterText).text = "// CHAPTER ? //\n// UNKNOWN //";
+				chapterText.text = "// CHAPTER ? //\n// UNKNOWN //";
 				chapterShowTime = 6f;
 			}
 		}
