@@ -172,12 +172,12 @@ public class ExplosionHandler : MonoBehaviour
         }
         if (wallBit)
         {
-            var obj = (GameObject)Instantiate(Resources.Load("Spawnables/BackgroundCrack"), pos, Quaternion.Euler(0, 0, Random.Range(0f, 360f)));
-            obj.GetComponent<SpriteRenderer>().flipX = Random.Range(0f, 1f) > 0.5f;
-            obj.GetComponent<SpriteRenderer>().flipY = Random.Range(0f, 1f) > 0.5f;
+            var crack = (GameObject)Instantiate(Resources.Load("Spawnables/BackgroundCrack"), pos, Quaternion.Euler(0, 0, Random.Range(0f, 360f)));
+            crack.GetComponent<SpriteRenderer>().flipX = Random.Range(0f, 1f) > 0.5f;
+            crack.GetComponent<SpriteRenderer>().flipY = Random.Range(0f, 1f) > 0.5f;
         }
-        var thishits = Physics2D.RaycastAll(pos, Vector2.down, 10, LayerMask.GetMask("Ground"));
-        foreach (var hit in thishits)
+        var floorHits = Physics2D.RaycastAll(pos, Vector2.down, 10, LayerMask.GetMask("Ground"));
+        foreach (var hit in floorHits)
         {
             // Only static ground, with no rigidbody, gets a floor crack, at most one within 10
             // units below.
