@@ -152,9 +152,9 @@ public class MissionManager : MonoBehaviour
     /// <summary>
     /// Ranks 0 to 6 map to D, C, B, A, S, U, X, and any other value falls to the default string.
     /// </summary>
-    public static string IntToRank(int num)
+    public static string IntToRank(int rank)
     {
-        switch (num)
+        switch (rank)
         {
             default:
                 return "ass";
