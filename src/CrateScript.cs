@@ -259,8 +259,8 @@ public class CrateScript : MonoBehaviour
             colCheckTime = 0.15f;
             // The crate is destroyed when its centre lies inside any other Ground collider that is
             // not tagged Platform.
-            Collider2D[] crat = Physics2D.OverlapPointAll(transform.position, LayerMask.GetMask(new string[] { "Ground" }));
-            foreach (Collider2D col in crat)
+            Collider2D[] overlaps = Physics2D.OverlapPointAll(transform.position, LayerMask.GetMask(new string[] { "Ground" }));
+            foreach (Collider2D col in overlaps)
             {
                 if (col.gameObject != gameObject && !col.CompareTag("Platform"))
                 {
